@@ -1,0 +1,33 @@
+using System;
+using FTP.Managers;
+
+namespace FTP.Data.Connectors.Exceptions
+{
+    /// <summary>
+    /// Invalid Container name Exception
+    /// </summary>
+    public class InvalidContainerNameException : ConnectorException
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="InvalidContainerNameException"/> class.
+        /// </summary>
+        /// <param name="message">The message.</param>
+        /// <param name="site">The site.</param>
+        /// <param name="element">The element.</param>
+        // ---------------------------------------------------------------------------------------------
+        public InvalidContainerNameException(string message, Site site, FSElement element) 
+            : base(message, ExceptionMethod.None, site, element, null)
+        {}
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="InvalidContainerNameException"/> class.
+        /// </summary>
+        /// <param name="message">The message.</param>
+        /// <param name="site">The site.</param>
+        /// <param name="element">The element.</param>
+        /// <param name="inner">The inner.</param>
+        public InvalidContainerNameException(string message, Site site, FSElement element, Exception inner) 
+            : base(message, ExceptionMethod.None, site, element, inner)
+        {}
+    }
+}

@@ -1,0 +1,9 @@
+namespace FTP.Managers
+{
+    public enum EventType
+    {
+        notice,
+        warning,
+        error
+    }
+}

@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Interop;
+
+namespace FTP.Shared.AttachedProperty
+{
+    public static class WindowAttachedProperty
+    {
+        public static readonly DependencyProperty CloseWindowProperty =
+            DependencyProperty.RegisterAttached("CloseWindow", typeof(bool?), typeof(WindowAttachedProperty),
+            new PropertyMetadata(CloseWindowChanged));
+
+        public static void SetCloseWindow(Window target, bool? value)
+        {
+            target.SetValue(CloseWindowProperty, value);
+        }
+
+        /// <summary>
+        /// While any modal window runs on this thread, setting DialogResult closes the window and
+        /// hands the value to ShowDialog. Otherwise the window is closed and the value is ignored.
+        /// </summary>
+        private static void CloseWindowChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            Window target = d as Window;
+            
+            bool dialogOpened = ComponentDispatcher.IsThreadModal;
+            if (target != null)
+            {
+                if (dialogOpened)
+                {
+                    target.DialogResult = e.NewValue as bool?;
+                }
+                else 
+                    target.Close();
+            }
+        }
+    }
+}
