@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using FTP.Managers;
 using Newtonsoft.Json.Linq;
 using System.Net;
@@ -9,14 +10,15 @@ namespace FTP.Managers
 {
     public class OneDriveService:Service 
     {
-        //Endpoints
-        private const string ApiBaseUrl = @"https://api.onedrive.com";
+        //Endpoints, the real ones unless the application settings name others
+        public static string ApiBaseUrl = ConfigurationManager.AppSettings["OneDrive.ApiBaseUrl"] ?? @"https://api.onedrive.com";
+        public static string AuthBaseUrl = ConfigurationManager.AppSettings["OneDrive.AuthBaseUrl"] ?? @"https://login.live.com";
         private const string Version = @"v1.0";
 
         //Info
-        private const string AuthUrl = @"https://login.live.com/oauth20_authorize.srf";
-        private const string AuthTokenUrl = @"https://login.live.com/oauth20_token.srf";
-        private const string AuthRedirectUrl = @"https://login.live.com/oauth20_desktop.srf";
+        private static string AuthUrl { get { return AuthBaseUrl + @"/oauth20_authorize.srf"; } }
+        private static string AuthTokenUrl { get { return AuthBaseUrl + @"/oauth20_token.srf"; } }
+        private static string AuthRedirectUrl { get { return AuthBaseUrl + @"/oauth20_desktop.srf"; } }
         private const string AuthScope = @"wl.signin wl.offline_access onedrive.readwrite";
         private string accessToken;
         private string refreshToken;

@@ -1,11 +1,11 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Text;
 
 using Newtonsoft.Json.Linq;
 
-using Steed.Security;
 
 namespace FTP.Managers
 {
@@ -15,7 +15,8 @@ namespace FTP.Managers
     public class SkyDriveService : Service
     {
         #region Constants
-        const string ApiBaseUrl = "https://apis.live.net";
+        public static string ApiBaseUrl = ConfigurationManager.AppSettings["SkyDrive.ApiBaseUrl"] ?? "https://apis.live.net";
+        public static string AuthBaseUrl = ConfigurationManager.AppSettings["SkyDrive.AuthBaseUrl"] ?? "https://oauth.live.com";
         const string Version = "v5.0";
         #endregion
 
@@ -84,7 +85,7 @@ namespace FTP.Managers
         {
             get
             {
-                var tokenUrlFormat = "https://oauth.live.com/authorize?client_id={0}&response_type=code&scope={1}&redirect_uri=https://oauth.live.com/desktop";
+                var tokenUrlFormat = AuthBaseUrl + "/authorize?client_id={0}&response_type=code&scope={1}&redirect_uri=" + AuthBaseUrl + "/desktop";
                 // The scope string holds two space-separated scopes, and wl.offline_access is what
                 // makes the token response include a refresh token.
                 return String.Format(tokenUrlFormat, this.clientId, "wl.offline_access wl.skydrive_update");
@@ -166,10 +167,10 @@ namespace FTP.Managers
         public override void RequestAccessToken()
         {
             var webClient = new WebClient();
-            var emailTokenUrlFormat = "https://oauth.live.com/token?client_id={0}&redirect_uri={1}&client_secret={2}&code={3}&grant_type=authorization_code";
+            var emailTokenUrlFormat = AuthBaseUrl + "/token?client_id={0}&redirect_uri={1}&client_secret={2}&code={3}&grant_type=authorization_code";
             // This redirect_uri must equal the one in ServiceTokenUrl, and AccessCode must already
             // hold the code returned from that sign-in page.
-            var emailTokenUrl = new Uri(String.Format(emailTokenUrlFormat, clientId, "https://oauth.live.com/desktop", this.clientSecret, this.accessCode));
+            var emailTokenUrl = new Uri(String.Format(emailTokenUrlFormat, clientId, AuthBaseUrl + "/desktop", this.clientSecret, this.accessCode));
             // A failed request throws here, before either token is assigned, so the previous
             // tokens remain.
             var downloadedString = webClient.DownloadString(emailTokenUrl);
@@ -266,8 +267,8 @@ namespace FTP.Managers
         private void Refresh()
         {
             var webClient = new WebClient();
-            var emailTokenUrlFormat = "https://oauth.live.com/token?client_id={0}&client_secret={1}&refresh_token={2}&grant_type=refresh_token&redirect_uri={3}";
-            var emailTokenUrl = new Uri(String.Format(emailTokenUrlFormat, clientId, this.clientSecret, this.refreshToken, "https://oauth.live.com/desktop"));
+            var emailTokenUrlFormat = AuthBaseUrl + "/token?client_id={0}&client_secret={1}&refresh_token={2}&grant_type=refresh_token&redirect_uri={3}";
+            var emailTokenUrl = new Uri(String.Format(emailTokenUrlFormat, clientId, this.clientSecret, this.refreshToken, AuthBaseUrl + "/desktop"));
             var downloadedString = webClient.DownloadString(emailTokenUrl);
             var returnValue = JObject.Parse(downloadedString);
 

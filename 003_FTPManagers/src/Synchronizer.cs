@@ -124,7 +124,7 @@ namespace FTP.Managers
             var serializer = new SerializerXml<OnlineRepository>();
             finalRepo.LastSavedDate = DateTime.UtcNow;
             MemoryStream bookmarksData = serializer.SerializeObject(finalRepo);
-            service.SetFile(bookmarksData.GetBuffer());                        
+            service.SetFile(bookmarksData.ToArray());                        
         }
 
         private void Save()

@@ -1,0 +1,11 @@
+using System;
+using System.Xml.Serialization;
+
+namespace FTP.Managers
+{
+    [Serializable]
+    [XmlRoot(ElementName = "Bookmarks")]
+    public class OnlineRepository : Repository
+    {
+    }
+}
