@@ -77,14 +77,14 @@ namespace SybeTra.AppUpdater.AppCast
 
                         // "win" maps to Win32 and "win64" to Win64. If several enclosures match,
                         // the last one wins.
-                        if (os == SupportedOS.Win32 && version.Equals("win"))
+                        if (os == SupportedOS.Win32 && "win".Equals(version))
                         {
                             item.Version = xmlReader.GetAttribute(VersionAttribute);
                             item.DownloadLink = xmlReader.GetAttribute(UrlAttribute);
                             item.DsaSignature = xmlReader.GetAttribute(DsaSignatureAttribute);
                         }
 
-                        if (os == SupportedOS.Win64 && version.Equals("win64"))
+                        if (os == SupportedOS.Win64 && "win64".Equals(version))
                         {
                             item.Version = xmlReader.GetAttribute(VersionAttribute);
                             item.DownloadLink = xmlReader.GetAttribute(UrlAttribute);
@@ -94,9 +94,10 @@ namespace SybeTra.AppUpdater.AppCast
                 }
                 else if (xmlReader.NodeType == XmlNodeType.EndElement)
                 {
-                    // The item is ranked on its closing tag. Ties keep the earlier item because
-                    // the test is strictly greater. For example, 1.9, 1.10 and 1.2 yield 1.10.
-                    if (xmlReader.Name == ItemNode)
+                    // The item is ranked on its closing tag, if it had an enclosure for the OS. Ties keep
+                    // the earlier item because the test is strictly greater. For example, 1.9, 1.10
+                    // and 1.2 yield 1.10.
+                    if (xmlReader.Name == ItemNode && item.Version != null)
                     {
                         if (searchResult == null)
                         {

@@ -18,7 +18,7 @@ namespace SybeTra.AppUpdater.UI
             : this()
         {
             ApplicationIcon.Source = appIcon;
-            Info.Text = string.Format(Resources.askCheckAutomaticallyInfo,applicationName,applicationName);
+            Info.Text = string.Format(Properties.Resources.askCheckAutomaticallyInfo,applicationName,applicationName);
         }
 
         private void CheckButton_Click(object sender, RoutedEventArgs e)

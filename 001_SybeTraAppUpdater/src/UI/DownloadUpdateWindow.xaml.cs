@@ -29,7 +29,7 @@ namespace SybeTra.AppUpdater.UI
             _lastVersion = lastVersion;
             ApplicationIcon.Source = appIcon;
             InstallRelaunchButton.Visibility = Visibility.Hidden;
-            Header.Text = string.Format(Resources.downloadingApplication, applicationName, _lastVersion.Version);
+            Header.Text = string.Format(Properties.Resources.downloadingApplication, applicationName, _lastVersion.Version);
             Progress.Maximum = 100;
             Progress.Minimum = 0;
             Height = 107;
