@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -242,9 +243,17 @@ namespace FTP.Data
             }
         }
 
+        /// <summary>
+        /// The blob service address, {0} standing for the account; null for the account's own address on Azure.
+        /// </summary>
+        public static string BlobEndpointFormat = ConfigurationManager.AppSettings["Azure.BlobEndpoint"];
+
         public CloudBlobClient PrepareConnection()
         {
-            CloudBlobClient re = new CloudStorageAccount(new StorageCredentialsAccountAndKey(Site.Login, Site.Password), useHttps: true).CreateCloudBlobClient();
+            var credentials = new StorageCredentialsAccountAndKey(Site.Login, Site.Password);
+            CloudBlobClient re = BlobEndpointFormat == null
+                ? new CloudStorageAccount(credentials, useHttps: true).CreateCloudBlobClient()
+                : new CloudBlobClient(new Uri(string.Format(BlobEndpointFormat, Site.Login)), credentials);
             // Retries are turned off, so every storage failure reaches the caller on the first
             // attempt. The catch blocks in each command map it to a connector exception.
             re.RetryPolicy = RetryPolicies.NoRetry();
@@ -447,9 +456,8 @@ namespace FTP.Data
                         else
                         {
                             CurrentPWD = child;
-                            // Replace removes every occurrence of "/"+folder, including ones that
-                            // only share a prefix with a later name.
-                            SetWorkingDirectory(newDirectory.Replace("/" + folder, string.Empty), true);
+                            // The recursive call gets the segments that follow this one.
+                            SetWorkingDirectory(string.Join("/", directoryList.Skip(i + 1)), true);
                         }
                     }
                 }
@@ -480,6 +488,74 @@ namespace FTP.Data
         public override FSDirectory GetRootDirectory()
         {
             return RootPwd;
+        }
+
+        public override void RetrieveChilds(FSElement element, bool recurse, bool retry = true)
+        {
+            try
+            {
+                InternalRetrieveChild(element, recurse);
+            }
+            catch (Exception e)
+            {
+                if (e is StorageServerException)
+                {
+                    HandleStorageServerException(e as StorageServerException, ExceptionMethod.List, element);
+                }
+                ThrowException(e, ExceptionMethod.List, element);
+            }
+        }
+
+        public override void CreateDir(FSDirectory folder, bool retry = true)
+        {
+            // At the root a new directory is a container and must follow the container naming
+            // rules. Below the root it is a folder marker.
+            if (CurrentPWD.Equals(RootPwd))
+            {
+                Transcript.WriteLine(string.Format("Command: create container \"{0}\"", folder.FullPath));
+                try
+                {
+                    Microsoft.Azure.Storage.NameValidator.ValidateContainerName(folder.Name);
+                }
+                catch (ArgumentException e)
+                {
+                    throw new InvalidContainerNameException("Invalid container name", Site, folder, e);
+                }
+            }
+            else
+            {
+                Transcript.WriteLine(string.Format("Command: create directory \"{0}\"", folder.FullPath));
+                if (folder.Name.Contains("/") || String.IsNullOrEmpty(folder.Name))
+                {
+                    throw new InvalidFolderNameException("Invalid folder name", Site, folder, folder.Name);
+                }
+            }
+            foreach (FSElement fse in CurrentPWD.ChildsFolders)
+            {
+                if (fse.Name == folder.Name)
+                {
+                    throw new FileAlreadyExistsException("File Exists", Site, folder);
+                }
+            }
+            try
+            {
+                folder = CurrentPWD.Equals(RootPwd) ? InternalCreateContainer(folder) : InternalCreateDirectory(folder);
+                folder.Parent = CurrentPWD;
+                CurrentPWD.AddChild(folder);
+            }
+            catch (Exception e)
+            {
+                if (e is StorageServerException)
+                {
+                    HandleStorageServerException(e as StorageServerException, ExceptionMethod.CreateDirectory, folder);
+                }
+                ThrowException(e, ExceptionMethod.CreateDirectory, folder);
+            }
+        }
+
+        public override void ExecuteCommand(string command)
+        {
+            throw new NotSupportedException();
         }
 
         public override void CreateFile(FSFile file, bool retry = true)

@@ -103,11 +103,11 @@ namespace FTP.Data
 
         public override void CreateDir(FSDirectory directory)
         {
-            // With a parent known the working directory is moved to this directory; without one it
+            // With a parent known the working directory is moved to that parent; without one it
             // is moved to the folder derived from the path's text before the last separator.
             if (directory.Parent != null)
             {
-                _pooledConnection.Connector.SetWorkingDirectory(directory);
+                _pooledConnection.Connector.SetWorkingDirectory(directory.Parent);
             }
             else
             {

@@ -62,9 +62,9 @@ namespace FTP.Data
         {
             Connector destinationConnection = fileTransmission.DestinationConnection;
             FSElement destinationPath = fileTransmission.DestinationPath;
-            // Both FullPath and Name are set so they stay consistent; FullPath uses the
-            // destination connection's separator.
-            destinationPath.FullPath = destinationPath.FolderPath + destinationConnection.PathSeparator + newName;
+            // Both FullPath and Name are set so they stay consistent; a file's FolderPath already
+            // ends with the destination connection's separator.
+            destinationPath.FullPath = destinationPath.FolderPath + newName;
             destinationPath.Name = newName;
         }
     }

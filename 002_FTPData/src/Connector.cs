@@ -145,7 +145,7 @@ namespace FTP.Data
         /// exception is wrapped with the site, element and failing method, keeping the original as
         /// the inner exception.
         /// </summary>
-        internal void ThrowException(Exception exception, ExceptionMethod method, FSElement element)
+        internal void ThrowException(Exception exception, ExceptionMethod method, FSElement element = null)
         {
             if (exception is ConnectorException)
                 throw exception;

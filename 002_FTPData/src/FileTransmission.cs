@@ -71,7 +71,7 @@ namespace FTP.Data {
 			this.TotalToTransfer = sourceElement.Size;
 			// Direction depends only on the source: a local source means upload, anything else
 			// means download.
-			this.TransferType = sourceConnection is LocalDriveConnector ? TransferType.UPLOAD : TransferType.DOWNLOAD;
+			this.TransferType = sourceConnection is LocalDriveConnector ? TransferType.Upload : TransferType.Download;
 		}
 
 		/// <summary>

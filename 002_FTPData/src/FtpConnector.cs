@@ -284,10 +284,8 @@ namespace FTP.Data
         /// <returns></returns>
         public FtpClient PrepareConnection()
         {
-            // Trim returns a new string and its result is discarded, so Site.Url is used
-            // untrimmed.
             if (string.IsNullOrEmpty(Site.Url)) { throw new WrongParameterException("The host parameter can be null or empty.", Site, "host"); }
-            else { Site.Url.Trim(); }
+            else { Site.Url = Site.Url.Trim(); }
 
             // Valid ports are 1 to 65535; 0 is rejected even though the message names it as
             // allowed.

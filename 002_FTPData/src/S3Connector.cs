@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Configuration;
 using System.Net;
 
 using Amazon;
@@ -246,7 +247,7 @@ namespace FTP.Data
             CopyObjectRequest copyObjectRequest = new CopyObjectRequest();
             copyObjectRequest.SourceBucket = this.GetBucketName(newSubFile);
             copyObjectRequest.SourceKey = this.GetKey(newSubFile);
-            copyObjectRequest.DestinationBucket = copyObjectRequest.SourceBucket;
+            copyObjectRequest.DestinationBucket = this.GetBucketName(newFolder);
             // The source key is taken from the copy made above, which still holds the original
             // path. The name is replaced, but FullPath stays unchanged until after the copy.
             copyObjectRequest.DestinationKey = this.GetPrefix(newFolder) + newSubFile.Name;
@@ -348,9 +349,8 @@ namespace FTP.Data
         /// <param name="site">The site to connect to.</param>
         public override void Connect(FTP.Managers.Site site)
         {
-            // Only logs the version of the AWS SDK assembly. It loads SYTERIO.dll from the
-            // directory of this assembly, so it throws if that file is absent.
-            var details = Assembly.LoadFrom(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\SYTERIO.dll").GetName();
+            // Only logs the version of the AWS SDK assembly in use.
+            var details = typeof(AmazonS3Client).Assembly.GetName();
             Transcript.WriteLine("Amazon S3 (" + details.Name + " " + details.Version.ToString() + ")");
             Transcript.WriteLine(string.Empty);
 
@@ -425,8 +425,15 @@ namespace FTP.Data
                 clientConfiguration.ProxyCredentials = new NetworkCredential(Configuration.ProxyUsername, Configuration.ProxyPassword);
                 clientConfiguration.ProxyHost = Configuration.ProxyHost;
                 clientConfiguration.ProxyPort = Configuration.ProxyPort;
+                UseServiceUrl(clientConfiguration);
 
-
+                client = new AmazonS3Client(this.Site.Login, this.Site.Password, clientConfiguration);
+            }
+            else if (ServiceUrl != null)
+            {
+                AmazonS3Config clientConfiguration = new AmazonS3Config();
+                clientConfiguration.RegionEndpoint = RegionEndpoint.USEast1;
+                UseServiceUrl(clientConfiguration);
                 client = new AmazonS3Client(this.Site.Login, this.Site.Password, clientConfiguration);
             }
             else
@@ -435,6 +442,24 @@ namespace FTP.Data
             }
 
             return client;
+        }
+
+        /// <summary>
+        /// The address of an S3 service to use instead of Amazon's, from the application settings.
+        /// </summary>
+        public static string ServiceUrl = ConfigurationManager.AppSettings["S3.ServiceUrl"];
+
+        /// <summary>
+        /// Points a configuration at ServiceUrl, when set, with path-style bucket addresses. It is
+        /// set after RegionEndpoint, which would clear it.
+        /// </summary>
+        private static void UseServiceUrl(AmazonS3Config configuration)
+        {
+            if (ServiceUrl != null)
+            {
+                configuration.ServiceURL = ServiceUrl;
+                configuration.ForcePathStyle = true;
+            }
         }
 
         /// <summary>
@@ -723,9 +748,9 @@ namespace FTP.Data
                         else
                         {
                             this.CurrentPWD = folder;
-                            // After descending one level, the consumed segment is removed from the
-                            // path and the rest is resolved again from the new current directory.
-                            this.SetWorkingDirectory(newDirectory.Replace("/" + currentElement, string.Empty));
+                            // After descending one level, the segments that follow are resolved
+                            // again from the new current directory.
+                            this.SetWorkingDirectory(string.Join("/", elements.Skip(i + 1)));
                         }
                     }
                 }
@@ -863,6 +888,60 @@ namespace FTP.Data
                     this.ThrowException(ex, ExceptionMethod.CreateDirectory, folder);
                 }
             }
+        }
+
+        public override void CreateFile(FSFile file, bool retry = true)
+        {
+            Transcript.WriteLine(string.Format("Command: create file \"{0}\"", file.FullPath));
+
+            if (file.Name.Contains("/"))
+            {
+                throw new InvalidFolderNameException("Invalid file name", this.Site, file, file.Name);
+            }
+            foreach (FSElement element in this.CurrentPWD.Childs)
+            {
+                if (element is FSFile && element.Name == file.Name)
+                {
+                    throw new FileAlreadyExistsException("File Exists", this.Site, file);
+                }
+            }
+
+            try
+            {
+                string bucketName = this.GetBucketName(file);
+                AmazonS3Client s3Client = this.GetS3Client(this.GetBucketLocation(bucketName));
+                PutObjectRequest putObjectRequest = new PutObjectRequest();
+                putObjectRequest.BucketName = bucketName;
+                putObjectRequest.Key = this.GetKey(file);
+                putObjectRequest.ContentBody = string.Empty;
+                s3Client.PutObject(putObjectRequest);
+
+                file.Right = new FSRight();
+                file.Parent = this.CurrentPWD;
+                this.CurrentPWD.AddChild(file);
+            }
+            catch (Exception ex)
+            {
+                if (ex is WebException)
+                {
+                    this.HandleWebException(ex as WebException, ExceptionMethod.CreateFile, file);
+                }
+                else if (ex.InnerException is WebException)
+                {
+                    this.HandleWebException(ex.InnerException as WebException, ExceptionMethod.CreateFile, file);
+                }
+                else if (ex is AmazonS3Exception)
+                {
+                    this.HandleAmazonException(ex as AmazonS3Exception, ExceptionMethod.CreateFile, file);
+                }
+
+                this.ThrowException(ex, ExceptionMethod.CreateFile, file);
+            }
+        }
+
+        public override void ExecuteCommand(string command)
+        {
+            throw new NotSupportedException();
         }
 
         public void DeleteDir(FSDirectory folder, bool removeFromParent, bool retry = true)
@@ -1329,6 +1408,7 @@ namespace FTP.Data
             }
 
             configuration.RegionEndpoint = endPoint;
+            UseServiceUrl(configuration);
 
             // A new client is built on every call, and most operations call this once or more.
             AmazonS3Client s3Client = new AmazonS3Client(this.Site.Login, this.Site.Password, configuration);
@@ -1585,7 +1665,7 @@ namespace FTP.Data
         {
             if (ex.ErrorCode == "BucketAlreadyExists")
             {
-                throw new BucketAlreadyExistsException("File Exists", this.Site, element, ex);
+                throw new Connectors.Exceptions.BucketAlreadyExistsException("File Exists", this.Site, element, ex);
             }
             if (ex.ErrorCode == "SignatureDoesNotMatch")
             {
@@ -1705,7 +1785,7 @@ namespace FTP.Data
             return conn;
         }
 
-        public override void ReleasePooledConnection(FTP.Managers.PooledConnection connection)
+        public override void ReleasePooledConnection(PooledConnection connection)
         {
             PooledS3Connection ftpC = null;
 

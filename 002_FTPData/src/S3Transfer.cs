@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Amazon.S3.Transfer;
-using FTP.Data.Utility;
 using Amazon.S3;
 using Amazon.S3.IO;
 using Amazon.S3.Model;
@@ -76,7 +75,7 @@ namespace FTP.Data
                         {
                             extnDot = ext.Remove(0, 1);
                         }
-                        foreach (CloudHeader h in _pooledConnection.Connector.UploadHeaders.Where(c => (c.Extension.Equals(ext) || c.Extension.Equals(extnDot)) && ((c.Type == CloudType.Put) || (c.Type == CloudType.Both))))
+                        foreach (CloudHeader h in _pooledConnection.Connector.UploadHeaders.Where(c => (c.Extension.Equals(ext) || c.Extension.Equals(extnDot)) && ((c.Type == CloudType.S3) || (c.Type == CloudType.Both))))
                         {
                             if (h.Name == HttpHeader.ContentEncoding)
                             {
@@ -157,7 +156,7 @@ namespace FTP.Data
             }
             else
             {
-                _pooledConnection.Connector.SetWorkingDirectory(directory, true, true);
+                _pooledConnection.Connector.SetWorkingDirectory(directory.Parent, true, true);
             }
 
             if (!_pooledConnection.Connector.DirectoryExists(directory))

@@ -51,7 +51,7 @@ namespace FTP.Data
         {
             // Has the same named groups as the FTP pattern: scheme, login, pwd, domain, port and
             // path.
-            get { return @"^((?<scheme>ftps)://)?(?:(?<login>[a-zA-Z@()!""#%&'*+,./0-9;<=>?\[\]\\_{|}~^-]+)(?::(?<pwd>[a-zA-Z@()!""#%&'*+,./0-9;<=>?\[\]\\_{|}~^-]+))?@)?(?<domain>[a-zA-Z0-9\-\.%]+)(?::{1}(?<port>[0-9]+)?)?(?:(?<path>/{1}.*))?"; }
+            get { return @"^((?<scheme>sftp)://)?(?:(?<login>[a-zA-Z@()!""#%&'*+,./0-9;<=>?\[\]\\_{|}~^-]+)(?::(?<pwd>[a-zA-Z@()!""#%&'*+,./0-9;<=>?\[\]\\_{|}~^-]+))?@)?(?<domain>[a-zA-Z0-9\-\.%]+)(?::{1}(?<port>[0-9]+)?)?(?:(?<path>/{1}.*))?"; }
         }
 
         public override Connector Connector

@@ -375,11 +375,11 @@ namespace FTP.Data
 				ProxyTypes proxyType = ProxyTypes.None;
 				// SOCKS4a is sent as plain SOCKS4. Any other proxy type leaves None, so the proxy
 				// host settings are ignored.
-				if (Configuration.ProxyType == Managers.ProxyType.Socks4 || Configuration.ProxyType == Managers.ProxyType.Socks4a)
+				if (Configuration.ProxyType == ProxyType.Socks4 || Configuration.ProxyType == ProxyType.Socks4a)
 				{
 					proxyType = ProxyTypes.Socks4;
 				}
-				if (Configuration.ProxyType == Managers.ProxyType.Socks5)
+				if (Configuration.ProxyType == ProxyType.Socks5)
 				{
 					proxyType = ProxyTypes.Socks5;
 				}
