@@ -15,7 +15,7 @@ namespace FTP.Data
             if (element is FSFile)
             {
                 if (type == TransferType.Upload)
-                    _stream = new FileStream(element.FullPath, FileMode.Create, FileAccess.Write);
+                    _stream = new FileStream(element.FullPath, FileMode.Create, FileAccess.Write, FileShare.Read | FileShare.Delete);
                 else
                     _stream = new FileStream(element.FullPath, FileMode.Open, FileAccess.Read);
             }
