@@ -254,10 +254,8 @@ namespace FTP.Data
 
             s3Client.CopyObject(copyObjectRequest);
 
-            // The new FullPath is found by swapping the old key for the new one inside the path
-            // string. The result depends on the source key occurring in FullPath exactly as the
-            // object key.
-            newSubFile.FullPath = newSubFile.FullPath.Replace(copyObjectRequest.SourceKey, copyObjectRequest.DestinationKey);
+            // The new FullPath is the destination bucket followed by the new key.
+            newSubFile.FullPath = this.PathSeparator + copyObjectRequest.DestinationBucket + this.PathSeparator + copyObjectRequest.DestinationKey;
             newSubFile.Parent = newFolder;
 
             newFolder.AddChild(newSubFile);

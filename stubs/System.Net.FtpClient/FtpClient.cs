@@ -206,7 +206,15 @@ namespace System.Net.FtpClient
             _client.Config.DataConnectionType = DataChannelType == FtpDataChannelType.PassiveRandomPort ? FtpDataConnectionType.PASV : FtpDataConnectionType.AutoActive;
             _client.ValidateCertificate += OnValidateCertificate;
             _client.LegacyLogger = Log;
-            Call(() => { _client.Connect(); return 0; });
+            try
+            {
+                Call(() => { _client.Connect(); return 0; });
+            }
+            catch (TimeoutException)
+            {
+                // FluentFTP retries an unreachable host until it times out; the old library reported a socket error.
+                throw new Sockets.SocketException((int)Sockets.SocketError.TimedOut);
+            }
         }
 
         public void Disconnect()
