@@ -10,7 +10,7 @@ namespace FTP.Tests
         public const string Moto = "http://127.0.0.1:5000";
         public const int Ftp = 2121;
         public const int Sftp = 2222;
-        public const string Azurite = "http://{0}.blob.localhost:10000";
+        public const string Azurite = "http://{0}.blob.localhost:11000";
         public const string AzuriteAccount = "devstoreaccount1";
         public const string AzuriteKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
 
