@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using CloudStandIn;
+using FTP.Managers;
+using Xunit;
+
+namespace FTP.Tests
+{
+    public class SynchronizerTests
+    {
+        private static readonly CloudServer Cloud = StartCloud();
+
+        private static CloudServer StartCloud()
+        {
+            var server = new CloudServer(new LocalHttpServer(c => { }).Port + 1);
+            server.Start();
+            OneDriveService.ApiBaseUrl = server.BaseUrl + "/onedrive";
+            OneDriveService.AuthBaseUrl = server.BaseUrl + "/live";
+            SkyDriveService.ApiBaseUrl = server.BaseUrl + "/skydrive";
+            SkyDriveService.AuthBaseUrl = server.BaseUrl + "/oauth";
+            DropboxService.ApiBaseUrl = DropboxService.ContentBaseUrl = DropboxService.AuthBaseUrl = server.BaseUrl + "/dropbox";
+            return server;
+        }
+
+        /// <summary>Signs in as the browser would: the sign-in page sends back a code, which buys the tokens.</summary>
+        private static Service SignIn(string identifier)
+        {
+            Service service = ServiceFactory.ForIdentifier(identifier);
+            var request = (HttpWebRequest)WebRequest.Create(service.ServiceTokenUrl);
+            request.AllowAutoRedirect = false;
+            string code;
+            using (var response = request.GetResponse())
+                code = response.Headers["Location"].Split(new[] { "code=" }, StringSplitOptions.None)[1];
+            service.GetType().GetProperty("AccessCode").SetValue(service, code);
+            service.RequestAccessToken();
+            return service;
+        }
+
+        private static bool Sync(Service service, params string[] events)
+        {
+            var done = new ManualResetEventSlim();
+            bool succeeded = false;
+            var seen = new System.Collections.Generic.List<string>();
+            EventHandler started = (s, e) => seen.Add("started"), retrieved = (s, e) => seen.Add("retrieved");
+            EventHandler synchronized = (s, e) => { succeeded = true; done.Set(); }, failed = (s, e) => done.Set();
+            Synchronizer.Instance.SynchronizationStarted += started;
+            Synchronizer.Instance.RetrievedOnlineRepository += retrieved;
+            Synchronizer.Instance.Synchronized += synchronized;
+            Synchronizer.Instance.SynchronizationFailed += failed;
+            Synchronizer.Instance.Sync(service);
+            Assert.True(done.Wait(20000), "the synchronization did not end");
+            Synchronizer.Instance.SynchronizationStarted -= started;
+            Synchronizer.Instance.RetrievedOnlineRepository -= retrieved;
+            Synchronizer.Instance.Synchronized -= synchronized;
+            Synchronizer.Instance.SynchronizationFailed -= failed;
+            Assert.Equal(events, seen);
+            return succeeded;
+        }
+
+        [Theory]
+        [InlineData("onedrive")]
+        [InlineData("skydrive")]
+        [InlineData("dropbox")]
+        public void BookmarksGoOnlineAndReachASecondClient(string identifier)
+        {
+            var first = LocalRepositoryTests.Open(LocalRepositoryTests.NewFolder());
+            var group = new Group("Work " + identifier);
+            first.AddGroup(group);
+            first.AddSite(new Site("server", "ftp.example.org", 21, "bob", "pw", null, null), group);
+            first.Save();
+            Synchronizer.Instance.IsInSync = false;
+            Assert.True(Sync(SignIn(identifier), "started", "retrieved"));
+
+            var second = LocalRepositoryTests.Open(LocalRepositoryTests.NewFolder());
+            Assert.True(Sync(SignIn(identifier), "started", "retrieved"));
+            Site site = second.GetGroups().Single(g => g.Name == "Work " + identifier).Sites.Single();
+            Assert.Equal("pw", site.Password);
+            Assert.Equal(second.LastSavedDate.Date, DateTime.UtcNow.Date);
+        }
+
+        [Theory]
+        [InlineData("onedrive")]
+        [InlineData("dropbox")]
+        public void RefusedTokenFailsTheSynchronization(string identifier)
+        {
+            LocalRepositoryTests.Open(LocalRepositoryTests.NewFolder());
+            Service service = ServiceFactory.ForIdentifier(identifier);
+            service.Connect("unknown", "unknown");
+            Assert.False(Sync(service, "started"));
+        }
+    }
+}
