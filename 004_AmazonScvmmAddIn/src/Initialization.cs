@@ -19,6 +19,7 @@ namespace Amazon.Scvmm.AddIn
     using Microsoft.SystemCenter.VirtualMachineManager.UIAddIns.PowerShell;
 
     using IDispatcher = Amazon.Scvmm.ViewModel.Interfaces.IDispatcher;
+    using PowerShellContext = Microsoft.SystemCenter.VirtualMachineManager.UIAddIns.PowerShell.PowerShellContext;
 
     /// <summary>Initializes IOC for the .xaml page's ViewModel.</summary>
     internal static class Initialization
@@ -63,7 +64,7 @@ namespace Amazon.Scvmm.AddIn
         }
 
         /// <summary>.NET 4.5, VMM 2012 R2 DA may load Intro0.dll and try to load Microsoft.Practices.ServiceLocation Version 1.2.4.4 for it.  
-        /// However, Amazon.Scvmm.AddIn.dll that was also loaded uses 1.3.0.0.  We preload the 1.3.0.0 reference, so the PerformAction and 
+        /// However, Amazon.Scvmm.AddIn.dll that was also loaded uses 1.0.0.0.  We preload the 1.0.0.0 reference, so the PerformAction and 
         /// RootEc2ViewModel don't initialize twice.</summary>
         private static void RedirectServiceLocatorAssembly()
         {
@@ -79,7 +80,7 @@ namespace Amazon.Scvmm.AddIn
                         return null;
                     }
 
-                    requestedAssembly.Version = new Version("1.3.0.0");
+                    requestedAssembly.Version = new Version("1.0.0.0");
                     requestedAssembly.SetPublicKeyToken(new AssemblyName("x, PublicKeyToken=31bf3856ad364e35").GetPublicKeyToken());
                     requestedAssembly.CultureInfo = CultureInfo.InvariantCulture;
 

@@ -6,6 +6,20 @@ namespace Amazon.Scvmm.Model.Implementations
 {
     public class AmazonRequestFactory : IAmazonRequestFactory
     {
+        public Amazon.EC2.Model.RunInstancesRequest CreateRunInstancesRequest(IInstanceLaunchConfig instanceConfiguration)
+        {
+            // The template instance gives the image, type and key pair; UserData is passed as given.
+            return new RunInstancesRequest
+            {
+                ImageId = instanceConfiguration.InstanceConfig.ImageId,
+                InstanceType = instanceConfiguration.InstanceConfig.InstanceType,
+                KeyName = instanceConfiguration.InstanceConfig.KeyName,
+                MinCount = instanceConfiguration.MinLaunchCount,
+                MaxCount = instanceConfiguration.MaxLaunchCount,
+                UserData = instanceConfiguration.UserData
+            };
+        }
+
         public Amazon.EC2.Model.DescribeInstancesRequest CreateDescribeInstancesRequest(List<string> ids, string nextToken)
         {
             var describeInstancesRequest = new DescribeInstancesRequest();

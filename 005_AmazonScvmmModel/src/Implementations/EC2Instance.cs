@@ -11,7 +11,6 @@ using Amazon.EC2;
 using Amazon.EC2.Model;
 using Amazon.Runtime;
 using Amazon.Scvmm.Tools.Utilities.Logging;
-using Errors;
 
 using Amazon.Scvmm.Model.Interfaces;
 
@@ -207,7 +206,7 @@ namespace Amazon.Scvmm.Model.Implementations
 
             // An empty or null VPC id maps to the shared Classic value rather than null, so
             // callers never get null.
-            return Vpc.Classic;
+            return Implementations.Vpc.Classic;
         }
 
         private IEnumerable<INetworkInterface> LoadNics(List<InstanceNetworkInterface> list)
@@ -233,7 +232,7 @@ namespace Amazon.Scvmm.Model.Implementations
                 return new Subnet(subnetId, this.Vpc);
             }
 
-            return Subnet.Classic;
+            return Implementations.Subnet.Classic;
         }
 
         private IEnumerable<ISecurityGroup> LoadGroups(List<GroupIdentifier> groups)

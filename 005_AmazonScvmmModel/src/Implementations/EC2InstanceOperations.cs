@@ -13,7 +13,6 @@ namespace Amazon.Scvmm.Model.Implementations
     using Amazon.Runtime;
     using Amazon.Scvmm.Model.Implementations.Notifications;
     using Amazon.Scvmm.Model.Interfaces;
-    using Amazon.Scvmm.Schemas;
     using Amazon.Scvmm.Tools.Utilities;
     using Amazon.Scvmm.Tools.Utilities.Exceptions;
     using Amazon.Scvmm.Tools.Utilities.Logging;

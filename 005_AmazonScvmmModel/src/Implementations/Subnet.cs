@@ -13,7 +13,7 @@ namespace Amazon.Scvmm.Model.Implementations
         /// <summary>
         /// Classic subnet
         /// </summary>
-        public static readonly Subnet Classic = new Subnet(Properties.Resources.Subnet_Classic, Vpc.Classic);
+        public static readonly Subnet Classic = new Subnet(Properties.Resources.Subnet_Classic, Implementations.Vpc.Classic);
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Subnet"/> class.

@@ -52,7 +52,7 @@ namespace Amazon.Scvmm.Model.Implementations
 
             // AttachTime is fixed at construction. UpdateWith does not change it, even if a later
             // attachment has a different time.
-            this.AttachTime = attachment.AttachTime.SDKDateTimeToOffset();
+            this.AttachTime = CallHelper.SDKDateTimeToOffset(attachment.AttachTime);
             this._volumeId = attachment.VolumeId;
             this._instanceId = attachment.InstanceId;
             // The instance is looked up only on first access to Instance. Wait blocks the calling

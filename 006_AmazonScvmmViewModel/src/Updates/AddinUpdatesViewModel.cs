@@ -84,7 +84,7 @@ namespace Amazon.Scvmm.ViewModel.Updates
         public async Task CheckForUpdatesAsync()
         {
             Tuple<UpdateCheckResult, IAddinVersions> result = await this.UpdateChecker.CheckForNewVersionAsync();
-            if (result.Item1 == UpdateCheckResult.NewVersionAvailable)
+            if (result.Item1 == UpdateCheckResult.NewerVersionAvailable)
             {
                 var newAddin = result.Item2.CurrentVersion;
 
@@ -95,7 +95,7 @@ namespace Amazon.Scvmm.ViewModel.Updates
                     new UpdateNewVersionAvailability(this.UpdateNewVersionInformation),
                     newAddin);
             }
-            else if (result.Item1 == UpdateCheckResult.ThisIsLatestVersion)
+            else if (result.Item1 == UpdateCheckResult.UsingMostRecentVersion)
             {
                 this.LatestVersion = new AddinVersionViewModel(result.Item2.CurrentVersion);
                 this.Logger.InfoFormat(

@@ -6,8 +6,6 @@ namespace Amazon.Scvmm.ViewModel.ViewModelLocator
     using Microsoft.Practices.Unity;
 
     using Amazon.Scvmm.Model.Interfaces;
-    using Amazon.Scvmm.Model.Tasks;
-    using Amazon.Scvmm.Model.Updates;
     using Amazon.Scvmm.Tools.Utilities.Logging;
     using Amazon.Scvmm.ViewModel.Ec2;
     using Amazon.Scvmm.ViewModel.Implementations;
