@@ -361,6 +361,7 @@ namespace Amazon.Scvmm.Model.Implementations
             FileOperationTryCatch(() =>
             {
                 var fileContent = JsonConvert.SerializeObject(_fullValues);
+                Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
                 // Overwrites the whole file, which includes the other profiles kept in memory from
                 // the last load.
                 File.WriteAllText(SettingsFile, fileContent, System.Text.Encoding.UTF8);

@@ -97,6 +97,7 @@ namespace Amazon.Scvmm.Model.Implementations
             this.KeyName = instance.KeyName;
             this.ProductCodes = instance.ProductCodes;
             this.SpotInstanceRequestId = instance.SpotInstanceRequestId;
+            this.InstanceLifecycle = instance.InstanceLifecycle;
             this._tags = new Dictionary<string, string>();
             // The read-only view wraps the live dictionary, so tags merged later by UpdateWith
             // show up through Tags without replacing the object.
@@ -163,17 +164,9 @@ namespace Amazon.Scvmm.Model.Implementations
             this.PublicDnsName = instance.PublicDnsName;
             this.PublicIpAddress = instance.PublicIpAddress;
             this.SourceDestinationCheck = instance.SourceDestCheck;
-            var check = false;
-            // bool.TryParse accepts only "true" or "false", ignoring case. Null or any other text,
-            // for example "simple", turns enhanced networking off.
-            if (bool.TryParse(instance.SriovNetSupport, out check))
-            {
-                this.EnhancedNetworkingEnabled = check;
-            }
-            else
-            {
-                this.EnhancedNetworkingEnabled = false;
-            }
+            // EC2 reports "simple" when SR-IOV enhanced networking is on; null or anything else
+            // means off.
+            this.EnhancedNetworkingEnabled = string.Equals(instance.SriovNetSupport, "simple", StringComparison.OrdinalIgnoreCase);
             this._volumes = new Lazy<IEnumerable<IEbsVolume>>(() =>
             {
                 return LoadVolumes(instance.BlockDeviceMappings);

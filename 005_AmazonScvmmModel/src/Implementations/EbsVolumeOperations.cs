@@ -246,10 +246,9 @@ namespace Amazon.Scvmm.Model.Implementations
                     if (uncachedVolumeIds.Count > 0)
                     {
                         var remainingVolumes = DoGetEbsVolumesAsync(uncachedVolumeIds, token);
-                        // DoGetEbsVolumesAsync returns the whole cached list, not only the
-                        // requested ids, so the result can hold unrequested volumes and repeat
-                        // cached ones.
-                        cachedVolumes.AddRange(remainingVolumes);
+                        // DoGetEbsVolumesAsync returns the whole cached list, so only the
+                        // requested ids are taken from it.
+                        cachedVolumes.AddRange(remainingVolumes.Where(v => uncachedVolumeIds.Contains(v.VolumeId)));
                     }
 
                     return cachedVolumes;

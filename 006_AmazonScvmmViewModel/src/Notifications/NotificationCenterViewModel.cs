@@ -75,7 +75,7 @@ namespace Amazon.Scvmm.ViewModel.Notifications
                 OnExecuteDismissAllNotifications, CanExecuteDismissAllNotifications));
 
             //Instantiate ViewModels Notification whose models are in the repository 
-            IEnumerable<NotificationBaseViewModel> notificationViewModels = _notificationRepository.Notifications.Select(n => _notificationViewModelFactory.CreateNotificationViewModel(n));
+            IEnumerable<NotificationBaseViewModel> notificationViewModels = _notificationRepository.Notifications.Select(n => _notificationViewModelFactory.CreateNotificationViewModel(n)).Where(vm => vm != null);
             
             // The list is seeded from the repository before the event handlers are attached, so a
             // change raised between the two steps is not applied to this list.

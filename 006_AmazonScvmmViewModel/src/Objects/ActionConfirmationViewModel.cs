@@ -169,16 +169,16 @@ namespace Amazon.Scvmm.ViewModel.Objects
             case InstancesAction.Reboot:
                // With one instance the message names it; for example id "i-1" and name "web"
                // become "i-1 (web)".
-               Message = this.MultipleInstancesAction ? Resources.ActionConfirmationViewModel_RebootMessage_Multiple : string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_RebootMessage_Single, FriendlyName(ActionInstances[0].InstanceId, ActionInstances[0].Name));
+               Message = this.MultipleInstancesAction ? string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_RebootMessage_Multiple, ActionInstances.Count) : string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_RebootMessage_Single, FriendlyName(ActionInstances[0].InstanceId, ActionInstances[0].Name));
                return;
             case InstancesAction.Start:
-               Message = this.MultipleInstancesAction ? Resources.ActionConfirmationViewModel_StartMessage_Multiple : string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_StartMessage_Single, FriendlyName(ActionInstances[0].InstanceId, ActionInstances[0].Name));
+               Message = this.MultipleInstancesAction ? string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_StartMessage_Multiple, ActionInstances.Count) : string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_StartMessage_Single, FriendlyName(ActionInstances[0].InstanceId, ActionInstances[0].Name));
                return;
             case InstancesAction.Stop:
-               Message = this.MultipleInstancesAction ? Resources.ActionConfirmationViewModel_StopMessage_Multiple : string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_StopMessage_Single, FriendlyName(ActionInstances[0].InstanceId, ActionInstances[0].Name));
+               Message = this.MultipleInstancesAction ? string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_StopMessage_Multiple, ActionInstances.Count) : string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_StopMessage_Single, FriendlyName(ActionInstances[0].InstanceId, ActionInstances[0].Name));
                return;
             case InstancesAction.Terminate:
-               Message = this.MultipleInstancesAction ? Resources.ActionConfirmationViewModel_TerminateMessage_Multiple : string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_TerminateMessage_Single, FriendlyName(ActionInstances[0].InstanceId, ActionInstances[0].Name));
+               Message = this.MultipleInstancesAction ? string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_TerminateMessage_Multiple, ActionInstances.Count) : string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.ActionConfirmationViewModel_TerminateMessage_Single, FriendlyName(ActionInstances[0].InstanceId, ActionInstances[0].Name));
                return;
          }
 

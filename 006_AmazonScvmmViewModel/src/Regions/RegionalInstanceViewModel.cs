@@ -39,6 +39,7 @@ namespace Amazon.Scvmm.ViewModel.Regions
         private readonly IEC2Region _ec2Region;
         private bool _isBusy;
         private string _viewModelState;
+        private string _fetchErrorMessage;
 
         private readonly Lazy<NamedRelayCommand> _startInstancesCommand;
         private readonly Lazy<NamedRelayCommand> _stopInstancesCommand;
@@ -631,6 +632,7 @@ namespace Amazon.Scvmm.ViewModel.Regions
                 // having to deal with return types and type overloading
                 var errorMessage = string.Format("Could not retrieve instances in region. Exception Message={0}", ex.Message);
                 _logger.Error(errorMessage);
+                _fetchErrorMessage = ex.Message;
                 // A null result is the signal the UI-thread update reads as a fetch error. It is
                 // kept distinct from an empty sequence, which means the region has no instances.
                 ec2Instances = null;
@@ -668,7 +670,7 @@ namespace Amazon.Scvmm.ViewModel.Regions
         {
             if (instancesUpdate == null)
             {
-                RegionalInstanceViewModelState = Resources.RegionalInstanceViewModel_InstancesFetchError_State;
+                RegionalInstanceViewModelState = string.Format(CultureInfo.CurrentCulture, Resources.RegionalInstanceViewModel_InstancesFetchError_State, _fetchErrorMessage);
             }
             else
             {
@@ -684,11 +686,11 @@ namespace Amazon.Scvmm.ViewModel.Regions
                     // Add already raises collection notifications. This extra property
                     // notification makes bindings to the Instances property itself re-read it.
                     RaisePropertyChanged("Instances");
-                    RegionalInstanceViewModelState = Resources.RegionalInstanceViewModel_InstancesLoaded_State;
+                    RegionalInstanceViewModelState = string.Format(CultureInfo.CurrentCulture, Resources.RegionalInstanceViewModel_InstancesLoaded_State, Instances.Count, _ec2Region.RegionEndpoint.DisplayName);
                 }
                 else
                 {
-                    RegionalInstanceViewModelState = Resources.RegionalInstanceViewModel_InstancesEmpty_State;
+                    RegionalInstanceViewModelState = string.Format(CultureInfo.CurrentCulture, Resources.RegionalInstanceViewModel_InstancesEmpty_State, _ec2Region.RegionEndpoint.DisplayName);
                 }
             }
 

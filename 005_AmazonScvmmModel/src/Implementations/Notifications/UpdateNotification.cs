@@ -37,8 +37,6 @@ namespace Amazon.Scvmm.Model.Implementations.Notifications
             string notificationTitle = string.Format(
                 CultureInfo.CurrentCulture,
                 Resources.UpdateNotification_TitleTemplate,
-                updateVersion.MajorVersion,
-                updateVersion.MinorVersion,
                 Resources.ProductName);
 
             return notificationTitle;

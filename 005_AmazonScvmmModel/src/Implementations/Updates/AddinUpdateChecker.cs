@@ -52,9 +52,10 @@ namespace Amazon.Scvmm.Model.Implementations.Updates
             try
             {
                 availbleVersions = await this.GetAvailableAddinVersions();
-                var currentVersion = this.VersionProvider.AddinVersion;
+                var addinVersion = this.VersionProvider.AddinVersion;
                 // Only major and minor are compared, so builds differing below that are treated as
                 // the same version.
+                var currentVersion = new Version(addinVersion.Major, addinVersion.Minor);
                 var newestVersion = new Version(availbleVersions.CurrentVersion.MajorVersion, availbleVersions.CurrentVersion.MinorVersion);
 
                 if (newestVersion == currentVersion)

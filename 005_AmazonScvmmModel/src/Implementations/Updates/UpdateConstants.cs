@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 
 namespace Amazon.Scvmm.Model.Implementations.Updates
 {
@@ -12,7 +13,7 @@ namespace Amazon.Scvmm.Model.Implementations.Updates
         /// Contains a reference to the root location of the EC2 SCVMM update distribution point.
         /// </summary>
         public static readonly Uri Ec2SccvmDistributionPoint =
-            new Uri("https://updates.example/");
+            new Uri(ConfigurationManager.AppSettings["UpdateDistributionPoint"] ?? "https://updates.example/");
 
         public const string Ec2ScvmmVersionsDocument = "ec2-scvmm-plugin-version-history.json";
     }
