@@ -15,7 +15,7 @@ namespace Amazon.Scvmm.AddIn.Commands
     using Amazon.Scvmm.ViewModel.Commands;
     using Amazon.Scvmm.ViewModel.Objects;
 
-    using GalaSoft.MvvmLight.Command;
+    using GalaSoft.MvvmLight.CommandWpf;
 
     using Microsoft.Practices.ServiceLocation;
 

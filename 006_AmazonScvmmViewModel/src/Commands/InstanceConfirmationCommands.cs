@@ -5,7 +5,7 @@ using System;
 using System.Windows.Input;
 using Amazon.Scvmm.ViewModel.Properties;
 using Amazon.Scvmm.ViewModel.Regions;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Microsoft.Practices.ServiceLocation;
 
 namespace Amazon.Scvmm.ViewModel.Commands

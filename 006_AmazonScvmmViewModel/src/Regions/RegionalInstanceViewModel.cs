@@ -16,7 +16,7 @@ using Amazon.Scvmm.ViewModel.Interfaces;
 using Amazon.Scvmm.ViewModel.Objects;
 using Amazon.Scvmm.ViewModel.Properties;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Microsoft.Practices.ServiceLocation;
 
 namespace Amazon.Scvmm.ViewModel.Regions
