@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using mshtml;
 using System.Text.RegularExpressions;
 
 namespace FTP.Controls {
@@ -48,7 +47,7 @@ namespace FTP.Controls {
 
 		private void WebBrowser_LoadCompleted(object sender, NavigationEventArgs e) {
 			if (e.Uri.Host.Contains("dropbox")) {
-				HTMLDocument doc = webBrowser.Document as HTMLDocument;
+				dynamic doc = webBrowser.Document;
 				if (doc == null) { return; }
 				
 				if (doc.body != null) {

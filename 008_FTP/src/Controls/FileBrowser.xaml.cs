@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 using System.Windows.Threading;
 using FTP.ViewModel;
-using FTP.ViewModel.Specialized;
 
 
 namespace FTP.Controls
@@ -667,6 +666,11 @@ namespace FTP.Controls
             }
         }
 
+        private void BreadCrumb_FolderSelected(object sender, BreadCrumbEventArgs e)
+        {
+            (this.DataContext as FileBrowserViewModel).SetDirectory(e.SelectedFolder);
+        }
+
         private void FileBrowser_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Subscribes to the new view model so that a rename scrolls the selected item into
@@ -728,20 +732,9 @@ namespace FTP.Controls
                         // width, so every item is taken to share that size.
                         int columnCount = (int)(_scrollViewer.ExtentWidth / itemSize.Width);
 
-                        int offsetIndex = 0;
-                        if (columnCount > 1)
-                            offsetIndex = -1;
-
-                        // offsetIndex ends as the count of indices below position that start a
-                        // row, minus one when there are several columns. Example: columnCount 4
-                        // and position 5 count i = 0 and 4, giving 2 − 1 = row 1.
-                        for (int i = 0; i < mainList.Items.Count; i++)
-                        {
-                            if (i == position) break;
-
-                            if (i % columnCount == 0)
-                                offsetIndex++;
-                        }
+                        // The row of the item: with 4 columns, position 4 is on row 1. A view narrower
+                        // than one item counts as one column.
+                        int offsetIndex = position / Math.Max(1, columnCount);
                         double offset = itemSize.Height * offsetIndex;
 
                         // Scroll only as far as needed. If the row's bottom is below the viewport,
@@ -761,7 +754,7 @@ namespace FTP.Controls
                 else
                 {
                     //Details scrollview
-                    if (position > _scrollViewer.VerticalOffset + _scrollViewer.ViewportHeight)
+                    if (position >= _scrollViewer.VerticalOffset + _scrollViewer.ViewportHeight)
                     {
                         // Here offsets are compared with item indices. Example: VerticalOffset 0,
                         // viewport 20 and position 25 scroll to 6, which leaves the item on the

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using FTP.ViewModel;
-using FTP.ViewModel.LogManager;
 
 namespace FTP.Controls
 {
@@ -13,6 +12,11 @@ namespace FTP.Controls
         public LogViewer()
         {
             InitializeComponent();
+        }
+
+        private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            (sender as TextBox).ScrollToEnd();
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Security.Cryptography;
 using FTP.ViewModel;
-using FTP.ViewModel.Specialized;
     
 namespace FTP.Controls
 {

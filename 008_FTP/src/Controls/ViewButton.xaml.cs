@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
 using FTP.Controls;
-using FTP.Controls.Menus;
 using FTP.Shared;
 using FTP.ViewModel;
 

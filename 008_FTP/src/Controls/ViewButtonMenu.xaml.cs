@@ -405,7 +405,7 @@ namespace FTP.Controls
             if (sender as ViewButtonMenu == this)
             {
                 Button button = e.OriginalSource as Button;
-                this.CurrentView = ((FTP.Shared.ViewType)button.DataContext);
+                this.CurrentView = ((ViewType)button.DataContext);
                 this.UpdateSliderForViewType(this.CurrentView);
                 // Closes the popup after a view is chosen, through ViewButton's handler.
                 this.LostMouse = true;

@@ -26,6 +26,7 @@ namespace FTP.Managers
         /// a file drop list placed on the clipboard from elsewhere.
         /// </summary>
         bool _internal;
+        bool _cut;
 
         #endregion
 
@@ -49,6 +50,7 @@ namespace FTP.Managers
         private void PrepareCopyOrCut(Connector sourceConnection, IList itemsToCopy, bool cut = false)
         {
             _sourceConn = sourceConnection;
+            _cut = cut;
 
             _listRemote = string.Empty;
 
@@ -203,9 +205,9 @@ namespace FTP.Managers
         #region Paste stuff
 
         /// <summary>
-        /// With the same connector the items are moved within it, and with different connectors
-        /// transfers are queued. Either way the clipboard is cleared and _internal reset, so one
-        /// copy serves a single paste.
+        /// Cut items are moved within their connector; copied items, and cut items pasted on another
+        /// connector, are transferred. Either way the clipboard is cleared and _internal reset, so
+        /// one copy serves a single paste.
         /// </summary>
         public void DoPaste(Connector destConn, FSDirectory destFolder, FileTransmissionManager transmissionManager)
         {
@@ -213,7 +215,7 @@ namespace FTP.Managers
 
             if (_internal)
             {
-                if (destConn == _sourceConn)
+                if (destConn == _sourceConn && _cut)
                 {
                     var lSameDrive = false;
                     if (destConn is LocalDriveConnector && _sourceConn is LocalDriveConnector)
@@ -241,14 +243,7 @@ namespace FTP.Managers
 
                     FillSourceFromClipBoard();
 
-                    if (destConn is LocalDriveConnector)
-                    {
-                        Move(destFolder);
-                    }
-                    else
-                    {
-                        Transfer(destConn, destFolder, transmissionManager);
-                    }
+                    Transfer(destConn, destFolder, transmissionManager);
                 }
             }
 

@@ -75,6 +75,16 @@ namespace FTP.Managers
     }
 
     public void SetHostFingerprint(string host, string fingerprint, string algorithm, int size) {
+      // A host already listed gets its key replaced; a new host is appended.
+      foreach (XmlNode node in HostKeysXML.SelectNodes("HostKeys/HostKey")) {
+        if (node.SelectSingleNode("Host").InnerText.Equals(host)) {
+          node.SelectSingleNode("Algorithm").InnerText = algorithm;
+          node.SelectSingleNode("Size").InnerText = Convert.ToString(size);
+          node.SelectSingleNode("Fingerprint").InnerText = fingerprint;
+          SaveHostKeys();
+          return;
+        }
+      }
       var keyElement = HostKeysXML.CreateElement("HostKey");
       var hostElement = HostKeysXML.CreateElement("Host");
       hostElement.InnerText = host;
@@ -88,9 +98,11 @@ namespace FTP.Managers
       keyElement.AppendChild(algorithmElement);
       keyElement.AppendChild(sizeElement);
       keyElement.AppendChild(fingerprintElement);
-      // Always appends, even if the host is already listed; GetHostFingerprint returns the first
-      // match.
       HostKeysXML.SelectSingleNode(RootElement).AppendChild(keyElement);
+      SaveHostKeys();
+    }
+
+    private void SaveHostKeys() {
       try {
         HostKeysXML.Save(HostKeysPath + HostKeysFileName);
       } catch (UnauthorizedAccessException) {
@@ -100,7 +112,8 @@ namespace FTP.Managers
           Strings.messageBox_errorTitle,
           Strings.messageBox_sharedKnownHostsText,
           TaskDialogStandardButtons.Ok,
-          TaskDialogStandardIcon.Warning
+          TaskDialogStandardIcon.Warning,
+          null
         );
       }
     }

@@ -126,7 +126,7 @@ namespace FTP.Managers
             return (bool)obj.GetValue(DragDropAdornerElementProperty);
         }
 
-        public static void SetDragDropAdornerElement(DependencyObject obj, DataTemplate value)
+        public static void SetDragDropAdornerElement(DependencyObject obj, bool value)
         {
             obj.SetValue(DragDropAdornerElementProperty, value);
         }

@@ -7,7 +7,7 @@ using System.Collections.Specialized;
 using System.Reflection;
 using FTP.Shared;
 
-namespace FTP.Settings
+namespace FTP.Configuration
 {
     /// <summary>
     /// Keeps every setting as one flat element named after the setting under a single userSettings
@@ -163,12 +163,12 @@ namespace FTP.Settings
             }
             if (element != null)
             {
-                element.InnerText = value.SerializedValue.ToString();
+                element.InnerText = (value.SerializedValue ?? string.Empty).ToString();
             }
             else
             {
                 element = SettingsXML.CreateElement(value.Name);
-                element.InnerText = value.SerializedValue.ToString();
+                element.InnerText = (value.SerializedValue ?? string.Empty).ToString();
                 // The document element is userSettings, so this finds the root to append to.
                 SettingsXML.SelectSingleNode(RootElement).AppendChild(element);
             }

@@ -1,11 +1,11 @@
 using System;
 using SybeTra.AppUpdater;
 
-namespace FTP.Settings
+namespace FTP.Configuration
 {
     /// <summary>
-    /// Update-check state kept in application settings. Each setter saves at once through
-    /// Settings.Default.Save.
+    /// Update-check state kept in application settings. Each setter writes its own setting and
+    /// saves at once through Settings.Default.Save.
     /// </summary>
     public class SteedConfiguration : IConfiguration
     {
@@ -47,7 +47,8 @@ namespace FTP.Settings
         public void SetCheckForUpdate(bool checkForUpdate)
         {
             CheckForUpdate = checkForUpdate;
-            SaveValues();
+            FTP.Properties.Settings.Default.CheckForUpdate = CheckForUpdate;
+            FTP.Properties.Settings.Default.Save();
         }
 
         /// <summary>
@@ -56,19 +57,22 @@ namespace FTP.Settings
         public void SetLastCheckTime()
         {
             LastCheckTime = DateTime.UtcNow;
-            SaveValues();
+            FTP.Properties.Settings.Default.LastCheckTime = LastCheckTime;
+            FTP.Properties.Settings.Default.Save();
         }
 
         public void SetVersionToSkip(string versionToSkip)
         {
             SkipThisVersion = versionToSkip;
-            SaveValues();
+            FTP.Properties.Settings.Default.SkipThisVersion = SkipThisVersion;
+            FTP.Properties.Settings.Default.Save();
         }
 
         public void SetDidRunOnce(bool didRunOnce)
         {
             DidRunOnce = didRunOnce;
-            SaveValues();
+            FTP.Properties.Settings.Default.DidRunOnce = DidRunOnce;
+            FTP.Properties.Settings.Default.Save();
         }
 
         /// <summary>

@@ -234,9 +234,8 @@ namespace FTP.Shared
 
         private void HandleBucketAlreadyExistsException(BucketAlreadyExistsException ex)
         {
-            // Only the instruction is set here, so the dialog text is left over from the previous
-            // error.
             _instruction = string.Format(Strings.messageBox_bucketNameAlreadyExistsInstruction, ex.Element.Name);
+            _text = string.IsNullOrEmpty(ex.Message) ? Strings.messageBox_genericMessage : string.Format(Strings.messageBox_error, ex.Message);
         }
 
         private void HandleInvalidBucketNameException(InvalidBucketNameException ex)
@@ -259,9 +258,8 @@ namespace FTP.Shared
 
         private void HandleFileAlreadyExistsException(FileAlreadyExistsException ex)
         {
-            // Only the instruction is set here, so the dialog text is left over from the previous
-            // error.
             _instruction = string.Format(Strings.messageBox_fileAlreadyExistsInstruction, ex.Element.Name);
+            _text = string.IsNullOrEmpty(ex.Message) ? Strings.messageBox_genericMessage : string.Format(Strings.messageBox_error, ex.Message);
         }
 
         private void HandleNotSignedUpException(NotSignedUpException ex)
@@ -349,7 +347,7 @@ namespace FTP.Shared
             // The failed operation chooses the instruction. When the site or element has no usable
             // name, a generic wording is used. A method not listed here leaves the earlier
             // instruction in place.
-            if (ex.Method == ExceptionMethod.Open)
+            if (ex.Method == ExceptionMethod.Connect)
             {
                 if (ex.Site == null || (ex.Site != null && string.IsNullOrEmpty(ex.Site.Url)))
                 {
@@ -469,7 +467,7 @@ namespace FTP.Shared
                 }
                 return;
             }
-            if (ex.Method == ExceptionMethod.ChangePermissions)
+            if (ex.Method == ExceptionMethod.SetPermissions)
             {
                 if (ex.Element == null || (ex.Element != null && string.IsNullOrEmpty(ex.Element.Name)))
                 {

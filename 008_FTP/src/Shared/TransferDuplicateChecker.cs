@@ -28,11 +28,11 @@ namespace FTP.Shared
 		{
 			// Both paths are wrapped in view models only to compare kinds and read names for the
 			// dialog.
-			ElementViewModel duplicate = new ElementViewModel( transfer.DestinationPath );
-			ElementViewModel source = new ElementViewModel( transfer.SourcePath );
+			ElementViewModel duplicate = new ElementViewModel( transfer.DestinationPath, null );
+			ElementViewModel source = new ElementViewModel( transfer.SourcePath, null );
 			int upcomingConflictsCount = conflictsCount;
 			// Replace is the fallback if the dialog returns a value not handled below.
-			Data.TransmissionManager.ConflictAction conflictAction = Data.TransmissionManager.ConflictAction.Replace;
+			Data.TransmissionManager.ConflictAction conflictAction = Data.TransmissionManager.ConflictAction.Overwrite;
 			//If source and destination items are both folders, we're going to display a dialog where the user can merge them or rename the destination.
 			if ( duplicate.Element is FSFolder && source.Element is FSFolder )
 			{
@@ -40,11 +40,11 @@ namespace FTP.Shared
 				switch ( result )
 				{
 					case DuplicateFolderDialogResult.Merge:
-						conflictAction = Data.TransmissionManager.ConflictAction.Merge;
+						conflictAction = Data.TransmissionManager.ConflictAction.MergeFolder;
 						break;
 
 					case DuplicateFolderDialogResult.Skip:
-						conflictAction = Data.TransmissionManager.ConflictAction.Skip;
+						conflictAction = Data.TransmissionManager.ConflictAction.SkipFolder;
 						break;
 
 					case DuplicateFolderDialogResult.Cancel:
@@ -64,11 +64,11 @@ namespace FTP.Shared
 			switch ( dialogResult )
 			{
 				case DuplicateDialogResult.DuplicateDialogResultMove:
-					conflictAction = Data.TransmissionManager.ConflictAction.Replace;
+					conflictAction = Data.TransmissionManager.ConflictAction.Overwrite;
 					break;
 
 				case DuplicateDialogResult.DuplicateDialogResultDontMove:
-					conflictAction = Data.TransmissionManager.ConflictAction.Ignore;
+					conflictAction = Data.TransmissionManager.ConflictAction.Skip;
 					break;
 
 				case DuplicateDialogResult.DuplicateDialogResultMoveBoth:
@@ -77,7 +77,7 @@ namespace FTP.Shared
 
 				case DuplicateDialogResult.DuplicateDialogResultSkip:
 					// Skip and Don't Move both map to Ignore, so callers cannot tell them apart.
-					conflictAction = Data.TransmissionManager.ConflictAction.Ignore;
+					conflictAction = Data.TransmissionManager.ConflictAction.Skip;
 					break;
 
 				case DuplicateDialogResult.DuplicateDialogResultCancel:

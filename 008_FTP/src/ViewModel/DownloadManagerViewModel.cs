@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using SybeTra.Managers.Library;
 using FTP.Data;
 using SybeTra.Mvvm.Commands;
 using SybeTra.Mvvm.Messenger;
@@ -203,10 +202,11 @@ namespace FTP.ViewModel {
         // segments.
         var paths = p.Split(new[] { currP.Transfer.DestinationConnection.PathSeparator }, StringSplitOptions.RemoveEmptyEntries);
         // The destination folder is rebuilt from the second-to-last segment as the name and
-        // everything before the last segment as the parent. A path with a single segment uses that
-        // segment as the name and an empty parent.
-        var name = paths.Length > 1 ? paths[paths.Length - 2] : paths[0];
-        var parent = String.Join(currP.Transfer.DestinationConnection.PathSeparator, paths, 0, paths.Length - 1);
+        // everything before the last segment as the parent, with the leading separator the path
+        // had. A path with a single segment targets the root.
+        var separator = currP.Transfer.DestinationConnection.PathSeparator;
+        var name = paths.Length > 1 ? paths[paths.Length - 2] : string.Empty;
+        var parent = paths.Length > 1 ? (p.StartsWith(separator) ? separator : string.Empty) + String.Join(separator, paths, 0, paths.Length - 1) : separator;
         FSFolder destination = new FSFolder(name, parent);
         transfers.Add(new NewTransferData(currP.Transfer.SourceConnection, currP.Transfer.SourcePath, currP.Transfer.DestinationConnection, destination));
       }

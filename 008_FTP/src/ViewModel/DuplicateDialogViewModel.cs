@@ -4,7 +4,6 @@ namespace FTP.ViewModel
     using FTP.Properties;
     using FTP.Resources.Local;
     using FTP.Shared;
-    using FTP.View;
     using SybeTra.Mvvm.Commands;
     using System;
     using System.Windows;

@@ -1,5 +1,5 @@
 using SybeTra.Mvvm.Messenger;
-using SOLTENIX.Messages;
+using FTP.Messages;
 using Microsoft.Win32;
 using System;
 using System.Globalization;
@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 
-namespace SOLTENIX.Controls
+namespace FTP.Controls
 {
     /// <summary>
     /// Provides base class for window with aero effect
@@ -264,7 +264,7 @@ namespace SOLTENIX.Controls
             if (msg == NativeMethods.WM_NCHITTEST)
             {
                 // claim all glass areas as caption
-                if (IsOnClientArea(hwnd, msg, wParam, lParam) && IsOnGlass(lParam.ToInt32()))
+                if (IsOnClientArea(hwnd, msg, wParam, lParam) && IsOnGlass(unchecked((int)lParam.ToInt64())))
                 {
                     handled = true;
                     return new IntPtr(NativeMethods.HTCAPTION);

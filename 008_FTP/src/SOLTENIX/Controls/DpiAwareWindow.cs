@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 
-namespace SOLTENIX.Controls
+namespace FTP.Controls
 {
     /// <summary>
     /// Scales the window content to the monitor's DPI when the process is per-monitor aware, and

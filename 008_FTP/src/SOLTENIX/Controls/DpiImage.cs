@@ -5,8 +5,9 @@ using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.Windows.Media;
 using SOLTENIX.Shared;
+using FTP.Shared;
 
-namespace SOLTENIX.Controls
+namespace FTP.Controls
 {
     /// <summary>
     /// Loads a PNG named after SourceName with a scaling suffix, such as "logo-150.png", and

@@ -55,8 +55,7 @@ namespace FTP.ViewModel.General {
             _commandViewModel = commandViewModel;
 
             // Every subscription is tab-wide, so handlers that act on one tab check the message
-            // target or sender first. OnDidNotConnect has no such check and reacts to any tab's
-            // failure.
+            // target or sender first.
             MessageAggregator.Default.Subscribe<ConnectSiteMessage>(this, OnSiteConnect);
             MessageAggregator.Default.Subscribe<GenericMessage<FileBrowserViewModel>>(this, DidConnect);
             MessageAggregator.Default.Subscribe<ChangeCursorMessage>(this, OnChangeCursor);
@@ -218,6 +217,8 @@ namespace FTP.ViewModel.General {
 
         public string TabIcon { get; set; }
 
+        public LogViewerViewModel LogViewer { get; private set; }
+
         public CommandViewModel CommandViewModel {
             get {
                 return _commandViewModel;
@@ -307,6 +308,11 @@ namespace FTP.ViewModel.General {
             _connection = new Connection(null, site, _transmissionManager, new CopyPasteManager());
             _transcriptManager = new TranscriptManager(_connection);
             _transcriptManager.Start();
+            if (LogViewer != null) {
+                LogViewer.Dispose();
+            }
+            LogViewer = new LogViewerViewModel(_connection, _transcriptManager);
+            OnPropertyChanged("LogViewer");
 
             // Both panes are replaced for every connect. A pane from an earlier connection that
             // was never disconnected is not disposed here.
@@ -402,6 +408,10 @@ namespace FTP.ViewModel.General {
         }
 
         void OnDidNotConnect(DidNotConnectMessage dncm) {
+            if (dncm.Target != this) {
+                return;
+            }
+
             MessageAggregator.Default.Publish(StatusTextMessage.RemoveMessage(this,
                                                                               StatusBar,
                                                                               _currentConnectingMessageId));

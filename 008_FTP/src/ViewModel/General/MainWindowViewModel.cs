@@ -17,7 +17,7 @@ using SybeTra.Mvvm.Commands;
 using FTP.Messages;
 using FTP.Data;
 using FTP.Data.TransmissionManager;
-using FTP.Settings;
+using FTP.Configuration;
 using FTP.Shared;
 using FTP.ViewModel.Preferences;
 using FTP.Controls;
@@ -225,7 +225,7 @@ namespace FTP.ViewModel.General
 				}
 				else if (_askForClose == true)
 				{
-					if (_manager.ProductState == State.Licensed)
+					if (_manager.ProductState == State.Activated)
 					{
 						return Visibility.Collapsed;
 					}
@@ -486,7 +486,8 @@ namespace FTP.ViewModel.General
 					if (Application.Current.MainWindow != null)
 						Application.Current.MainWindow.Activate();
 
-					DropboxCallbackMessage msg = new DropboxCallbackMessage();
+					// The authorization code follows the switch, as in "/Dropbox:CODE".
+					DropboxCallbackMessage msg = new DropboxCallbackMessage(arg.Substring(arg.IndexOf("/Dropbox") + 8).TrimStart(':'));
 					SybeTra.Mvvm.Messenger.MessageAggregator.Default.Publish(msg);
 				}
 
@@ -556,7 +557,7 @@ namespace FTP.ViewModel.General
 
 				Tools.PerformOnMainThread(() =>
 					{
-						_appUpdater = new SybeTra.AppUpdater.Updater(Properties.Settings.Default.UpdateFeedUrl, System.Reflection.Assembly.GetExecutingAssembly().Location, SybeTra.AppUpdater.ConfigurationType.Default);
+						_appUpdater = new SybeTra.AppUpdater.Updater(Properties.Settings.Default.UpdateFeedUrl, System.Reflection.Assembly.GetExecutingAssembly().Location, SybeTra.AppUpdater.ConfigurationType.Custom);
 						_appUpdater.X64Installer = Environment.Is64BitOperatingSystem;
 
 						Uri resourceLocator = new Uri("pack://application:,,/Resources/Icons/steed.ico", UriKind.RelativeOrAbsolute);

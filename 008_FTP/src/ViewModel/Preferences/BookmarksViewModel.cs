@@ -52,7 +52,7 @@ namespace FTP.ViewModel.Preferences
             _showConfirmButton = false;
             SetupSyncStatus = Strings.options_setupSyncInProgress;
 
-            Messenger.MessageAggregator.Default.Subscribe<DropboxCallbackMessage>(this, OnDropboxCallback);
+            SybeTra.Mvvm.Messenger.MessageAggregator.Default.Subscribe<DropboxCallbackMessage>(this, OnDropboxCallback);
 
             _ibvm = new ImportBookmarksViewModel();
             _ibvm.PropertyChanged += ImportBookmarksViewModel_PropertyChanged;
@@ -240,13 +240,17 @@ namespace FTP.ViewModel.Preferences
 
         private void OnDropboxCallback(DropboxCallbackMessage m)
         {
-            // We only have a code if using oauth v2
-            _service.AccessToken = m.code;
-            _service.AccessSecret = m.code;
+            // Only a code for a Dropbox sign-in started here is taken; it is exchanged for the token
+            // (oauth v2) as the confirm button does.
+            if (string.IsNullOrEmpty(m.code) || !(_service is FTP.Managers.DropboxService))
+            {
+                return;
+            }
+            (_service as FTP.Managers.DropboxService).AccessCode = m.code;
             Settings.Default.OAuthVersion = 2;
             Settings.Default.Save();
 
-            GetAccessTokenCompleted(null, null);
+            FinishServiceAuth();
         }
 
         private void LoginDropbox()
@@ -338,7 +342,7 @@ namespace FTP.ViewModel.Preferences
                     Strings.messageBox_errorTitle,
                     Strings.messageBox_cannotSetupSyncText,
                     TaskDialogStandardButtons.Ok,
-                    TaskDialogStandardIcon.Error);
+                    TaskDialogStandardIcon.Error, null);
             }
             else
             {
@@ -352,7 +356,7 @@ namespace FTP.ViewModel.Preferences
                 BackupBookmarksActivated = true;
                 IsProcessing = false;
                 var replaceMessage = new StartBookmarkSyncMessage(forceReplace);
-                Messenger.MessageAggregator.Default.Publish(replaceMessage);
+                SybeTra.Mvvm.Messenger.MessageAggregator.Default.Publish(replaceMessage);
             }
         }
 
@@ -395,7 +399,7 @@ namespace FTP.ViewModel.Preferences
             if (_ibvm.HasImportedBookmarks)
             {
                 var msg = new RefreshBookmarksMessage();
-                Messenger.MessageAggregator.Default.Publish(msg);
+                SybeTra.Mvvm.Messenger.MessageAggregator.Default.Publish(msg);
             }
         }
 

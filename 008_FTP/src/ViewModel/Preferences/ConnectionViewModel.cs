@@ -28,8 +28,6 @@ namespace FTP.ViewModel.Preferences
             {
                 Proxies.Add(type);
             }
-
-            SelectedType = Proxies[0];
         }
         #endregion
 
@@ -115,7 +113,7 @@ namespace FTP.ViewModel.Preferences
 
         public bool PasswordEnabled
         {
-            get { return SelectedType == ProxyType.Authenticated; }
+            get { return SelectedType == ProxyType.Socks5; }
         }
 
         public bool FieldEnabled

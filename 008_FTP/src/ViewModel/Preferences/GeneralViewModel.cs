@@ -40,8 +40,8 @@ namespace FTP.ViewModel.Preferences
             CreateGroups();
             SelectedGroup = GetDefaultGroup();
 
-            Messenger.MessageAggregator.Default.Subscribe<GroupAddedMessage>(this, GroupAddedToRepository);
-            Messenger.MessageAggregator.Default.Subscribe<GroupRemovedMessage>(this, GroupRemovedFromRepository);
+            SybeTra.Mvvm.Messenger.MessageAggregator.Default.Subscribe<GroupAddedMessage>(this, GroupAddedToRepository);
+            SybeTra.Mvvm.Messenger.MessageAggregator.Default.Subscribe<GroupRemovedMessage>(this, GroupRemovedFromRepository);
         }
         #endregion
 
@@ -72,7 +72,7 @@ namespace FTP.ViewModel.Preferences
                         LocalizationManager.GetString("messageBox_languageChangeTitle", value),
                         null,
                         TaskDialogStandardButtons.Ok,
-                        TaskDialogStandardIcon.Information);
+                        TaskDialogStandardIcon.Information, null);
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace FTP.ViewModel.Preferences
 
             AllGroups.Clear();
 
-            Messenger.MessageAggregator.Default.Unsubscribe(this);
+            SybeTra.Mvvm.Messenger.MessageAggregator.Default.Unsubscribe(this);
         }
 
         #region Methods

@@ -163,7 +163,7 @@ namespace FTP.ViewModel.Preferences
         {
             get
             {
-                if (_manager.ProductState == State.Ok)
+                if (_manager.ProductState == State.Activated)
                 {
                     return true;
                 }
@@ -180,7 +180,7 @@ namespace FTP.ViewModel.Preferences
             get
             {
                 // Any state other than Trial or ExpiredTrial is shown as registered, even if it is
-                // not State.Ok.
+                // not State.Activated.
                 if (_manager.ProductState == State.Trial || _manager.ProductState == State.ExpiredTrial)
                 {
                     return Strings.options_licenseUnregistered;
@@ -328,7 +328,7 @@ namespace FTP.ViewModel.Preferences
                     {
                         Tools.PerformOnMainThread(() =>
                         {
-                            if (res != ActivationStatus.Success)
+                            if (res != ActivationStatus.Valid)
                             {
                                 HandleError(res);
                             }

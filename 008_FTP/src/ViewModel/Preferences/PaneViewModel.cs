@@ -34,7 +34,7 @@ namespace FTP.ViewModel.Preferences
         protected void OnPreferenceChanged(string preferenceName)
         {
             var message = new PreferenceChangedMessage(preferenceName);
-            Messenger.MessageAggregator.Default.Publish(message);
+            SybeTra.Mvvm.Messenger.MessageAggregator.Default.Publish(message);
         }
         #endregion
     }

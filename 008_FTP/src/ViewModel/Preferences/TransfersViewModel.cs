@@ -57,7 +57,7 @@ namespace FTP.ViewModel.Preferences
             set 
             { 
                 Settings.Default.UploadBandwidthLimit = value;
-                TransmissionManager.GlobalTransmissionManager.Instance.UploadBandwidthLimit = value;
+                FTP.Data.TransmissionManager.GlobalTransmissionManager.Instance.UploadBandwidthLimit = value;
             }
         }
 
@@ -67,7 +67,7 @@ namespace FTP.ViewModel.Preferences
             set 
             { 
                 Settings.Default.DownloadBandwidthLimit = value;
-                TransmissionManager.GlobalTransmissionManager.Instance.DownloadBandwidthLimit = value;
+                FTP.Data.TransmissionManager.GlobalTransmissionManager.Instance.DownloadBandwidthLimit = value;
             }
         }
 

@@ -1,4 +1,4 @@
-using FTP.Settings;
+using FTP.Configuration;
 using System.Windows.Media.Imaging;
 using System;
 using System.Reflection;
@@ -22,7 +22,7 @@ namespace FTP.ViewModel.Preferences
 			base.Information = Strings.options_updateInfo;
 			base.NormalIcon = "/Steed;component/Resources/Images/elt_preferences_update.png";
 			base.SelectedIcon = "/Steed;component/Resources/Images/elt_preferences_update_over.png";
-			this._updater = new Updater(Settings.Default.UpdateFeedUrl, Assembly.GetExecutingAssembly().Location, ConfigurationType.Local);
+			this._updater = new Updater(Settings.Default.UpdateFeedUrl, Assembly.GetExecutingAssembly().Location, ConfigurationType.Custom);
 			this._updater.X64Installer = Environment.Is64BitOperatingSystem;
 			this._updater.Configuration = new SteedConfiguration(Assembly.GetExecutingAssembly().Location);
 			// A finished check can change the recorded time, so the bound label is refreshed here.

@@ -16,6 +16,7 @@ using FTP.Controls;
 
 using System.Windows;
 using System.Text.RegularExpressions;
+using Group = FTP.Managers.Group;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using FTP.Data.Connectors.Exceptions;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using SybeTra.Core;
 using FTP.Managers;
 using FTP.Messages;
 using FTP.Properties;

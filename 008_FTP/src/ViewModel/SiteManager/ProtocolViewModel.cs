@@ -204,7 +204,7 @@ namespace FTP.ViewModel.SiteManager
             // is rejected.
             if (m.Length == text.Length)
             {
-                _site.SslMode = SslMode.Disabled;
+                _site.SslMode = SslMode.None;
                 Url = m.Groups["domain"].Value;
                 Login = m.Groups["login"].Value;
                 Password = m.Groups["pwd"].Value;
@@ -217,11 +217,11 @@ namespace FTP.ViewModel.SiteManager
                 {
                     Port = Protocol.DefaultPort;
                 }
-                // A scheme equal to the protocol's secure scheme switches to explicit SSL. An
-                // explicit port still wins over the fallback port set here.
+                // A scheme equal to the protocol's secure scheme switches to implicit SSL, which
+                // goes with port 990. An explicit port still wins over the fallback port set here.
                 if (m.Groups["scheme"].Value == _protocol.SecureScheme)
                 {
-                    _site.SslMode = SslMode.Explicit;
+                    _site.SslMode = SslMode.Implicit;
                     if (String.IsNullOrEmpty(m.Groups["port"].Value))
                     {
                         Port = 990;
@@ -235,7 +235,7 @@ namespace FTP.ViewModel.SiteManager
             Login = String.Empty;
             Password = String.Empty;
             Port = 0;
-            _site.SslMode = SslMode.Disabled;
+            _site.SslMode = SslMode.None;
             return false;
         }
 
@@ -268,7 +268,7 @@ namespace FTP.ViewModel.SiteManager
             _site.Protocol = _protocol.Identifier;
             _site.RootDir = null;
             _site.Url = null;
-            _site.SslMode = SslMode.Disabled;
+            _site.SslMode = SslMode.None;
 
             OnPropertyChanged("Url");
             OnPropertyChanged("Login");

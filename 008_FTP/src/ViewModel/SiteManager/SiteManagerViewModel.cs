@@ -8,7 +8,6 @@ namespace FTP.ViewModel.SiteManager
     using System.Windows;
     using Data;
     using Data.Connectors.Exceptions;
-    using Data.Enumerations;
     using SybeTra.Mvvm;
     using SybeTra.Mvvm.Commands;
     using SybeTra.Mvvm.Messenger;
@@ -454,14 +453,14 @@ namespace FTP.ViewModel.SiteManager
                 // The flag is only cleared while a site is pending. DidConnect without a preceding
                 // DoConnect leaves it as it is.
                 this._isConnecting = false;
+                if (this._connectingSite != null)
+                {
+                    this._connectingSite.IsConnecting = false;
+                }
+
                 // Connecting from a history entry does not add another history entry.
                 if (!(this._toConnect is HistorySite))
                 {
-                    if (this._connectingSite != null)
-                    {
-                        this._connectingSite.IsConnecting = false;
-                    }
-
                     var connectingSite = this._toConnect;
 
                     // A site with an empty identifier is wrapped through a shallow copy; every
@@ -512,6 +511,10 @@ namespace FTP.ViewModel.SiteManager
                 {
                     shouldBeConnecting = false;
                     this._isConnecting = false;
+                    if (this._connectingSite != null)
+                    {
+                        this._connectingSite.IsConnecting = false;
+                    }
                 }
                 else
                 {
@@ -546,6 +549,10 @@ namespace FTP.ViewModel.SiteManager
                         {
                             shouldBeConnecting = false;
                             this._isConnecting = false;
+                            if (this._connectingSite != null)
+                            {
+                                this._connectingSite.IsConnecting = false;
+                            }
                         }
                         else
                         {

@@ -1,0 +1,10 @@
+namespace FTP.Messages
+{
+    public class StartUsingApplicationMessage : Message
+    {
+        public StartUsingApplicationMessage()
+            : base(null, null)
+        {
+        }
+    }
+}
