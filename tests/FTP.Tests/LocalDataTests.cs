@@ -10,7 +10,7 @@ namespace FTP.Tests
 {
     public class LocalDataTests
     {
-        private static Connector Connect(string folder)
+        internal static Connector Connect(string folder)
         {
             Connector connector = ProtocolFactory.ForName("local").Connector;
             connector.DeletePermanently = true;

@@ -33,7 +33,7 @@ namespace FTP.Shared
         /// <summary>
         /// The automatic action chosen in the preferences for a file, else the user's answer.
         /// </summary>
-        internal static ConflictAction GetAction(FileTransmission transfer, int upcomingConflicts, out bool applyForAll)
+        public static ConflictAction GetAction(FileTransmission transfer, int upcomingConflicts, out bool applyForAll)
         {
             ConflictAutomaticAction automatic = transfer.TransferType == TransferType.Upload ? Settings.Default.OnUploadConflict : Settings.Default.OnDownloadConflict;
             applyForAll = false;

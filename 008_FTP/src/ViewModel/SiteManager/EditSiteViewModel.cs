@@ -570,7 +570,7 @@ namespace FTP.ViewModel.SiteManager
 				{
 					this.Port = this.SelectedProtocol.DefaultPort;
 				}
-				bool flag5 = match.Groups["scheme"].Value == this.SelectedProtocol.SecureScheme;
+				bool flag5 = match.Groups["scheme"].Value == this.SelectedProtocol.SecureScheme && this.SelectedProtocol.SecureScheme != this.SelectedProtocol.Scheme;
 				if (flag5)
 				{
 					this.Ssl = SslMode.Implicit;

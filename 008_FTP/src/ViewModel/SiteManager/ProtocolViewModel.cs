@@ -217,9 +217,9 @@ namespace FTP.ViewModel.SiteManager
                 {
                     Port = Protocol.DefaultPort;
                 }
-                // A scheme equal to the protocol's secure scheme switches to implicit SSL, which
-                // goes with port 990. An explicit port still wins over the fallback port set here.
-                if (m.Groups["scheme"].Value == _protocol.SecureScheme)
+                // A secure scheme of its own (ftps) switches to implicit SSL, which goes with port
+                // 990. An explicit port still wins over the fallback port set here.
+                if (m.Groups["scheme"].Value == _protocol.SecureScheme && _protocol.SecureScheme != _protocol.Scheme)
                 {
                     _site.SslMode = SslMode.Implicit;
                     if (String.IsNullOrEmpty(m.Groups["port"].Value))
