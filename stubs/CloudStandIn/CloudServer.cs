@@ -1,6 +1,7 @@
 // Stand-in for the OneDrive, SkyDrive (Live) and Dropbox servers, which can't be reached from here: it
 // answers the sign-in and token calls and keeps the files it is sent, for the endpoints FTP.Managers
 // calls. Each service lives under its own path: /live and /onedrive, /oauth and /skydrive, /dropbox.
+// It also stands in for the licence server at /License, which refuses every key.
 // Start: CloudStandIn.exe [port], then point the client's *.BaseUrl settings at http://127.0.0.1:port/...
 using System;
 using System.Collections.Generic;
@@ -83,6 +84,17 @@ namespace CloudStandIn
             string path = request.Url.AbsolutePath;
             string method = request.HttpMethod;
             byte[] body = ReadBody(request);
+
+            // The licence service (SOAP, LicenseInterface): every key is refused as not found
+            // ("404:") and generateLicense answers nothing, so no key is ever granted.
+            if (path == "/License")
+            {
+                string action = (request.Headers["SOAPAction"] ?? string.Empty).Trim('"');
+                response.ContentType = "text/xml; charset=utf-8";
+                Write(response, "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><Result>" +
+                                (action.EndsWith("#generateLicense") ? string.Empty : "404:") + "</Result></s:Body></s:Envelope>");
+                return;
+            }
 
             // Sign-in pages: the browser is sent back with a new code.
             if (path == "/live/oauth20_authorize.srf" || path == "/oauth/authorize" || path == "/dropbox/oauth2/authorize")
