@@ -50,7 +50,7 @@ namespace WpfControls.Editors
 
             Editor.TextChanged += (s, e) => OnTextChanged();
             Editor.PreviewKeyDown += OnEditorKeyDown;
-            _list.SelectionChanged += (s, e) => Choose(_list.SelectedItem as string, false);
+            _list.SelectionChanged += (s, e) => Choose(_list.SelectedItem as string);
             _list.KeyDown += (s, e) =>
             {
                 if (e.Key == Key.Enter || e.Key == Key.Escape)
@@ -101,7 +101,7 @@ namespace WpfControls.Editors
             }
         }
 
-        private void Choose(string suggestion, bool close)
+        private void Choose(string suggestion)
         {
             if (suggestion == null)
                 return;
@@ -109,8 +109,6 @@ namespace WpfControls.Editors
             Editor.Text = suggestion;
             Editor.CaretIndex = suggestion.Length;
             _choosing = false;
-            if (close)
-                _popup.IsOpen = false;
         }
     }
 }
