@@ -719,8 +719,9 @@ namespace FTP.ViewModel.SiteManager
 					}
 				}
 			}
-			// The KeyPath setter raises nothing, so HasSshKey is refreshed here after every
-			// branch.
+			// The KeyPath setter raises nothing, so KeyPath and HasSshKey are refreshed here after
+			// every branch.
+			OnPropertyChanged("KeyPath");
 			OnPropertyChanged("HasSshKey");
 		}
 
