@@ -14,6 +14,7 @@ using Xunit;
 namespace FTP.Tests
 {
     /// <summary>The parts of the client that run without WPF: messages, settings, panes and quick connect.</summary>
+    [Collection("Settings")]
     public class ClientTests
     {
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
+using CloudStandIn;
 using FTP.Managers;
 using FTP.Properties;
 using SybeTra.License;
@@ -9,6 +10,7 @@ using Xunit;
 namespace FTP.Tests
 {
     /// <summary>The trial and the licence as MainWindowViewModel reads them, through Manager.</summary>
+    [Collection("Settings")]
     public class LicenceTests
     {
         /// <summary>Writes the store as a launch on an earlier day would have left it.</summary>
@@ -75,6 +77,19 @@ namespace FTP.Tests
 
             Assert.Equal(ActivationStatus.Error, manager.Register(""));
             Assert.Equal(State.Trial, manager.ProductState);
+        }
+
+        [Fact]
+        public void TheLicenceServerRefusesAKeyAndTheTrialGoesOn()
+        {
+            var manager = new Manager();
+            using (var server = new CloudServer(8765))
+            {
+                server.Start();
+                Assert.Equal(ActivationStatus.NotFound, manager.Register("ABCD-EFGH-IJKL"));
+            }
+            Assert.Equal(State.Trial, manager.ProductState);
+            Assert.Null(Settings.Default.LicenseKey);
         }
     }
 }
