@@ -91,8 +91,9 @@ namespace FTP.Data
 
         private void InternalDeleteDir(FSDirectory folder)
         {
-            // Children are listed fresh from storage before deletion, so the order is files and
-            // subfolders first, then the folder or container itself.
+            // Children are listed fresh from storage before deletion, replacing any listed before,
+            // so the order is files and subfolders first, then the folder or container itself.
+            folder.Childs.Clear();
             InternalRetrieveChild(folder, false);
             if (folder.Childs.Count > 0)
             {
@@ -694,7 +695,8 @@ namespace FTP.Data
                 }
                 CurrentPWD.AddChild(folderMoved);
 
-                // Recursively copy the subfolders and files
+                // Recursively copy the subfolders and files, listed afresh
+                folder.Childs.Clear();
                 InternalRetrieveChild(folder, false);
                 foreach (FSElement fse in folder.Childs)
                 {

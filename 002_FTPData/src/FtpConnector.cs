@@ -211,8 +211,6 @@ namespace FTP.Data
                 #region Listen to distant server replies/messages
                 // Logging is wired up before Connect so that the greeting and login exchange
                 // appear in the transcript.
-                _ftpClient.FtpLogStream = Transcript.TranscriptStream;
-                _ftpClient.FtpLogFlushOnWrite = true;
                 _ftpClient.LogMessage = TranscriptMessage;
                 #endregion
 
@@ -386,8 +384,6 @@ namespace FTP.Data
                 }
             };
 
-            connector._ftpClient.FtpLogStream = connector.Transcript.TranscriptStream;
-            connector._ftpClient.FtpLogFlushOnWrite = true;
             connector._ftpClient.LogMessage = connector.TranscriptMessage;
             connector._ftpClient.ClientName = "Steed";
 
@@ -999,14 +995,10 @@ namespace FTP.Data
         {
             // The library prefixes lines with two characters, which are stripped; lines starting
             // with ">" are treated as server replies, everything else is labelled as a command.
-            if (originalMessage.StartsWith(">"))
-            {
-                return string.Format("[{0}] {1}", DateTimeOffset.Now, originalMessage.Substring(2));
-            }
-            else
-            {
-                return string.Format("[{0}] Command: {1}", DateTimeOffset.Now, originalMessage.Substring(2));
-            }
+            // Each line goes through the transcript listener, which dates it and tells the log view.
+            string message = originalMessage.StartsWith(">") ? originalMessage.Substring(2) : "Command: " + originalMessage.Substring(2);
+            Transcript.WriteLine(message);
+            return message;
         }
 
         public override bool DirectoryExists(FSDirectory folder)

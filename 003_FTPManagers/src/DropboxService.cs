@@ -44,9 +44,6 @@ namespace FTP.Managers
 
         public override void Connect(string token, string secret)
         {
-            // The command line callback stores its code as both token and secret: it is exchanged on first use.
-            if (token == secret)
-                AccessCode = token;
             AccessToken = token;
             AccessSecret = secret;
         }

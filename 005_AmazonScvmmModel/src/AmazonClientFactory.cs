@@ -66,7 +66,7 @@ namespace Amazon.Scvmm.Model
             catch (Exception e)
             {
                 string errorMessage = "Could not instantiate AWS Client";
-                _log.FatalFormat(CultureInfo.InvariantCulture, errorMessage, e);
+                _log.Fatal(errorMessage, e);
                 throw new Ec2AddInException(errorMessage, e);
             }
 
@@ -97,7 +97,7 @@ namespace Amazon.Scvmm.Model
             catch (Exception e)
             {
                 string errorMessage = "Could not instantiate AWS Client";
-                _log.FatalFormat(CultureInfo.InvariantCulture, errorMessage, e);
+                _log.Fatal(errorMessage, e);
                 throw new Ec2AddInException(errorMessage, e);
             }
 

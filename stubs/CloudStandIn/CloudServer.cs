@@ -104,11 +104,12 @@ namespace CloudStandIn
                 return;
             }
 
-            // Token calls: a code or a refresh token that was issued here buys new tokens.
+            // Token calls: a code issued here buys new tokens once, a refresh token issued here as
+            // often as it is sent.
             if (path == "/live/oauth20_token.srf" || path == "/oauth/token" || path == "/dropbox/oauth2/token")
             {
                 var form = path.StartsWith("/dropbox") ? ParseForm(Encoding.UTF8.GetString(body)) : request.QueryString;
-                bool valid = form["grant_type"] == "authorization_code" ? _codes.Remove(form["code"] ?? "") : _refreshTokens.Remove(form["refresh_token"] ?? "");
+                bool valid = form["grant_type"] == "authorization_code" ? _codes.Remove(form["code"] ?? "") : _refreshTokens.Contains(form["refresh_token"] ?? "");
                 if (!valid)
                 {
                     Refuse(response, 400);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.FtpClient.Proxy;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using FluentFTP;
 using FluentFTP.Proxy.SyncProxy;
 
@@ -154,8 +153,6 @@ namespace System.Net.FtpClient
         public int ProxyPort { get; set; }
         public string ProxyUsername { get; set; }
         public string ProxyPassword { get; set; }
-        public Stream FtpLogStream { get; set; }
-        public bool FtpLogFlushOnWrite { get; set; }
         public Func<string, string> LogMessage { get; set; }
 
         public bool Connected
@@ -323,28 +320,16 @@ namespace System.Net.FtpClient
         }
 
         /// <summary>
-        /// Writes commands and replies to the log stream, replies marked with "> " as LogMessage expects.
+        /// Hands commands and replies to LogMessage, replies marked with "> " as it expects.
         /// </summary>
         private void Log(FtpTraceLevel level, string message)
         {
-            if (FtpLogStream == null)
+            if (LogMessage == null)
                 return;
-            string line;
             if (message.StartsWith("Command:"))
-                line = "# " + message.Substring(8).Trim();
+                LogMessage("# " + message.Substring(8).Trim());
             else if (message.StartsWith("Response:"))
-                line = "> " + message.Substring(9).Trim();
-            else
-                return;
-            if (LogMessage != null)
-                line = LogMessage(line);
-            byte[] data = Encoding.UTF8.GetBytes(line + Environment.NewLine);
-            lock (FtpLogStream)
-            {
-                FtpLogStream.Write(data, 0, data.Length);
-                if (FtpLogFlushOnWrite)
-                    FtpLogStream.Flush();
-            }
+                LogMessage("> " + message.Substring(9).Trim());
         }
     }
 }

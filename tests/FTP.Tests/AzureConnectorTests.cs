@@ -60,6 +60,13 @@ namespace FTP.Tests
             var docs = (FSDirectory)azure.GetWorkingDirectory().Childs.Single();
             azure.RetrieveChilds(docs, false);
             Assert.Contains("renamed.bin", docs.Childs.Select(c => c.Name));
+
+            azure.RenameDir(docs, "papers");
+            azure.List();
+            var papers = (FSDirectory)azure.GetWorkingDirectory().Childs.Single();
+            Assert.Equal("papers", papers.Name);
+            azure.RetrieveChilds(papers, false);
+            Assert.Contains("renamed.bin", papers.Childs.Select(c => c.Name));
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using FTP.Managers;
 using FTP.Messages;
 using FTP.Properties;
 using FTP.Shared;
+using FTP.ViewModel;
 using FTP.ViewModel.Preferences;
 using FTP.ViewModel.SiteManager;
 using SybeTra.Mvvm.Messenger;
@@ -64,10 +65,11 @@ namespace FTP.Tests
 
             var transcript = new TranscriptManager(connection);
             transcript.Start();
+            var log = new LogViewerViewModel(connection, transcript);
             connection.SiteConnector.Connect(site);
             transcript.Stop();
 
-            Assert.Contains("230 Login successful", transcript.Text);
+            Assert.Contains("230 Login successful", log.Content);
         }
 
         [Fact]

@@ -4,10 +4,12 @@ using System.Net;
 using System.Threading;
 using CloudStandIn;
 using FTP.Managers;
+using FTP.Properties;
 using Xunit;
 
 namespace FTP.Tests
 {
+    [Collection("Settings")]
     public class SynchronizerTests
     {
         private static readonly CloudServer Cloud = StartCloud();
@@ -24,8 +26,11 @@ namespace FTP.Tests
             return server;
         }
 
-        /// <summary>Signs in as the browser would: the sign-in page sends back a code, which buys the tokens.</summary>
-        private static Service SignIn(string identifier)
+        /// <summary>
+        /// Signs in as the preferences do: the sign-in page sends back a code, which buys the tokens
+        /// that are kept in the settings.
+        /// </summary>
+        private static void SignIn(string identifier)
         {
             Service service = ServiceFactory.ForIdentifier(identifier);
             var request = (HttpWebRequest)WebRequest.Create(service.ServiceTokenUrl);
@@ -35,6 +40,18 @@ namespace FTP.Tests
                 code = response.Headers["Location"].Split(new[] { "code=" }, StringSplitOptions.None)[1];
             service.GetType().GetProperty("AccessCode").SetValue(service, code);
             service.RequestAccessToken();
+            Settings.Default.BackupServiceIdentifier = service.Identifier;
+            Settings.Default.BackupBookmarksUserToken = service.AccessToken;
+            Settings.Default.BackupBookmarksUserSecret = service.AccessSecret;
+            Settings.Default.OAuthVersion = 2;
+            Settings.Default.Save();
+        }
+
+        /// <summary>A new service from the saved settings, as the site manager builds one for each sync.</summary>
+        private static Service Saved()
+        {
+            Service service = ServiceFactory.ForIdentifier(Settings.Default.BackupServiceIdentifier);
+            service.Connect(Settings.Default.BackupBookmarksUserToken, Settings.Default.BackupBookmarksUserSecret);
             return service;
         }
 
@@ -71,10 +88,11 @@ namespace FTP.Tests
             first.AddSite(new Site("server", "ftp.example.org", 21, "bob", "pw", null, null), group);
             first.Save();
             Synchronizer.Instance.IsInSync = false;
-            Assert.True(Sync(SignIn(identifier), "started", "retrieved"));
+            SignIn(identifier);
+            Assert.True(Sync(Saved(), "started", "retrieved"));
 
             var second = LocalRepositoryTests.Open(LocalRepositoryTests.NewFolder());
-            Assert.True(Sync(SignIn(identifier), "started", "retrieved"));
+            Assert.True(Sync(Saved(), "started", "retrieved"));
             Site site = second.GetGroups().Single(g => g.Name == "Work " + identifier).Sites.Single();
             Assert.Equal("pw", site.Password);
             Assert.Equal(second.LastSavedDate.Date, DateTime.UtcNow.Date);

@@ -81,7 +81,7 @@ namespace Amazon.Scvmm.ViewModel.Ec2
             catch
                 (Ec2AddInException ex)
             {
-                _logger.ErrorFormat(CultureInfo.InvariantCulture, "Ec2AddInException throw when getting AWS region information", ex);
+                _logger.Error("Ec2AddInException throw when getting AWS region information", ex);
                 throw;
             }
 

@@ -113,7 +113,7 @@ namespace FTP.ViewModel.Preferences
                 if (password != null && passNode.GetAttribute("encoding") == "base64")
                     password = Encoding.UTF8.GetString(Convert.FromBase64String(password));
                 bool sftp = value("Protocol") == "1";
-                var site = new Site(value("Name") ?? value("Host"), value("Host"), int.TryParse(value("Port"), out port) ? port : (sftp ? 22 : 21), value("User"), password ?? string.Empty, null, value("LocalDir"))
+                var site = new Site(value("Name") ?? value("Host"), value("Host"), int.TryParse(value("Port"), out port) ? port : (sftp ? 22 : value("Protocol") == "3" ? 990 : 21), value("User"), password ?? string.Empty, null, value("LocalDir"))
                 {
                     Protocol = sftp ? "sftp" : "ftp",
                     SslMode = value("Protocol") == "3" ? SslMode.Implicit : value("Protocol") == "4" ? SslMode.Explicit : SslMode.None,
