@@ -101,6 +101,12 @@ namespace FTP.Tests
 
             Assert.True(form.CanPasteUrl(text));
             Assert.Equal(new object[] { url, login, password, port }, new object[] { form.Url, form.Login, form.Password, form.Port });
+
+            Site connected = null;
+            MessageAggregator.Default.Subscribe<ConnectSiteMessage>(this, m => connected = m.ConnectSite);
+            form.ConnectSiteCommand.Execute(null);
+            MessageAggregator.Default.Unsubscribe(this);
+            Assert.Equal(ssl, connected.SslMode);
         }
 
         [Fact]

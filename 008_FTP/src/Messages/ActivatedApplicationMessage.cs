@@ -1,10 +1,10 @@
 namespace FTP.Messages
 {
-    public class ActivatedApplicationMessage : Message
-    {
-        public ActivatedApplicationMessage()
-            : base(null, null)
-        {
-        }
-    }
+	public class ActivatedApplicationMessage : Message
+	{
+		public ActivatedApplicationMessage()
+			: base(null, null)
+		{
+		}
+	}
 }

@@ -1,13 +1,13 @@
 namespace FTP.Messages
 {
-    public class ConnectSiteMessage : Message
-    {
-        public ConnectSiteMessage(object sender, object target, FTP.Managers.Site connectSite)
-            : base(sender, target)
-        {
-            ConnectSite = connectSite;
-        }
+	public class ConnectSiteMessage : Message
+	{
+		public ConnectSiteMessage(object sender, object target, FTP.Managers.Site connectSite)
+			: base(sender, target)
+		{
+			ConnectSite = connectSite;
+		}
 
-        public FTP.Managers.Site ConnectSite { get; private set; }
-    }
+		public FTP.Managers.Site ConnectSite { get; private set; }
+	}
 }

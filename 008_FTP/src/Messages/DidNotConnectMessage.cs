@@ -1,10 +1,10 @@
 namespace FTP.Messages
 {
-    public class DidNotConnectMessage : Message
-    {
-        public DidNotConnectMessage(object sender, object target)
-            : base(sender, target)
-        {
-        }
-    }
+	public class DidNotConnectMessage : Message
+	{
+		public DidNotConnectMessage(object sender, object target)
+			: base(sender, target)
+		{
+		}
+	}
 }

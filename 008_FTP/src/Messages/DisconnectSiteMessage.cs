@@ -1,10 +1,10 @@
 namespace FTP.Messages
 {
-    public class DisconnectSiteMessage : Message
-    {
-        public DisconnectSiteMessage(object sender, object target)
-            : base(sender, target)
-        {
-        }
-    }
+	public class DisconnectSiteMessage : Message
+	{
+		public DisconnectSiteMessage(object sender, object target)
+			: base(sender, target)
+		{
+		}
+	}
 }

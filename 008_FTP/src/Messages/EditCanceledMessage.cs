@@ -1,10 +1,10 @@
 namespace FTP.Messages
 {
-    public class EditCanceledMessage : Message
-    {
-        public EditCanceledMessage(object sender, object target)
-            : base(sender, target)
-        {
-        }
-    }
+	public class EditCanceledMessage : Message
+	{
+		public EditCanceledMessage(object sender, object target)
+			: base(sender, target)
+		{
+		}
+	}
 }

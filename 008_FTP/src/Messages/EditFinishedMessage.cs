@@ -1,10 +1,10 @@
 namespace FTP.Messages
 {
-    public class EditFinishedMessage : Message
-    {
-        public EditFinishedMessage(object sender, object target)
-            : base(sender, target)
-        {
-        }
-    }
+	public class EditFinishedMessage : Message
+	{
+		public EditFinishedMessage(object sender, object target)
+			: base(sender, target)
+		{
+		}
+	}
 }

@@ -1,13 +1,13 @@
 namespace FTP.Messages
 {
-    public class EditSiteMessage : Message
-    {
-        public EditSiteMessage(object sender, object target, FTP.Managers.Site editSite)
-            : base(sender, target)
-        {
-            EditSite = editSite;
-        }
+	public class EditSiteMessage : Message
+	{
+		public EditSiteMessage(object sender, object target, FTP.Managers.Site editSite)
+			: base(sender, target)
+		{
+			EditSite = editSite;
+		}
 
-        public FTP.Managers.Site EditSite { get; private set; }
-    }
+		public FTP.Managers.Site EditSite { get; private set; }
+	}
 }

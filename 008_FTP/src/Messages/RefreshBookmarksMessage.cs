@@ -1,10 +1,10 @@
 namespace FTP.Messages
 {
-    public class RefreshBookmarksMessage : Message
-    {
-        public RefreshBookmarksMessage()
-            : base(null, null)
-        {
-        }
-    }
+	public class RefreshBookmarksMessage : Message
+	{
+		public RefreshBookmarksMessage()
+			: base(null, null)
+		{
+		}
+	}
 }

@@ -1,13 +1,13 @@
 namespace FTP.Messages
 {
-    public class SiteAddedMessage : Message
-    {
-        public SiteAddedMessage(object sender, FTP.Managers.Site addedSite)
-            : base(sender, null)
-        {
-            AddedSite = addedSite;
-        }
+	public class SiteAddedMessage : Message
+	{
+		public SiteAddedMessage(object sender, FTP.Managers.Site addedSite)
+			: base(sender, null)
+		{
+			AddedSite = addedSite;
+		}
 
-        public FTP.Managers.Site AddedSite { get; private set; }
-    }
+		public FTP.Managers.Site AddedSite { get; private set; }
+	}
 }

@@ -1,13 +1,13 @@
 namespace FTP.Messages
 {
-    public class StartBookmarkSyncMessage : Message
-    {
-        public StartBookmarkSyncMessage(bool isInSync)
-            : base(null, null)
-        {
-            IsInSync = isInSync;
-        }
+	public class StartBookmarkSyncMessage : Message
+	{
+		public StartBookmarkSyncMessage(bool isInSync)
+			: base(null, null)
+		{
+			IsInSync = isInSync;
+		}
 
-        public bool IsInSync { get; private set; }
-    }
+		public bool IsInSync { get; private set; }
+	}
 }

@@ -1,10 +1,10 @@
 namespace FTP.Messages
 {
-    public class StartUsingApplicationMessage : Message
-    {
-        public StartUsingApplicationMessage()
-            : base(null, null)
-        {
-        }
-    }
+	public class StartUsingApplicationMessage : Message
+	{
+		public StartUsingApplicationMessage()
+			: base(null, null)
+		{
+		}
+	}
 }

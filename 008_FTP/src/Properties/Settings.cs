@@ -1,368 +1,468 @@
-namespace FTP.Properties {
-    
-    
+namespace FTP.Properties
+{
+
+
     /// <summary>
     /// The user's settings, kept by LocalSettingsProvider in the file at Tools.SettingsPath.
     /// </summary>
     [global::System.Configuration.SettingsProvider(typeof(global::FTP.Configuration.LocalSettingsProvider))]
-    public sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
-        
+    public sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
+    {
+
         private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
-        
-        public static Settings Default {
-            get {
+
+        public static Settings Default
+        {
+            get
+            {
                 return defaultInstance;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool BackupBookmarksOnline {
-            get {
+        public bool BackupBookmarksOnline
+        {
+            get
+            {
                 return ((bool)(this["BackupBookmarksOnline"]));
             }
-            set {
+            set
+            {
                 this["BackupBookmarksOnline"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool CheckForUpdate {
-            get {
+        public bool CheckForUpdate
+        {
+            get
+            {
                 return ((bool)(this["CheckForUpdate"]));
             }
-            set {
+            set
+            {
                 this["CheckForUpdate"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool DeletePermanently {
-            get {
+        public bool DeletePermanently
+        {
+            get
+            {
                 return ((bool)(this["DeletePermanently"]));
             }
-            set {
+            set
+            {
                 this["DeletePermanently"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool DidRunOnce {
-            get {
+        public bool DidRunOnce
+        {
+            get
+            {
                 return ((bool)(this["DidRunOnce"]));
             }
-            set {
+            set
+            {
                 this["DidRunOnce"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool HasBeenLaunchBefore {
-            get {
+        public bool HasBeenLaunchBefore
+        {
+            get
+            {
                 return ((bool)(this["HasBeenLaunchBefore"]));
             }
-            set {
+            set
+            {
                 this["HasBeenLaunchBefore"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool SendKeepAlive {
-            get {
+        public bool SendKeepAlive
+        {
+            get
+            {
                 return ((bool)(this["SendKeepAlive"]));
             }
-            set {
+            set
+            {
                 this["SendKeepAlive"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool ShowNotifications {
-            get {
+        public bool ShowNotifications
+        {
+            get
+            {
                 return ((bool)(this["ShowNotifications"]));
             }
-            set {
+            set
+            {
                 this["ShowNotifications"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool SiteManagerListVisible {
-            get {
+        public bool SiteManagerListVisible
+        {
+            get
+            {
                 return ((bool)(this["SiteManagerListVisible"]));
             }
-            set {
+            set
+            {
                 this["SiteManagerListVisible"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool TransferOnDoubleClick {
-            get {
+        public bool TransferOnDoubleClick
+        {
+            get
+            {
                 return ((bool)(this["TransferOnDoubleClick"]));
             }
-            set {
+            set
+            {
                 this["TransferOnDoubleClick"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool UsePassiveMode {
-            get {
+        public bool UsePassiveMode
+        {
+            get
+            {
                 return ((bool)(this["UsePassiveMode"]));
             }
-            set {
+            set
+            {
                 this["UsePassiveMode"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool ViewHiddenFiles {
-            get {
+        public bool ViewHiddenFiles
+        {
+            get
+            {
                 return ((bool)(this["ViewHiddenFiles"]));
             }
-            set {
+            set
+            {
                 this["ViewHiddenFiles"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string BackupBookmarksUserToken {
-            get {
+        public string BackupBookmarksUserToken
+        {
+            get
+            {
                 return ((string)(this["BackupBookmarksUserToken"]));
             }
-            set {
+            set
+            {
                 this["BackupBookmarksUserToken"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string BackupBookmarksUserSecret {
-            get {
+        public string BackupBookmarksUserSecret
+        {
+            get
+            {
                 return ((string)(this["BackupBookmarksUserSecret"]));
             }
-            set {
+            set
+            {
                 this["BackupBookmarksUserSecret"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string BackupServiceIdentifier {
-            get {
+        public string BackupServiceIdentifier
+        {
+            get
+            {
                 return ((string)(this["BackupServiceIdentifier"]));
             }
-            set {
+            set
+            {
                 this["BackupServiceIdentifier"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string CloudHeaders {
-            get {
+        public string CloudHeaders
+        {
+            get
+            {
                 return ((string)(this["CloudHeaders"]));
             }
-            set {
+            set
+            {
                 this["CloudHeaders"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string Information {
-            get {
+        public string Information
+        {
+            get
+            {
                 return ((string)(this["Information"]));
             }
-            set {
+            set
+            {
                 this["Information"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string LicenseKey {
-            get {
+        public string LicenseKey
+        {
+            get
+            {
                 return ((string)(this["LicenseKey"]));
             }
-            set {
+            set
+            {
                 this["LicenseKey"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string ProxyServer {
-            get {
+        public string ProxyServer
+        {
+            get
+            {
                 return ((string)(this["ProxyServer"]));
             }
-            set {
+            set
+            {
                 this["ProxyServer"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string ProxyUsername {
-            get {
+        public string ProxyUsername
+        {
+            get
+            {
                 return ((string)(this["ProxyUsername"]));
             }
-            set {
+            set
+            {
                 this["ProxyUsername"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string ProxyPassword {
-            get {
+        public string ProxyPassword
+        {
+            get
+            {
                 return ((string)(this["ProxyPassword"]));
             }
-            set {
+            set
+            {
                 this["ProxyPassword"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string SkipThisVersion {
-            get {
+        public string SkipThisVersion
+        {
+            get
+            {
                 return ((string)(this["SkipThisVersion"]));
             }
-            set {
+            set
+            {
                 this["SkipThisVersion"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("https://updates.example/steed/appcast.xml")]
-        public string UpdateFeedUrl {
-            get {
+        public string UpdateFeedUrl
+        {
+            get
+            {
                 return ((string)(this["UpdateFeedUrl"]));
             }
-            set {
+            set
+            {
                 this["UpdateFeedUrl"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0")]
-        public int DownloadBandwidthLimit {
-            get {
+        public int DownloadBandwidthLimit
+        {
+            get
+            {
                 return ((int)(this["DownloadBandwidthLimit"]));
             }
-            set {
+            set
+            {
                 this["DownloadBandwidthLimit"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0")]
-        public int UploadBandwidthLimit {
-            get {
+        public int UploadBandwidthLimit
+        {
+            get
+            {
                 return ((int)(this["UploadBandwidthLimit"]));
             }
-            set {
+            set
+            {
                 this["UploadBandwidthLimit"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("2")]
-        public int OAuthVersion {
-            get {
+        public int OAuthVersion
+        {
+            get
+            {
                 return ((int)(this["OAuthVersion"]));
             }
-            set {
+            set
+            {
                 this["OAuthVersion"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("-1")]
-        public int ProxyPort {
-            get {
+        public int ProxyPort
+        {
+            get
+            {
                 return ((int)(this["ProxyPort"]));
             }
-            set {
+            set
+            {
                 this["ProxyPort"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public global::System.Globalization.CultureInfo Culture {
-            get {
+        public global::System.Globalization.CultureInfo Culture
+        {
+            get
+            {
                 return ((global::System.Globalization.CultureInfo)(this["Culture"]));
             }
-            set {
+            set
+            {
                 this["Culture"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("00000000-0000-0000-0000-000000000000")]
-        public global::System.Guid DefaultBookmarkGroup {
-            get {
+        public global::System.Guid DefaultBookmarkGroup
+        {
+            get
+            {
                 return ((global::System.Guid)(this["DefaultBookmarkGroup"]));
             }
-            set {
+            set
+            {
                 this["DefaultBookmarkGroup"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public global::System.DateTime LastCheckTime {
-            get {
+        public global::System.DateTime LastCheckTime
+        {
+            get
+            {
                 return ((global::System.DateTime)(this["LastCheckTime"]));
             }
-            set {
+            set
+            {
                 this["LastCheckTime"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("Ask")]
-        public global::FTP.ViewModel.Preferences.ConflictAutomaticAction OnDownloadConflict {
-            get {
+        public global::FTP.ViewModel.Preferences.ConflictAutomaticAction OnDownloadConflict
+        {
+            get
+            {
                 return ((global::FTP.ViewModel.Preferences.ConflictAutomaticAction)(this["OnDownloadConflict"]));
             }
-            set {
+            set
+            {
                 this["OnDownloadConflict"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("Ask")]
-        public global::FTP.ViewModel.Preferences.ConflictAutomaticAction OnUploadConflict {
-            get {
+        public global::FTP.ViewModel.Preferences.ConflictAutomaticAction OnUploadConflict
+        {
+            get
+            {
                 return ((global::FTP.ViewModel.Preferences.ConflictAutomaticAction)(this["OnUploadConflict"]));
             }
-            set {
+            set
+            {
                 this["OnUploadConflict"] = value;
             }
         }
-        
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("None")]
-        public global::FTP.Data.ProxyType ProxyServerType {
-            get {
+        public global::FTP.Data.ProxyType ProxyServerType
+        {
+            get
+            {
                 return ((global::FTP.Data.ProxyType)(this["ProxyServerType"]));
             }
-            set {
+            set
+            {
                 this["ProxyServerType"] = value;
             }
         }

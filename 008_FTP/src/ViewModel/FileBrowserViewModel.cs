@@ -1,4 +1,5 @@
-namespace FTP.ViewModel {
+namespace FTP.ViewModel
+{
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -26,7 +27,8 @@ namespace FTP.ViewModel {
     /// navigates the folders, edits files and folders through its connector, and queues transfers
     /// to the other pane.
     /// </summary>
-    public class FileBrowserViewModel : ViewModelBase {
+    public class FileBrowserViewModel : ViewModelBase
+    {
         readonly Site _site;
         readonly bool _isLeft;
         readonly CommandViewModel _commandViewModel;
@@ -41,7 +43,8 @@ namespace FTP.ViewModel {
         ListSortDirection _sortDirection = ListSortDirection.Ascending;
         FileSystemWatcher _watcher;
 
-        public FileBrowserViewModel(Site site, bool isLeft, CommandViewModel commandViewModel, ContentViewModel master) {
+        public FileBrowserViewModel(Site site, bool isLeft, CommandViewModel commandViewModel, ContentViewModel master)
+        {
             _site = site;
             _isLeft = isLeft;
             _commandViewModel = commandViewModel;
@@ -77,24 +80,28 @@ namespace FTP.ViewModel {
 
         public event EventHandler CreationStarted;
 
-        public Connector Connector {
+        public Connector Connector
+        {
             get { return _connector; }
         }
 
-        public bool IsLeft {
+        public bool IsLeft
+        {
             get { return _isLeft; }
         }
 
         public bool IsConnected { get; private set; }
 
-        public BreadCrumbViewModel BreadCrumb {
+        public BreadCrumbViewModel BreadCrumb
+        {
             get { return _breadCrumb; }
         }
 
         /// <summary>
         /// The folder shown.
         /// </summary>
-        public ElementViewModel CurrentElement {
+        public ElementViewModel CurrentElement
+        {
             get { return _currentElement; }
         }
 
@@ -106,25 +113,31 @@ namespace FTP.ViewModel {
 
         public List<ElementViewModel> SelectedItems { get; set; }
 
-        public bool IsEmpty {
+        public bool IsEmpty
+        {
             get { return IsConnected && Elements.Count == 0; }
         }
 
-        public bool HasRenamingItem {
+        public bool HasRenamingItem
+        {
             get { return Elements.Any(e => e.IsRenaming); }
         }
 
         public ViewType ViewType { get; set; }
 
-        public bool IsActive {
+        public bool IsActive
+        {
             get { return _isActive; }
-            set {
-                if (value == _isActive) {
+            set
+            {
+                if (value == _isActive)
+                {
                     return;
                 }
                 _isActive = value;
                 OnPropertyChanged("IsActive");
-                if (_isActive) {
+                if (_isActive)
+                {
                     MessageAggregator.Default.Publish(new FileBrowserActiveMessage(this));
                 }
             }
@@ -133,9 +146,11 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Shows only the elements whose name holds the text; empty shows all.
         /// </summary>
-        public string SearchText {
+        public string SearchText
+        {
             get { return _searchText; }
-            set {
+            set
+            {
                 _searchText = value;
                 OnPropertyChanged("SearchText");
                 ShowElements();
@@ -166,27 +181,36 @@ namespace FTP.ViewModel {
         /// Connects the pane's connector to the site and shows its start folder. The right pane
         /// tells the tab whether it connected; the tab then connects the left one.
         /// </summary>
-        public void Connect() {
+        public void Connect()
+        {
             SetCursor(Cursors.AppStarting);
             Configure();
-            Task.Factory.StartNew(() => {
-                try {
+            Task.Factory.StartNew(() =>
+            {
+                try
+                {
                     _connector.Connect(_site);
-                    Tools.PerformOnMainThread(() => {
+                    Tools.PerformOnMainThread(() =>
+                    {
                         _breadCrumb = new BreadCrumbViewModel(_connector, this);
                         OnPropertyChanged("BreadCrumb");
                     });
                     Show(_connector.GetWorkingDirectory());
-                    Tools.PerformOnMainThread(() => {
+                    Tools.PerformOnMainThread(() =>
+                    {
                         IsConnected = true;
                         OnPropertyChanged("IsConnected");
                         SetCursor(Cursors.Arrow);
-                        if (!_isLeft) {
+                        if (!_isLeft)
+                        {
                             MessageAggregator.Default.Publish(new GenericMessage<FileBrowserViewModel>(this, MasterViewModel, this));
                         }
                     });
-                } catch (Exception e) {
-                    Tools.PerformOnMainThread(() => {
+                }
+                catch (Exception e)
+                {
+                    Tools.PerformOnMainThread(() =>
+                    {
                         SetCursor(Cursors.Arrow);
                         new ErrorService().UserFriendlyException(e);
                         MessageAggregator.Default.Publish(new DidNotConnectMessage(this, MasterViewModel));
@@ -198,8 +222,10 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Hands the tab's shared commands (toolbar and keys) to this pane when it is the active one.
         /// </summary>
-        public void RegisterForCommands() {
-            if (!IsActive) {
+        public void RegisterForCommands()
+        {
+            if (!IsActive)
+            {
                 return;
             }
             _commandViewModel.RenameFileCommand = RenameCommand;
@@ -218,33 +244,41 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Goes to a folder chosen in the breadcrumb or opened in the list.
         /// </summary>
-        public void SetDirectory(FSDirectory folder) {
+        public void SetDirectory(FSDirectory folder)
+        {
             SetCursor(Cursors.AppStarting);
             CancelSearch();
-            Task.Factory.StartNew(() => Run(() => {
+            Task.Factory.StartNew(() => Run(() =>
+            {
                 _connector.SetWorkingDirectory(folder, true, true);
                 Show(_connector.GetWorkingDirectory());
             }));
         }
 
-        public void Sort(string property, ListSortDirection direction) {
+        public void Sort(string property, ListSortDirection direction)
+        {
             _sortProperty = property;
             _sortDirection = direction;
             ShowElements();
         }
 
-        public void SetCursor(Cursor cursor) {
+        public void SetCursor(Cursor cursor)
+        {
             MessageAggregator.Default.Publish(new ChangeCursorMessage(this, MasterViewModel, cursor));
         }
 
-        public void CancelRenaming() {
-            foreach (var element in Elements.Where(e => e.IsRenaming)) {
+        public void CancelRenaming()
+        {
+            foreach (var element in Elements.Where(e => e.IsRenaming))
+            {
                 element.IsRenaming = false;
             }
         }
 
-        public void CancelSearch() {
-            if (!string.IsNullOrEmpty(_searchText)) {
+        public void CancelSearch()
+        {
+            if (!string.IsNullOrEmpty(_searchText))
+            {
                 SearchText = null;
             }
         }
@@ -252,29 +286,40 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Stops watching the local folder while transfers write into it.
         /// </summary>
-        public void SafelyDisableWatcher() {
-            if (_watcher != null) {
+        public void SafelyDisableWatcher()
+        {
+            if (_watcher != null)
+            {
                 _watcher.EnableRaisingEvents = false;
             }
         }
 
-        public void SafelyEnableWatcher() {
-            if (_watcher != null && Directory.Exists(_watcher.Path)) {
+        public void SafelyEnableWatcher()
+        {
+            if (_watcher != null && Directory.Exists(_watcher.Path))
+            {
                 _watcher.EnableRaisingEvents = true;
             }
         }
 
-        protected override void OnDispose() {
-            if (_watcher != null) {
+        protected override void OnDispose()
+        {
+            if (_watcher != null)
+            {
                 _watcher.Dispose();
             }
-            if (_breadCrumb != null) {
+            if (_breadCrumb != null)
+            {
                 _breadCrumb.Dispose();
             }
-            Task.Factory.StartNew(() => {
-                try {
+            Task.Factory.StartNew(() =>
+            {
+                try
+                {
                     _connector.Disconnect();
-                } catch (Exception) {
+                }
+                catch (Exception)
+                {
                 }
             });
         }
@@ -283,8 +328,10 @@ namespace FTP.ViewModel {
         /// The connector takes the preferences: proxy, keep-alive, permanent deletion, cloud upload
         /// headers and the host key already accepted for the site.
         /// </summary>
-        void Configure() {
-            _connector.Configuration = new ConnectorConfiguration {
+        void Configure()
+        {
+            _connector.Configuration = new ConnectorConfiguration
+            {
                 ProxyType = Settings.Default.ProxyServerType,
                 ProxyHost = Settings.Default.ProxyServer,
                 ProxyPort = Settings.Default.ProxyPort,
@@ -295,10 +342,12 @@ namespace FTP.ViewModel {
             _connector.KeepAlive = Settings.Default.SendKeepAlive;
             _connector.DeletePermanently = Settings.Default.DeletePermanently;
             _connector.UploadHeaders = new Preferences.TransfersViewModel().CloudHeaders;
-            if (_connector is SshConnector) {
+            if (_connector is SshConnector)
+            {
                 ((SshConnector)_connector).HostKeyReceived += Connector_HostKeyReceived;
             }
-            if (_connector is FtpConnector) {
+            if (_connector is FtpConnector)
+            {
                 ((FtpConnector)_connector).SslCertificateReceived += Connector_SslCertificateReceived;
             }
         }
@@ -306,7 +355,8 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Asks whether an unknown SSH host key is trusted: once, or from now on.
         /// </summary>
-        void Connector_HostKeyReceived(object sender, HostKeyReceivedEventArgs e) {
+        void Connector_HostKeyReceived(object sender, HostKeyReceivedEventArgs e)
+        {
             Tools.PerformOnMainThread(() => new DialogService().ShowTaskDialog(
                 Strings.hostKeyVerification_info,
                 Strings.hostKeyVerification_title,
@@ -314,9 +364,11 @@ namespace FTP.ViewModel {
                     Strings.hostKeyVerification_fingerprint, e.FingerPrint, Strings.hostKeyVerification_acceptAndSave, Strings.hostKeyVerification_acceptOnce, Strings.hostKeyVerification_deny),
                 TaskDialogStandardButtons.Yes | TaskDialogStandardButtons.No | TaskDialogStandardButtons.Cancel,
                 TaskDialogStandardIcon.Warning,
-                result => {
+                result =>
+                {
                     e.CanTrust = result == TaskDialogResult.Yes || result == TaskDialogResult.No;
-                    if (result == TaskDialogResult.Yes) {
+                    if (result == TaskDialogResult.Yes)
+                    {
                         new HostKeyManager().SetHostFingerprint(_site.Url, e.FingerPrint, e.Algorithm, e.Size);
                     }
                 }));
@@ -326,7 +378,8 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Asks whether a certificate that Windows does not trust is accepted for this connection.
         /// </summary>
-        void Connector_SslCertificateReceived(object sender, SslCertificateReceivedEventArgs e) {
+        void Connector_SslCertificateReceived(object sender, SslCertificateReceivedEventArgs e)
+        {
             Tools.PerformOnMainThread(() => new DialogService().ShowTaskDialog(
                 Strings.sslCertificateVerification_info,
                 Strings.sslCertificateVerification_title,
@@ -340,22 +393,31 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Runs a connector job off the UI thread; a failure is shown, and the folder listed again.
         /// </summary>
-        void Run(Action job) {
-            try {
+        void Run(Action job)
+        {
+            try
+            {
                 job();
-            } catch (Exception e) {
+            }
+            catch (Exception e)
+            {
                 Tools.PerformOnMainThread(() => new ErrorService().UserFriendlyException(e));
-                try {
+                try
+                {
                     Show(_connector.GetWorkingDirectory());
-                } catch (Exception) {
+                }
+                catch (Exception)
+                {
                 }
             }
             Tools.PerformOnMainThread(() => SetCursor(Cursors.Arrow));
         }
 
-        void Refresh() {
+        void Refresh()
+        {
             SetCursor(Cursors.AppStarting);
-            Task.Factory.StartNew(() => Run(() => {
+            Task.Factory.StartNew(() => Run(() =>
+            {
                 _connector.List();
                 Show(_connector.GetWorkingDirectory());
             }));
@@ -364,11 +426,14 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Shows a folder the connector has listed, and watches it when it is a local folder.
         /// </summary>
-        void Show(FSDirectory folder) {
-            if (_breadCrumb != null) {
+        void Show(FSDirectory folder)
+        {
+            if (_breadCrumb != null)
+            {
                 _breadCrumb.SetDirectory(folder);
             }
-            Tools.PerformOnMainThread(() => {
+            Tools.PerformOnMainThread(() =>
+            {
                 _currentElement = new ElementViewModel(folder, this);
                 _allElements = folder.Childs.ToList().Select(e => new ElementViewModel(e, this)).ToList();
                 OnPropertyChanged("CurrentElement");
@@ -377,31 +442,38 @@ namespace FTP.ViewModel {
             });
         }
 
-        void ShowElements() {
+        void ShowElements()
+        {
             IEnumerable<ElementViewModel> shown = _allElements.Where(e => Settings.Default.ViewHiddenFiles || !e.IsHidden);
-            if (!string.IsNullOrEmpty(_searchText)) {
+            if (!string.IsNullOrEmpty(_searchText))
+            {
                 shown = shown.Where(e => e.Name.IndexOf(_searchText, StringComparison.CurrentCultureIgnoreCase) >= 0);
             }
             var property = typeof(ElementViewModel).GetProperty(_sortProperty) ?? typeof(ElementViewModel).GetProperty("Name");
             var folders = shown.OrderByDescending(e => e.IsFolder);
             shown = _sortDirection == ListSortDirection.Ascending ? folders.ThenBy(e => property.GetValue(e, null)) : folders.ThenByDescending(e => property.GetValue(e, null));
             Elements.Clear();
-            foreach (var element in shown) {
+            foreach (var element in shown)
+            {
                 Elements.Add(element);
             }
             SelectedItems.Clear();
             OnPropertyChanged("IsEmpty");
         }
 
-        void Watch(FSDirectory folder) {
-            if (!_isLeft) {
+        void Watch(FSDirectory folder)
+        {
+            if (!_isLeft)
+            {
                 return;
             }
-            if (_watcher != null) {
+            if (_watcher != null)
+            {
                 _watcher.Dispose();
                 _watcher = null;
             }
-            if (Directory.Exists(folder.FullPath)) {
+            if (Directory.Exists(folder.FullPath))
+            {
                 _watcher = new FileSystemWatcher(folder.FullPath);
                 FileSystemEventHandler changed = (s, e) => Tools.PerformOnMainThread(Refresh);
                 _watcher.Created += changed;
@@ -411,12 +483,15 @@ namespace FTP.ViewModel {
             }
         }
 
-        void GoToParent() {
+        void GoToParent()
+        {
             SetCursor(Cursors.AppStarting);
             var current = _connector.GetWorkingDirectory();
-            Task.Factory.StartNew(() => Run(() => {
+            Task.Factory.StartNew(() => Run(() =>
+            {
                 var parent = _connector.RetrieveParent(current, false);
-                if (parent != null) {
+                if (parent != null)
+                {
                     _connector.SetWorkingDirectory(parent, true, true);
                     Show(_connector.GetWorkingDirectory());
                 }
@@ -427,15 +502,22 @@ namespace FTP.ViewModel {
         /// A folder is entered; a local file is opened with its program, a remote one transferred
         /// when the preferences say so.
         /// </summary>
-        void Open(ElementViewModel element) {
-            if (element == null) {
+        void Open(ElementViewModel element)
+        {
+            if (element == null)
+            {
                 return;
             }
-            if (element.Element is FSDirectory) {
+            if (element.Element is FSDirectory)
+            {
                 SetDirectory((FSDirectory)element.Element);
-            } else if (_isLeft) {
+            }
+            else if (_isLeft)
+            {
                 ShellExtensions.OpenFile(element.Element.FullPath);
-            } else if (Settings.Default.TransferOnDoubleClick) {
+            }
+            else if (Settings.Default.TransferOnDoubleClick)
+            {
                 Transfer(new List<ElementViewModel> { element });
             }
         }
@@ -443,29 +525,35 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Queues the elements for a transfer into the folder shown in the other pane.
         /// </summary>
-        void Transfer(IEnumerable<ElementViewModel> elements) {
+        void Transfer(IEnumerable<ElementViewModel> elements)
+        {
             Connector destination = _connection.GetOppositeSiteConnector(_connector);
             var transfers = elements.Select(e => new NewTransferData(_connector, e.Element, destination, destination.GetWorkingDirectory())).ToList();
-            if (transfers.Count > 0) {
+            if (transfers.Count > 0)
+            {
                 _connection.FileTransmissionManager.AddTransfers(transfers);
             }
         }
 
-        List<FSElement> SelectedElements() {
+        List<FSElement> SelectedElements()
+        {
             return SelectedItems.Select(e => e.Element).ToList();
         }
 
-        void Paste() {
+        void Paste()
+        {
             var folder = _connector.GetWorkingDirectory();
             Run(() => _connection.CopyPasteManager.DoPaste(_connector, folder, _connection.FileTransmissionManager));
             Refresh();
         }
 
-        void StartRenaming() {
+        void StartRenaming()
+        {
             CancelRenaming();
             SelectedItems[0].IsRenaming = true;
             var handler = RenameStarted;
-            if (handler != null) {
+            if (handler != null)
+            {
                 handler(this, EventArgs.Empty);
             }
         }
@@ -473,22 +561,29 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Gives the element being renamed its new name, unless another element of the folder has it.
         /// </summary>
-        void ValidateRenaming() {
+        void ValidateRenaming()
+        {
             var element = Elements.First(e => e.IsRenaming);
             element.IsRenaming = false;
             string newName = element.Rename;
-            if (string.IsNullOrEmpty(newName) || newName == element.Name) {
+            if (string.IsNullOrEmpty(newName) || newName == element.Name)
+            {
                 return;
             }
-            if (Elements.Any(e => e != element && e.Name == newName)) {
+            if (Elements.Any(e => e != element && e.Name == newName))
+            {
                 new DialogService().ShowErrorMessage(string.Format(Strings.messageBox_fileAlreadyExistsInstruction, newName), null);
                 return;
             }
             SetCursor(Cursors.AppStarting);
-            Task.Factory.StartNew(() => Run(() => {
-                if (element.Element is FSFile) {
+            Task.Factory.StartNew(() => Run(() =>
+            {
+                if (element.Element is FSFile)
+                {
                     _connector.RenameFile((FSFile)element.Element, newName);
-                } else {
+                }
+                else
+                {
                     _connector.RenameDir((FSDirectory)element.Element, newName);
                 }
                 _connector.List();
@@ -499,18 +594,23 @@ namespace FTP.ViewModel {
         /// <summary>
         /// Deletes the selection once the user confirms; forced, it skips the recycle bin.
         /// </summary>
-        void Delete(bool permanently) {
+        void Delete(bool permanently)
+        {
             var elements = SelectedElements();
             string instruction = elements.Count == 1 ? string.Format(Strings.messageBox_deleteSingleInstruction, elements[0].Name) : string.Format(Strings.messageBox_deleteMultipleInstruction, elements.Count);
             string title = elements.Count == 1 ? Strings.messageBox_deleteSingleTitle : Strings.messageBox_deleteMultipleTitle;
-            new DialogService().ShowTaskDialog(instruction, title, null, TaskDialogStandardButtons.Yes | TaskDialogStandardButtons.No, TaskDialogStandardIcon.Warning, result => {
-                if (result != TaskDialogResult.Yes) {
+            new DialogService().ShowTaskDialog(instruction, title, null, TaskDialogStandardButtons.Yes | TaskDialogStandardButtons.No, TaskDialogStandardIcon.Warning, result =>
+            {
+                if (result != TaskDialogResult.Yes)
+                {
                     return;
                 }
                 SetCursor(Cursors.AppStarting);
-                Task.Factory.StartNew(() => Run(() => {
+                Task.Factory.StartNew(() => Run(() =>
+                {
                     _connector.DeletePermanently = permanently || Settings.Default.DeletePermanently;
-                    foreach (var element in elements) {
+                    foreach (var element in elements)
+                    {
                         _connector.DeleteElt(element);
                     }
                     _connector.DeletePermanently = Settings.Default.DeletePermanently;
@@ -524,40 +624,50 @@ namespace FTP.ViewModel {
         /// Creates a folder with a free name (a bucket or container at the top of a cloud account)
         /// and starts renaming it.
         /// </summary>
-        void NewFolder() {
+        void NewFolder()
+        {
             var current = _connector.GetWorkingDirectory();
             string baseName = Strings.fileBrowser_newFolder;
-            if (current.Equals(_connector.RootPwd) && _connector is S3Connector) {
+            if (current.Equals(_connector.RootPwd) && _connector is S3Connector)
+            {
                 baseName = Strings.fileBrowser_newBucket;
-            } else if (current.Equals(_connector.RootPwd) && _connector is AzureConnector) {
+            }
+            else if (current.Equals(_connector.RootPwd) && _connector is AzureConnector)
+            {
                 baseName = Strings.fileBrowser_newContainer;
             }
             string name = baseName;
-            for (int i = 2; Elements.Any(e => e.Name == name); i++) {
+            for (int i = 2; Elements.Any(e => e.Name == name); i++)
+            {
                 name = string.Format("{0} ({1})", baseName, i);
             }
             var folder = new FSFolder(name, current.FullPath.TrimEnd(_connector.PathSeparator[0]) + _connector.PathSeparator + name);
             SetCursor(Cursors.AppStarting);
-            Task.Factory.StartNew(() => Run(() => {
+            Task.Factory.StartNew(() => Run(() =>
+            {
                 _connector.CreateDir(folder);
                 _connector.List();
                 Show(_connector.GetWorkingDirectory());
-                Tools.PerformOnMainThread(() => {
+                Tools.PerformOnMainThread(() =>
+                {
                     var created = Elements.FirstOrDefault(e => e.Name == name);
-                    if (created != null) {
+                    if (created != null)
+                    {
                         SelectedItems = new List<ElementViewModel> { created };
                         created.IsSelected = true;
                         created.IsRenaming = true;
                     }
                     var handler = CreationStarted;
-                    if (handler != null) {
+                    if (handler != null)
+                    {
                         handler(this, EventArgs.Empty);
                     }
                 });
             }));
         }
 
-        void ShowProperties() {
+        void ShowProperties()
+        {
             var window = new PropertiesWindow { Owner = Application.Current.MainWindow };
             window.DataContext = new PropertiesViewModel(SelectedItems[0], this, _connector, window);
             window.ShowDialog();
