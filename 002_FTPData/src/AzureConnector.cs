@@ -77,6 +77,12 @@ namespace FTP.Data
 
         private void InternalRetrieveChild(FSElement element, bool recurse)
         {
+            // Each listing replaces the children listed before, so a folder listed twice (browsed,
+            // then renamed, moved or deleted) holds each child once.
+            if (element is FSFolder)
+            {
+                (element as FSFolder).Childs.Clear();
+            }
             // The root lists containers, and any other folder lists the blobs inside its
             // container.
             if (element.Equals(RootPwd))
@@ -91,9 +97,8 @@ namespace FTP.Data
 
         private void InternalDeleteDir(FSDirectory folder)
         {
-            // Children are listed fresh from storage before deletion, replacing any listed before,
-            // so the order is files and subfolders first, then the folder or container itself.
-            folder.Childs.Clear();
+            // Children are listed fresh from storage before deletion, so the order is files and
+            // subfolders first, then the folder or container itself.
             InternalRetrieveChild(folder, false);
             if (folder.Childs.Count > 0)
             {
@@ -695,8 +700,7 @@ namespace FTP.Data
                 }
                 CurrentPWD.AddChild(folderMoved);
 
-                // Recursively copy the subfolders and files, listed afresh
-                folder.Childs.Clear();
+                // Recursively copy the subfolders and files
                 InternalRetrieveChild(folder, false);
                 foreach (FSElement fse in folder.Childs)
                 {
