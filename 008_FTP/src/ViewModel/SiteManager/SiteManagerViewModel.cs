@@ -804,8 +804,8 @@ namespace FTP.ViewModel.SiteManager
             }
             else
             {
-                // Groups added elsewhere get a viewmodel without a target.
-                this.AddGroup(m.AddedGroup);
+                // Groups added elsewhere get a viewmodel with this site manager, as CreateGroups gives them.
+                this.AddGroup(m.AddedGroup, this);
             }
 
             this.OnPropertyChanged("AllGroups");
