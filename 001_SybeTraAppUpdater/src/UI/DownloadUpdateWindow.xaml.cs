@@ -66,7 +66,10 @@ namespace SybeTra.AppUpdater.UI
         }
         private void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             Progress.Visibility = Visibility.Hidden;
+            if (e.Error != null || e.Cancelled)
+                return;
             InstallRelaunchButton.Visibility = Visibility.Visible;
             if (!String.IsNullOrEmpty(_lastVersion.DsaSignature))
             {
@@ -84,6 +87,7 @@ namespace SybeTra.AppUpdater.UI
                 {
                     Height = 137;
                     SecurityMessage.Visibility = Visibility.Visible;
+                    InstallRelaunchButton.Visibility = Visibility.Hidden;
                 }
 
             }
