@@ -125,9 +125,9 @@ namespace SybeTra.AppUpdater
         {
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += new DoWorkEventHandler(this.CheckProcess);
-            bw.RunWorkerAsync();
-
             ShowCheckForUpdate();
+
+            bw.RunWorkerAsync();
         }
 
         /// <summary>
@@ -152,8 +152,8 @@ namespace SybeTra.AppUpdater
         {
             AssemblyInformations assemblyInfo = new AssemblyInformations(_assemblyName);
 
-            // Send priority puts this dialog ahead of other queued dispatcher work, such as the
-            // Normal-priority request that closes the progress window.
+            // Send priority puts this dialog ahead of other queued dispatcher work; the request
+            // that closes the progress window, queued before it at the same priority, runs first.
             System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send,
                     new Action(() =>
                     {
@@ -195,7 +195,8 @@ namespace SybeTra.AppUpdater
 
         private void ShowCheckForUpdate()
         {
-            System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
+            // Send priority, as the request that closes this window when the check ends.
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send,
                 new Action(() =>
                 {
                     _checkForUpdateWindow = new CheckForUpdate(AppIcon);
@@ -297,10 +298,15 @@ namespace SybeTra.AppUpdater
                 return false;
             }
 
-            // Both strings must parse as System.Version; a malformed value throws out of the
-            // check.
-            Version installedVersion = new Version(config.InstalledVersion);
-            Version lastVersionVersion = new Version(lastVersion.Version);
+            // Both strings must parse as System.Version; a malformed value is treated as no
+            // update.
+            Version installedVersion;
+            Version lastVersionVersion;
+            if (!Version.TryParse(config.InstalledVersion, out installedVersion)
+                || !Version.TryParse(lastVersion.Version, out lastVersionVersion))
+            {
+                return false;
+            }
 
             // Example: installed 1.2.0 and feed 1.2.0 gives no update; feed 1.10.0 beats 1.9.0
             // because parts compare numerically.
@@ -342,7 +348,7 @@ namespace SybeTra.AppUpdater
             bool isUpdateRequired = this.IsUpdateRequired(out lastVersion);
 
             // Queued at Send priority so the progress window closes before the result dialog
-            // opens.
+            // opens, and after the request at the same priority that opens it.
             System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send,
                 new Action(() =>
                 {
