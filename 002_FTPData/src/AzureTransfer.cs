@@ -32,34 +32,42 @@ namespace FTP.Data
         {
 			_connector = connector;
 			_pooledConnection = connector.GetPooledConnection() as PooledAzureConnection;
-            _element = element;
-            _type = type;
-            if (element is FSFile)
+            try
             {
-
-
-                // The folder path minus its leading separator is the container name and the
-                // element name is the blob name, so "/photos" with "a.jpg" maps to container
-                // "photos", blob "a.jpg".
-                _blob = _pooledConnection.BlobClient.GetContainerReference(element.FolderPath.Substring(1)).GetBlobReference(element.Name);
-                if (type == TransferType.Upload)
+                _element = element;
+                _type = type;
+                if (element is FSFile)
                 {
-                    _pooledConnection.Connector.Transcript.WriteLine(string.Format("Command: send \"{0}\"", element.FullPath));
-                    // Block IDs are collected in upload order, and Close commits them in that same
-                    // order.
-                    _blockIDList = new List<string>();
-                }
-                else
-                {
-                    _pooledConnection.Connector.Transcript.WriteLine(string.Format("Command: receive \"{0}\"", element.FullPath));
 
-                    // The read stream is opened here, so Read is only usable for downloads of
-                    // files.
-                    _blobStream = _blob.OpenRead();
-                }
 
-            }
+                    // The folder path minus its leading separator is the container name and the
+                    // element name is the blob name, so "/photos" with "a.jpg" maps to container
+                    // "photos", blob "a.jpg".
+                    _blob = _pooledConnection.BlobClient.GetContainerReference(element.FolderPath.Substring(1)).GetBlobReference(element.Name);
+                    if (type == TransferType.Upload)
+                    {
+                        _pooledConnection.Connector.Transcript.WriteLine(string.Format("Command: send \"{0}\"", element.FullPath));
+                        // Block IDs are collected in upload order, and Close commits them in that same
+                        // order.
+                        _blockIDList = new List<string>();
+                    }
+                    else
+                    {
+                        _pooledConnection.Connector.Transcript.WriteLine(string.Format("Command: receive \"{0}\"", element.FullPath));
+
+                        // The read stream is opened here, so Read is only usable for downloads of
+                        // files.
+                        _blobStream = _blob.OpenRead();
+                    }
+
+                }
             
+            }
+            catch
+            {
+                _connector.ReleasePooledConnection(_pooledConnection);
+                throw;
+            }
         }
 
         #endregion Constructors
