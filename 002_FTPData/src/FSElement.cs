@@ -104,7 +104,7 @@ namespace FTP.Data
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.FullPath == null ? 0 : this.FullPath.GetHashCode();
         }
 
         /// <summary>
