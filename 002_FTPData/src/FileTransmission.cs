@@ -118,10 +118,12 @@ namespace FTP.Data {
 						int readBytes = 0;
 
 						MemoryStream ms = new MemoryStream();
-						// A source that returns zero bytes before TotalToTransfer is reached makes
-						// this loop spin forever.
+						// A source that returns zero bytes before TotalToTransfer is reached ends
+						// this loop early.
 						while (transferedBytes < this.TotalToTransfer) {
 							byte[] chunk = sourceTransfer.Read(_transferBlockSize, out readBytes);
+							if (readBytes <= 0)
+								break;
 							ms.Write(chunk, 0, readBytes);
 							transferedBytes += readBytes;
 						}
@@ -143,6 +145,8 @@ namespace FTP.Data {
 								System.Threading.Thread.Sleep(200);
 
 							transferedBytes = TransmissionManager.GlobalTransmissionManager.Instance.TransferData(sourceTransfer, destinationTransfer, _transferBlockSize, this);
+							if (transferedBytes <= 0)
+								break;
 							this.Transferred += transferedBytes;
 							if (this.DataTransferred != null)
 								this.DataTransferred.Invoke(this, new DataTransmissionEventArgs(transferedBytes, this));
