@@ -295,7 +295,9 @@ namespace FTP.Data {
 		}
 
 		public void CancelAllAndStop() {
-			DoActionOnTransfers(delegate(FileTransmission t) { t.Cancel(); }, this._transfers);
+			lock (padlock) {
+				DoActionOnTransfers(delegate(FileTransmission t) { t.Cancel(); }, this._transfers);
+			}
 			StopDaemon();
 		}
 
@@ -343,7 +345,9 @@ namespace FTP.Data {
 
 
 						break;
-					case ConflictAction.Skip: {
+					// A skipped folder is cancelled with its content, as Cancel reaches the children.
+					case ConflictAction.Skip:
+					case ConflictAction.SkipFolder: {
 							transfer.Cancel();
 							if (applyForAll) {
 								DoActionOnTransfers(t => { if (t.ConflictExists && !t.Finished) { t.Cancel(); t.ConflictExists = false; } }, this._transfers);
@@ -360,10 +364,6 @@ namespace FTP.Data {
 							// Marking the folder finished lets the scheduler go on to its children
 							// without creating it.
 							transfer.Finished = true;
-						}
-						break;
-					case ConflictAction.SkipFolder: {
-							DoActionOnTransfers(t => { if (t.ConflictExists && !t.Finished) { t.Cancel(); t.ConflictExists = false; } }, this._transfers);
 						}
 						break;
 				}
