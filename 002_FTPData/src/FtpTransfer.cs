@@ -19,12 +19,20 @@ namespace FTP.Data
             _pooledConnection = connection.GetPooledConnection() as PooledFtpConnection;
             // Only files open a data stream; for directories it stays null, so Read and Write must
             // not be called for them.
-            if (element is FSFile)
+            try
             {
-                if (type == TransferType.Upload)
-                    _dataStream = _pooledConnection.Client.OpenFile(element.FullPath, FtpFileAccess.Write);
-                else
-                    _dataStream = _pooledConnection.Client.OpenFile(element.FullPath, FtpFileAccess.Read);
+                if (element is FSFile)
+                {
+                    if (type == TransferType.Upload)
+                        _dataStream = _pooledConnection.Client.OpenFile(element.FullPath, FtpFileAccess.Write);
+                    else
+                        _dataStream = _pooledConnection.Client.OpenFile(element.FullPath, FtpFileAccess.Read);
+                }
+            }
+            catch
+            {
+                connection.ReleasePooledConnection(_pooledConnection);
+                throw;
             }
         }
 
@@ -90,6 +98,7 @@ namespace FTP.Data
                 catch
                 {
                 }
+                throw;
             }
             finally
             {
