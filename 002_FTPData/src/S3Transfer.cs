@@ -79,12 +79,12 @@ namespace FTP.Data
                         {
                             if (h.Name == HttpHeader.ContentEncoding)
                             {
-                                _transferUtilityUploadRequest.Metadata.Add("content-encoding", h.Value);
+                                _transferUtilityUploadRequest.Headers["Content-Encoding"] = h.Value;
                             }
 
                             if (h.Name == HttpHeader.ContentLanguage)
                             {
-                                _transferUtilityUploadRequest.Metadata.Add("content-language", h.Value);
+                                _transferUtilityUploadRequest.Headers["Content-Language"] = h.Value;
                             }
 
                             if (h.Name == HttpHeader.ContentType)
@@ -132,14 +132,14 @@ namespace FTP.Data
         public void Write(Stream stream)
         {
             stream.Position = 0;
+            TransferUtility tu = new TransferUtility(_client as IAmazonS3);
             if (Handler != null)
             {
-                TransferUtility tu = new TransferUtility(_client as IAmazonS3);
                 _transferUtilityUploadRequest.UploadProgressEvent += Handler;
-                _transferUtilityUploadRequest.InputStream = stream;
-                _transferUtilityUploadRequest.WithAutoCloseStream(true); // this will close the stream when we're done.  Don't close it twice.
-                tu.Upload(_transferUtilityUploadRequest);
             }
+            _transferUtilityUploadRequest.InputStream = stream;
+            _transferUtilityUploadRequest.WithAutoCloseStream(true); // this will close the stream when we're done.  Don't close it twice.
+            tu.Upload(_transferUtilityUploadRequest);
         }
 
         public override void CreateDir(FSDirectory directory)
