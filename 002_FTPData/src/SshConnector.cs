@@ -132,7 +132,7 @@ namespace FTP.Data
 						Transcript.WriteLine(string.Format("{0,-10} {1,10} {2,5} {3,10} {4,20} {5}",
 							type + childotto.Right.ToUnixString(), file.UserId, file.GroupId, file.Length, file.LastWriteTime, file.Name));
 
-						if (recurse && childotto is FSFolder)
+						if (recurse && childotto is FSFolder && !file.IsSymbolicLink)
 						{
 							InternalRetrieveChilds(childotto, true);
 						}
@@ -143,6 +143,13 @@ namespace FTP.Data
 
 		private void InternalDeleteDir(FSDirectory folder)
 		{
+			// A link is removed itself, so the folder it points to keeps its content. Its entry in
+			// the parent's listing is removed, as a removal by path would follow the link.
+			if (folder.IsSymLink)
+			{
+				_sftpClient.ListDirectory(folder.Parent.FullPath, null).Single(file => file.Name == folder.Name).Delete();
+				return;
+			}
 			// Children are listed freshly from the server, and each subfolder is emptied before
 			// rmdir because SFTP removes only empty directories.
 			InternalRetrieveChilds(folder, false);
@@ -552,6 +559,7 @@ namespace FTP.Data
 					FSRight right = new FSRight(attrs.OwnerCanRead, attrs.OwnerCanWrite, attrs.OwnerCanExecute,
 												attrs.GroupCanRead, attrs.GroupCanWrite, attrs.GroupCanExecute,
 												attrs.OthersCanRead, attrs.OthersCanWrite, attrs.OthersCanExecute);
+					newPWD.Right = right;
 
 					newPWD.Parent = null;
 					newPWD.Size = attrs.Size;
@@ -969,15 +977,32 @@ namespace FTP.Data
 
 			try
 			{
-				// An existing target file is deleted first so that the rename overwrites it. If
-				// the rename then fails, the deleted target is lost.
+				// An existing target file is moved aside first so that the rename can take its
+				// place, and it is put back if the rename fails.
+				string asidePath = null;
 				if (_sftpClient.Exists(newPath))
 				{
-					_sftpClient.DeleteFile(newPath);
+					asidePath = newPath + "." + Guid.NewGuid().ToString("N");
+					_sftpClient.RenameFile(newPath, asidePath);
 				}
 
 				Transcript.WriteLine(string.Format("Command: mv \"{0}\" \"{1}\"", file.FullPath, newPath));
-				_sftpClient.RenameFile(file.FullPath, newPath);
+				try
+				{
+					_sftpClient.RenameFile(file.FullPath, newPath);
+				}
+				catch
+				{
+					if (asidePath != null)
+					{
+						_sftpClient.RenameFile(asidePath, newPath);
+					}
+					throw;
+				}
+				if (asidePath != null)
+				{
+					_sftpClient.DeleteFile(asidePath);
+				}
 				file.FullPath = newPath;
 				file.Parent = newFolder;
 			}
@@ -1147,8 +1172,8 @@ namespace FTP.Data
 			_keyLength = e.KeyLength;
 
 			// A fingerprint that matches the configured one is trusted without asking. Anything
-			// else goes to the HostKeyReceived subscribers. When there are none, e.CanTrust is
-			// left at the SSH.NET default.
+			// else goes to the HostKeyReceived subscribers. When there are none, the key is not
+			// trusted.
 			if (Configuration != null && Configuration.HostFingerPrint == _fingerprint)
 			{
 				e.CanTrust = true;
@@ -1183,6 +1208,10 @@ namespace FTP.Data
 					}
 
 					e.CanTrust = args.CanTrust;
+				}
+				else
+				{
+					e.CanTrust = false;
 				}
 			}
 		}
@@ -1265,24 +1294,35 @@ namespace FTP.Data
 
 		private void CleanKeepAliveTimer()
 		{
-			if (_keepAliveTimer != null)
+			lock (_lock)
 			{
-				_keepAliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
-				_keepAliveTimer.Dispose();
-				_keepAliveTimer = null;
+				if (_keepAliveTimer != null)
+				{
+					_keepAliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
+					_keepAliveTimer.Dispose();
+					_keepAliveTimer = null;
+				}
 			}
 		}
 
 		private void StartSendingKeepAlive()
 		{
 			CleanKeepAliveTimer();
-			// The timer is created on a task, so _keepAliveTimer is assigned asynchronously. A
-			// CleanKeepAliveTimer call that runs before the task can miss the new timer.
+			// The timer is created on a task, so _keepAliveTimer is assigned asynchronously. The
+			// task shares the lock with CleanKeepAliveTimer and creates no timer once keep-alive
+			// is off, the client is not connected or a timer already exists.
 			Task.Factory.StartNew(() =>
 			{
-				_keepAliveTimer = new Timer((state) => { SendKeepAlive(); });
-				// The first keep-alive is sent after 15 s and then every 15 s.
-				_keepAliveTimer.Change(TimeSpan.FromSeconds(15), TimeSpan.FromSeconds(15));
+				lock (_lock)
+				{
+					if (!KeepAlive || !IsConnected || _keepAliveTimer != null)
+					{
+						return;
+					}
+					_keepAliveTimer = new Timer((state) => { SendKeepAlive(); });
+					// The first keep-alive is sent after 15 s and then every 15 s.
+					_keepAliveTimer.Change(TimeSpan.FromSeconds(15), TimeSpan.FromSeconds(15));
+				}
 			});
 		}
 
@@ -1347,12 +1387,11 @@ namespace FTP.Data
 					}
 					catch (InvalidOperationException ex)
 					{
-						// If the constructor throws, connection is still null here, so this line
-						// would dereference null. The failed connection is never added to the
-						// list.
-						if (ex.Message != null && ex.Message == "Server string is null or empty.")
+						// The failed connection is never added to the list. The error is passed on
+						// when the host is unreachable or when no other connection can be waited for.
+						if (_pooledConnections.Count == 0 || (ex.Message != null && ex.Message == "Server string is null or empty."))
 						{
-							connection.IsInUse = true;
+							throw;
 						}
 					}
 				}
@@ -1397,9 +1436,9 @@ namespace FTP.Data
 			IEnumerable<PooledSftpConnection> unused = null;
 			lock (_lock)
 			{
-				// Where is lazy, so the filter is only evaluated later by Count and Take, outside
-				// this lock. The set it returns can differ from the state seen at this point.
-				unused = _pooledConnections.Where(c => !c.IsInUse);
+				// The filtered list is copied under this lock, so Count and Take work on a snapshot.
+				// Entries taken into use since then are dropped again below before disconnecting.
+				unused = _pooledConnections.Where(c => !c.IsInUse).ToList();
 			}
 			if (unused == null || unused.Count() == 0)
 			{
@@ -1409,6 +1448,7 @@ namespace FTP.Data
 			List<PooledSftpConnection> toDisconnect = unused.Take(connectionsToReleaseCount).ToList();
 			lock (_lock)
 			{
+				toDisconnect.RemoveAll(c => c.IsInUse);
 				toDisconnect.ForEach(conn =>
 				{
 					conn.Client.Disconnect();

@@ -34,6 +34,9 @@ namespace FTP.Tests
             new TransferRun().Add(disk, FSFile.FromLocalFile(local), ftp, folder).WaitComplete();
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(Servers.Home, "ftp", name, "data.bin")));
 
+            // Downloads of a missing file give their pooled connections back, so the pool still serves the next one.
+            for (int i = 0; i < 4; i++)
+                Assert.ThrowsAny<System.Exception>(() => ftp.PrepareSend(new FSFile("missing.bin", folder.FullPath + "/missing.bin")));
             ftp.SetWorkingDirectory(folder);
             Assert.Equal(new[] { "data.bin", "sub" }, ftp.GetWorkingDirectory().Childs.Select(c => c.Name).OrderBy(n => n));
             var remote = (FSFile)ftp.GetWorkingDirectory().Childs.Single(c => c.Name == "data.bin");

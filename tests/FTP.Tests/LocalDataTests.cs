@@ -85,6 +85,18 @@ namespace FTP.Tests
                 Assert.True(run.Saw(name), name);
         }
 
+        [Fact]
+        public void FileShortenedAfterListingIsCopiedAsItIsNow()
+        {
+            string source = LocalRepositoryTests.NewFolder(), target = LocalRepositoryTests.NewFolder();
+            File.WriteAllText(Path.Combine(source, "log.txt"), "a longer text");
+            FSFile listed = FSFile.FromLocalFile(Path.Combine(source, "log.txt"));
+            File.WriteAllText(Path.Combine(source, "log.txt"), "short");
+
+            new TransferRun().Add(Connect(source), listed, Connect(target), Folder(target)).WaitComplete();
+            Assert.Equal("short", File.ReadAllText(Path.Combine(target, "log.txt")));
+        }
+
         [Theory]
         [InlineData(ConflictAction.Overwrite, "new", "docs/a.txt")]
         [InlineData(ConflictAction.Rename, "old", "docs/a (2).txt")]

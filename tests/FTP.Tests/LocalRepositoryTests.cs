@@ -19,9 +19,12 @@ namespace FTP.Tests
         }
 
         // The repository is a process-wide singleton, as the application uses it: each test starts from a fresh one.
-        internal static LocalRepository Open(string folder)
+        internal static LocalRepository Open(string folder, bool readBeforeLoad = false)
         {
             typeof(LocalRepository).GetField("repository", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(LocalRepository).GetField("loadAttempted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            if (readBeforeLoad)
+                Assert.Empty(LocalRepository.Instance.GetGroups());
             bool loaded = LocalRepository.Load(folder, "bookmarks.xml");
             LocalRepository.Instance.RepositoryPath = folder;
             LocalRepository.Instance.RepositoryName = "bookmarks.xml";
@@ -47,7 +50,8 @@ namespace FTP.Tests
             string xml = File.ReadAllText(Path.Combine(folder, "bookmarks.xml"));
             Assert.DoesNotContain("s3cret", xml);
 
-            var reloaded = Open(folder);
+            // Read before it is loaded, as a site opened from the jump list at start-up does: the file still fills it.
+            var reloaded = Open(folder, readBeforeLoad: true);
             var site = reloaded.GetGroups().Single(g => g.Name == "Work").Sites.Single();
             Assert.Equal("s3cret", site.Password);
             Assert.Equal("/pub", site.RootDir);

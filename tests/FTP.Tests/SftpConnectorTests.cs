@@ -44,6 +44,9 @@ namespace FTP.Tests
             new TransferRun().Add(disk, FSFile.FromLocalFile(local), sftp, folder).WaitComplete();
             Assert.Equal(content, File.ReadAllBytes("/home/steed/" + name + "/data.bin"));
 
+            // Downloads of a missing file give their pooled connections back, so the pool still serves the next one.
+            for (int i = 0; i < 4; i++)
+                Assert.ThrowsAny<System.Exception>(() => sftp.PrepareSend(new FSFile("missing.bin", folder.FullPath + "/missing.bin")));
             sftp.SetWorkingDirectory(folder);
             var remote = (FSFile)sftp.GetWorkingDirectory().Childs.Single(c => c.Name == "data.bin");
             string back = LocalRepositoryTests.NewFolder();
@@ -56,9 +59,15 @@ namespace FTP.Tests
             sftp.RenameFile(remote, "renamed.bin");
             sftp.MoveFile(remote, (FSDirectory)sftp.GetWorkingDirectory().Childs.Single(c => c.Name == "sub"));
             Assert.True(File.Exists("/home/steed/" + name + "/sub/renamed.bin"));
+            // A link in the deleted folder goes; the folder it points to keeps its file.
+            string kept = "/home/steed/" + Servers.NewName();
+            sftp.CreateDir(Servers.Folder(kept));
+            sftp.SftpClient.WriteAllText(kept + "/keep.txt", "keep");
+            sftp.SftpClient.SymbolicLink(kept, "/home/steed/" + name + "/link");
             sftp.SetWorkingDirectory(sftp.GetRootDirectory());
             sftp.DeleteDir((FSDirectory)sftp.GetWorkingDirectory().Childs.Single(c => c.Name == name));
             Assert.False(Directory.Exists("/home/steed/" + name));
+            Assert.True(File.Exists(kept + "/keep.txt"));
         }
 
         [Fact]
