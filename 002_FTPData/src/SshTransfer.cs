@@ -21,19 +21,27 @@ namespace FTP.Data
             _pooledConnection = connection.GetPooledConnection() as PooledSftpConnection;
             // Only files get a stream. For a directory, _fileStream stays null, so Read and Write
             // must not be used, and Close skips the stream.
-            if (element is FSFile)
+            try
             {
-                if (type == TransferType.Upload)
+                if (element is FSFile)
                 {
-                    _connector.Transcript.WriteLine("Command: put \"" + element.FullPath + "\"");
-                    // FileMode.Create overwrites an existing remote file from the start.
-                    _fileStream = _pooledConnection.Client.Open(element.FullPath, FileMode.Create, FileAccess.Write);
+                    if (type == TransferType.Upload)
+                    {
+                        _connector.Transcript.WriteLine("Command: put \"" + element.FullPath + "\"");
+                        // FileMode.Create overwrites an existing remote file from the start.
+                        _fileStream = _pooledConnection.Client.Open(element.FullPath, FileMode.Create, FileAccess.Write);
+                    }
+                    else
+                    {
+                        _connector.Transcript.WriteLine("Command: get \"" + element.FullPath + "\"");
+                        _fileStream = _pooledConnection.Client.OpenRead(element.FullPath);
+                    }
                 }
-                else
-                {
-                    _connector.Transcript.WriteLine("Command: get \"" + element.FullPath + "\"");
-                    _fileStream = _pooledConnection.Client.OpenRead(element.FullPath);
-                }
+            }
+            catch
+            {
+                _connector.ReleasePooledConnection(_pooledConnection);
+                throw;
             }
         }
 
@@ -75,15 +83,12 @@ namespace FTP.Data
 
         public override void Close()
         {
-            // Errors closing the stream are swallowed so the finally block always returns the
-            // pooled connection.
+            // Errors closing the stream are passed on to the caller, and the finally block always
+            // returns the pooled connection.
             try
             {
                 if (_fileStream != null)
                     _fileStream.Close();
-            }
-            catch
-            {
             }
             finally
             {
