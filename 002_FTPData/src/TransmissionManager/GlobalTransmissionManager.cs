@@ -11,6 +11,7 @@ namespace FTP.Data.TransmissionManager
     public class GlobalTransmissionManager
     {
         private static GlobalTransmissionManager _instance;
+        private static readonly object _instanceSync = new object();
 
         private DateTime? _lastMeasureUpdate;
         private long _totalAllFiles;
@@ -18,17 +19,20 @@ namespace FTP.Data.TransmissionManager
         private int _downloadedSinceLastMeasure;
         private int _uploadedSinceLastMeasure;
         /// <summary>
-        /// Created on first access. The check is not made under a lock.
+        /// Created on first access. The check is made under a lock.
         /// </summary>
         public static GlobalTransmissionManager Instance
         {
             get
             {
-                if (_instance == null)
+                lock (_instanceSync)
                 {
-                    _instance = new GlobalTransmissionManager();
+                    if (_instance == null)
+                    {
+                        _instance = new GlobalTransmissionManager();
+                    }
+                    return _instance;
                 }
-                return _instance;
             }
         }
         public List<TransmissionWaitInfo> WaitInfos { get; set; }
@@ -141,23 +145,40 @@ namespace FTP.Data.TransmissionManager
         }
         public bool IsTransferringItem(FSElement element)
         {
-            if (element is FSFile)
+            lock (_sync)
             {
-                return TransferringElements.Exists(t => (t.Item1.Equals(element) || t.Item2.Equals(element)));
-            }
-            else
-            {
-                // Folders match by substring of the full path. Any transfer whose source or
-                // destination path contains the folder's path counts.
-                foreach (var transferElement in TransferringElements)
+                if (element is FSFile)
                 {
-                    if (transferElement.Item1.FullPath.Contains(element.FullPath) || transferElement.Item2.FullPath.Contains(element.FullPath))
+                    return TransferringElements.Exists(t => (t.Item1.Equals(element) || t.Item2.Equals(element)));
+                }
+                else
+                {
+                    // Folders match by whole path segments of the full path. Any transfer whose source or
+                    // destination path contains the folder's path counts.
+                    foreach (var transferElement in TransferringElements)
                     {
-                        return true;
+                        if (PathContainsFolder(transferElement.Item1.FullPath, element.FullPath) || PathContainsFolder(transferElement.Item2.FullPath, element.FullPath))
+                        {
+                            return true;
+                        }
                     }
                 }
-            }
 
+                return false;
+            }
+        }
+        private static bool PathContainsFolder(string path, string folder)
+        {
+            var index = path.IndexOf(folder, StringComparison.Ordinal);
+            while (index >= 0)
+            {
+                var end = index + folder.Length;
+                if (end == path.Length || path[end] == '/' || path[end] == '\\' || folder.EndsWith("/") || folder.EndsWith("\\"))
+                {
+                    return true;
+                }
+                index = path.IndexOf(folder, index + 1, StringComparison.Ordinal);
+            }
             return false;
         }
         public bool IsTransferring()
