@@ -11,6 +11,7 @@ namespace FTP.Managers
     {
         private static readonly object padlock = new object();
         private static LocalRepository repository;
+        private static bool loadAttempted;
         public String RepositoryName;
         public String RepositoryPath;
 
@@ -84,16 +85,21 @@ namespace FTP.Managers
 
         public static bool Load(string repositoryPath,string repositoryName)
         {
-            if (repository == null)
+            lock (padlock)
             {
-                lock (padlock)
+                // A repository that the Instance getter made before any load is replaced by the file.
+                if (repository == null || !loadAttempted)
                 {
+                    loadAttempted = true;
                     var serializer = new SerializerXml<LocalRepository>();
-                    repository = serializer.DeserializeObject(repositoryPath,repositoryName);
-                    if (repository != null) repository.CreateDefaultGroups();
+                    var loadedRepository = serializer.DeserializeObject(repositoryPath,repositoryName);
+                    if (loadedRepository == null)
+                        return false;
+                    loadedRepository.CreateDefaultGroups();
+                    repository = loadedRepository;
                 }
+                return true;
             }
-            return repository == null ? false : true;
         }
 
         public bool AddHistorySite(HistorySite site)
