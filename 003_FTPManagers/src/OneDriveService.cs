@@ -149,7 +149,11 @@ namespace FTP.Managers
             catch (WebException ex)
             {
                 HttpWebResponse httpResponse = ex.Response as HttpWebResponse;
+                if (httpResponse == null)
+                    throw;
                 HttpStatusCode statusCode = httpResponse.StatusCode;
+                if (statusCode != HttpStatusCode.NotFound)
+                    throw;
             }
             return null;
         }
