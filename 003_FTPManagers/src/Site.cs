@@ -91,7 +91,7 @@ namespace FTP.Managers
         }
         public override string ToString()
         {
-            return "Site: " + this.Name + " "+this.Url + " " + this.Port + " Credential: " + this.Login + " " +this.Password;
+            return "Site: " + this.Name + " "+this.Url + " " + this.Port + " Credential: " + this.Login;
         }
     }
     public enum SslMode
