@@ -67,6 +67,8 @@ namespace Amazon.Scvmm.Model.Implementations
         private void LoadAllSettings()
         {
             AWSCredentials credentials;
+            _accessKey = null;
+            _secretKey = null;
             if (Util.ProfileManager.TryGetAWSCredentials(ProfileName, out credentials))
             {
                 var immutableCredentials = credentials.GetCredentials();
@@ -240,9 +242,6 @@ namespace Amazon.Scvmm.Model.Implementations
                 throw new Ec2AddInException("SecretKey must not be null or empty.");
             }
 
-            ValidationException = null;
-            AccessKeyValidationError = null;
-            SecretKeyValidationError = null;
             // The service is called only when a key has changed, so saving only a new region costs
             // no network round trip.
             if (_previousAccessKey != AccessKey || _previousSecretKey != SecretKey)
@@ -433,9 +432,11 @@ namespace Amazon.Scvmm.Model.Implementations
                 AccessKeyValidationError = null;
                 SecretKeyValidationError = null;
                 ValidationException = null;
-                var provider = AWSClientFactory.CreateAmazonEC2Client(accessKey, secretKey, GetEndpoint());
-                // A cheap call used only to see whether the service accepts the keys.
-                provider.DescribeRegions();
+                using (var provider = AWSClientFactory.CreateAmazonEC2Client(accessKey, secretKey, GetEndpoint()))
+                {
+                    // A cheap call used only to see whether the service accepts the keys.
+                    provider.DescribeRegions();
+                }
                 success = true;
             }
             catch (AmazonServiceException e)
