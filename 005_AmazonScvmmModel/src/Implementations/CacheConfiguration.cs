@@ -10,7 +10,7 @@ namespace Amazon.Scvmm.Model.Implementations
     /// <summary>
     /// Implementation of <see cref="Amazon.Scvmm.Model.Interfaces.ICacheConfiguration">ICacheConfiguration</see>.
     /// </summary>
-    public class CacheConfiguration : ICacheConfiguration
+    public class CacheConfiguration : ICacheConfiguration, IDisposable
     {
         private Timer _updateTimer;
         private TimeSpan _staleThreshold;
@@ -141,6 +141,21 @@ namespace Amazon.Scvmm.Model.Implementations
         public TimeSpan AutomaticRefreshInterval
         {
             get { return _autoRefreshInterval; }
+        }
+
+        /// <summary>
+        /// Stops and releases the automatic refresh timer, if one was started.
+        /// </summary>
+        public void Dispose()
+        {
+            Timer timer = _updateTimer;
+            _updateTimer = null;
+            if (timer != null)
+            {
+                timer.Stop();
+                timer.Elapsed -= OnRefreshInterval;
+                timer.Dispose();
+            }
         }
     }
 }

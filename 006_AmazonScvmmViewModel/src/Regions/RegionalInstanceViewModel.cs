@@ -729,6 +729,13 @@ namespace Amazon.Scvmm.ViewModel.Regions
                 CleanUpInstanceViewModelCollections();
                 _ec2Region.EC2InstanceOperations.OnCreateEC2Instance -= EC2InstanceOperationsOnCreateEC2Instance;
                 _cacheConfiguration.OnCacheRefresh -= OnCacheRefresh;
+                // The cache configuration is resolved for this view model alone, so its refresh
+                // timer stops with it.
+                var disposableCache = _cacheConfiguration as IDisposable;
+                if (disposableCache != null)
+                {
+                    disposableCache.Dispose();
+                }
                 // Cleanup is the MVVM Light ViewModelBase cleanup, called last once this class has
                 // released its own subscriptions.
                 Cleanup();
