@@ -985,7 +985,7 @@ namespace Amazon.Scvmm.Model.Implementations
                         }
                     }
                 }
-                catch (AmazonServiceException exc)
+                catch (Exception exc) when (exc is AmazonServiceException || exc is AggregateException)
                 {
                     throw this.HandleException(
                         true,
