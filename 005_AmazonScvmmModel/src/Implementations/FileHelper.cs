@@ -51,9 +51,9 @@ namespace Amazon.Scvmm.Model.Implementations
             // one exception type with a readable message.
             try
             {
-                // Only the path is passed here, so the encoding argument has no effect on how the
-                // text is decoded.
-                return File.ReadAllText(path);
+                // The encoding argument is used to decode the text; without one the default
+                // detection applies.
+                return encoding == null ? File.ReadAllText(path) : File.ReadAllText(path, encoding);
             }
             catch (PathTooLongException tloEx)
             {
