@@ -146,7 +146,7 @@ namespace Amazon.Scvmm.Model.Implementations
             {
                 if (_externalList == null)
                 {
-                    // The snapshot is rebuilt only after ProcessProfiles clears it by adding a new
+                    // The snapshot is rebuilt only after it is cleared by adding or removing a
                     // profile. Callers that already received a list keep their old copy.
                     _externalList = _profiles.Values.ToList();
                 }
@@ -181,6 +181,7 @@ namespace Amazon.Scvmm.Model.Implementations
                     };
 
                     List<IIamInstanceProfile> newProfiles = new List<IIamInstanceProfile>();
+                    HashSet<string> seenIds = new HashSet<string>();
                     ListInstanceProfilesResponse response = null;
                     bool done = false;
 
@@ -190,8 +191,12 @@ namespace Amazon.Scvmm.Model.Implementations
                     Task<ListInstanceProfilesResponse> responseTask = CallHelper.RetryCallIfThrottled(_log, _cacheConfiguration, request, apiMethod);
                     do
                     {
-                        responseTask.Wait();
+                        responseTask.Wait(token);
                         response = responseTask.Result;
+                        foreach (InstanceProfile seen in response.InstanceProfiles)
+                        {
+                            seenIds.Add(seen.InstanceProfileId);
+                        }
                         // Paging continues while the response is truncated. The request object is
                         // reused, with only its Marker advanced to the next page.
                         done = !response.IsTruncated;
@@ -203,6 +208,12 @@ namespace Amazon.Scvmm.Model.Implementations
                         ProcessProfiles(response, newProfiles);
                     }
                     while (!done);
+
+                    foreach (string removedId in _profiles.Keys.Where(k => !seenIds.Contains(k)).ToList())
+                    {
+                        _profiles.Remove(removedId);
+                        _externalList = null;
+                    }
 
                     // The handler is copied to a local before the null check so an unsubscribe on
                     // another thread cannot cause a null call. The event fires only when at least
@@ -223,6 +234,16 @@ namespace Amazon.Scvmm.Model.Implementations
                     string message = "Error fetching Instance profiles";
                     _log.Error(message, ex);
                     throw new Ec2AddInException(message, ex);
+                }
+                catch (AggregateException ex)
+                {
+                    if (!(ex.InnerException is AmazonIdentityManagementServiceException))
+                    {
+                        throw;
+                    }
+                    string message = "Error fetching Instance profiles";
+                    _log.Error(message, ex.InnerException);
+                    throw new Ec2AddInException(message, ex.InnerException);
                 }
                 finally
                 {
