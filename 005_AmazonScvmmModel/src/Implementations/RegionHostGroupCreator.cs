@@ -130,6 +130,7 @@ namespace Amazon.Scvmm.Model.Implementations
             catch (Exception ex)
             {
                 _log.Error("Error running powershell script", ex);
+                _powerShellContext.ScriptRun -= OnScriptRun;
                 this.RaiseEvent(false);
             }
         }
