@@ -69,13 +69,10 @@ namespace Amazon.Scvmm.ViewModel.Notifications
            if (propertyChanged.PropertyName == "ErrorException")
            {
                // If the exception is set we need to update some variables
-               if (ErrorException.InnerException != null)
-               {
-                   _innerException = ErrorException.InnerException;
-                   _hasInnerException = true;
-                   RaisePropertyChanged("HasInnerException");
-                   RaisePropertyChanged("InnerExceptionMessage");
-               }
+               _innerException = ErrorException.InnerException;
+               _hasInnerException = _innerException != null;
+               RaisePropertyChanged("HasInnerException");
+               RaisePropertyChanged("InnerExceptionMessage");
                RaisePropertyChanged("ExceptionStackTrace");
            }
        }
