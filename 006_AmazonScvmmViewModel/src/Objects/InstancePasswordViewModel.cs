@@ -71,6 +71,8 @@ namespace Amazon.Scvmm.ViewModel.Objects
             }
             catch (DecryptionException)
             {
+                Password = null;
+                HasPasswordDecrypted = false;
                 _decryptionError = Resources.InstancePasswordViewModel_RSAError;
             }
             catch(Ec2AddInException ex)
@@ -88,6 +90,8 @@ namespace Amazon.Scvmm.ViewModel.Objects
             }
             catch (CryptographicException)
             {
+                Password = null;
+                HasPasswordDecrypted = false;
                 _decryptionError = Resources.InstancePasswordViewModel_RSAError;
             }
             finally
@@ -224,6 +228,7 @@ namespace Amazon.Scvmm.ViewModel.Objects
                     // shown next to a new path.
                     this.Key = null;
                     this.Password = null;
+                    this.HasPasswordDecrypted = false;
                     _ioError = Resources.InstancePasswordViewModel_IOError;
                 }
                 finally
