@@ -620,10 +620,9 @@ namespace Amazon.Scvmm.ViewModel.Regions
                     addInSettings.ClearSettings.Execute(null);
                 }
 
-                // Returning here skips both the collection update and the creation subscription.
-                // IsBusy stays true and the state text keeps showing the retrieving state, because
-                // only UpdateInstancePropertyWithNewInstanceModels clears them.
-                return;
+                // A null result lets the UI-thread update show the fetch error state and clear
+                // IsBusy, and the creation subscription below still takes place.
+                ec2Instances = null;
             }
             catch (Ec2AddInException ex)
             {
