@@ -27,6 +27,7 @@ namespace FTP.Controls
             {
                 // The selector inside AutoComplete is reached only after Loaded, when its template
                 // has been applied.
+                AutoComplete.SelectionAdapter.SelectorControl.PreviewMouseDown -= this.SelectorControl_PreviewMouseDown;
                 AutoComplete.SelectionAdapter.SelectorControl.PreviewMouseDown += this.SelectorControl_PreviewMouseDown;
             };
         }
@@ -49,6 +50,7 @@ namespace FTP.Controls
 
         ~BreadCrumb()
         {
+            if (!Dispatcher.CheckAccess()) return;
             Breadcrumb.ItemContainerGenerator.StatusChanged -= this.ItemContainerGenerator_StatusChanged;
             AutoComplete.SelectionAdapter.SelectorControl.PreviewMouseDown -= this.SelectorControl_PreviewMouseDown;
         }
@@ -220,7 +222,9 @@ namespace FTP.Controls
 
         private void SelectorControl_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            string s = (string)(sender as ListBox).SelectedItem;
+            var listBox = sender as ListBox;
+            var container = ItemsControl.ContainerFromElement(listBox, e.OriginalSource as DependencyObject) as ListBoxItem;
+            string s = container != null ? listBox.ItemContainerGenerator.ItemFromContainer(container) as string : null;
             if (s != null)
             {
                 ValidateSelectedPath(s);
