@@ -43,6 +43,7 @@ namespace FTP.Controls
             this.Breadcrumb.ItemContainerGenerator.StatusChanged += ItemContainerGenerator_StatusChanged;
             this.Loaded += (s, e) =>
                 {
+                    AutoComplete.SelectionAdapter.SelectorControl.PreviewMouseDown -= SelectorControl_PreviewMouseDown;
                     AutoComplete.SelectionAdapter.SelectorControl.PreviewMouseDown += SelectorControl_PreviewMouseDown;
                 };
         }
@@ -223,9 +224,11 @@ namespace FTP.Controls
 
         void SelectorControl_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Clicking a suggestion navigates to the selected string at once; clicks with no
-            // selection are ignored.
-            var path = (string)((sender as ListBox).SelectedItem);
+            // Clicking a suggestion navigates to the clicked string at once, before the selection
+            // follows the click; clicks beside the suggestions are ignored.
+            var listBox = sender as ListBox;
+            var container = ItemsControl.ContainerFromElement(listBox, e.OriginalSource as DependencyObject) as ListBoxItem;
+            var path = container != null ? listBox.ItemContainerGenerator.ItemFromContainer(container) as string : null;
 
             if (path != null)
                 ValidateSelectedPath(path);
