@@ -35,7 +35,7 @@ namespace FTP.Controls
             CommandLinkFile.SizeProperty = DependencyProperty.Register("Size", typeof(string), typeof(CommandLinkFile), new FrameworkPropertyMetadata(string.Empty));
             CommandLinkFile.DateModifiedProperty = DependencyProperty.Register("DateModified", typeof(string), typeof(CommandLinkFile), new FrameworkPropertyMetadata(string.Empty));
             CommandLinkFile.IconProperty = DependencyProperty.Register("Icon", typeof(ImageSource), typeof(CommandLinkFile), new FrameworkPropertyMetadata(null));
-            CommandLinkFile.IconStretchProperty = DependencyProperty.Register("IconStretch", typeof(Stretch), typeof(CommandLinkFile), new FrameworkPropertyMetadata(null));
+            CommandLinkFile.IconStretchProperty = DependencyProperty.Register("IconStretch", typeof(Stretch), typeof(CommandLinkFile), new FrameworkPropertyMetadata(Stretch.Uniform));
             // Without this override the control would use the plain Button style. A theme style
             // keyed by this type supplies the file layout.
             DefaultStyleKeyProperty.OverrideMetadata(typeof(CommandLinkFile), new FrameworkPropertyMetadata(typeof(CommandLinkFile)));
