@@ -49,8 +49,8 @@ namespace FTP.Controls
     {
         public ExtraLargeIconsView()
         {
-            ((Application.Current.MainWindow as AeroWindow)).DpiChanged += 
-                new System.EventHandler(this.ExtraLargeIconsView_DpiChanged);
+            WeakEventManager<AeroWindow, EventArgs>.AddHandler((Application.Current.MainWindow as AeroWindow), "DpiChanged",
+                new EventHandler<EventArgs>(this.ExtraLargeIconsView_DpiChanged));
 
             // Sizes are divided by RenderScale so the item keeps the same size in device pixels;
             // at a scale of 1.25 the width is 295 / 1.25 = 236.
