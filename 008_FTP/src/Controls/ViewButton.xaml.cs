@@ -155,7 +155,7 @@ namespace FTP.Controls
         public ViewButton()
         {
             // Register for the parent button click event
-            EventManager.RegisterClassHandler(typeof(ViewButton), ButtonBase.ClickEvent, new RoutedEventHandler(OnViewButtonClicked));
+            AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(OnViewButtonClicked));
         }
 
         #endregion Constructor
