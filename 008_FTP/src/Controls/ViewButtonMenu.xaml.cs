@@ -142,7 +142,7 @@ namespace FTP.Controls
         public ViewButtonMenu()
         {
             // Register for the button click event
-            EventManager.RegisterClassHandler(typeof(ViewButtonMenu), ButtonBase.ClickEvent, new RoutedEventHandler(OnViewButtonMenuClicked));
+            this.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(OnViewButtonMenuClicked));
         }
         #endregion Constructor
 
@@ -400,11 +400,12 @@ namespace FTP.Controls
         /// <param name="e">Event args</param>
         private void OnViewButtonMenuClicked(object sender, RoutedEventArgs e)
         {
-            // The class handler also receives clicks from nested menus. Only clicks routed to this
+            // The handler also receives clicks from nested menus. Only clicks routed to this
             // instance are handled. The clicked button's DataContext must hold a ViewType.
             if (sender as ViewButtonMenu == this)
             {
                 Button button = e.OriginalSource as Button;
+                if (button == null) return;
                 this.CurrentView = ((ViewType)button.DataContext);
                 this.UpdateSliderForViewType(this.CurrentView);
                 // Closes the popup after a view is chosen, through ViewButton's handler.
