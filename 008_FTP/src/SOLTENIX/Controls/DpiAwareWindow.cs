@@ -99,6 +99,7 @@ namespace FTP.Controls
         /// <param name="e"> Restriction of EventArgs</param>
         protected override void OnSourceInitialized(EventArgs e)
         {
+            base.OnSourceInitialized(e);
             // The hook is added here because an HWND source only exists once the window's source
             // is initialized.
             _source = PresentationSource.FromVisual(this) as HwndSource;
@@ -179,8 +180,8 @@ namespace FTP.Controls
         {
             if (msg == NativeMethods.WM_DPICHANGED)
             {
-                // The high word of wParam is the X DPI and the low word is the Y DPI.
-                _currentDpi = new Point(wParam.ToInt32() >> 16, wParam.ToInt32() & 0xFFFF);
+                // The low word of wParam is the X DPI and the high word is the Y DPI.
+                _currentDpi = new Point(wParam.ToInt32() & 0xFFFF, (wParam.ToInt32() >> 16) & 0xFFFF);
                 OnDpiChanged();
 
                 var rect = (NativeMethods.RECT)Marshal.PtrToStructure(lParam, typeof(NativeMethods.RECT));
