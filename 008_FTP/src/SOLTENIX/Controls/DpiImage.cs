@@ -31,7 +31,8 @@ namespace FTP.Controls
         }
 
         /// <summary>
-        /// Overridden the event onInitialized to register the event onDpiChanged
+        /// Overridden the event onInitialized to register the event onDpiChanged, weakly so that the
+        /// window does not keep the image alive
         /// </summary>
         /// <param name="e">Base object to raise the event</param>
         protected override void  OnInitialized(EventArgs e)
@@ -39,7 +40,7 @@ namespace FTP.Controls
             // Expects Application.MainWindow to be an AeroWindow that already exists when the
             // image is initialised.
             base.OnInitialized(e);
-            (System.Windows.Application.Current.MainWindow as AeroWindow).DpiChanged += new EventHandler(DPIImage_DPIChanged);
+            WeakEventManager<AeroWindow, EventArgs>.AddHandler(System.Windows.Application.Current.MainWindow as AeroWindow, "DpiChanged", DPIImage_DPIChanged);
         }
 
         /// <summary>
