@@ -15,7 +15,7 @@ namespace FTP.Shared.AttachedProperty
         }
 
         /// <summary>
-        /// While any modal window runs on this thread, setting DialogResult closes the window and
+        /// When the window itself was shown with ShowDialog, setting DialogResult closes the window and
         /// hands the value to ShowDialog. Otherwise the window is closed and the value is ignored.
         /// </summary>
         private static void CloseWindowChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -27,7 +27,15 @@ namespace FTP.Shared.AttachedProperty
             {
                 if (dialogOpened)
                 {
-                    target.DialogResult = e.NewValue as bool?;
+                    try
+                    {
+                        target.DialogResult = e.NewValue as bool?;
+                    }
+                    catch (System.InvalidOperationException)
+                    {
+                        // The modal window on this thread is another one; this window was not shown as a dialog.
+                        target.Close();
+                    }
                 }
                 else 
                     target.Close();
