@@ -17,7 +17,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
     public enum CommonFileDialogResult { None, Ok, Cancel }
 
-    public class TaskDialog
+    public class TaskDialog : IDisposable
     {
         public static bool IsPlatformSupported
         {
@@ -36,9 +36,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         {
             throw new PlatformNotSupportedException();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public abstract class CommonFileDialog
+    public abstract class CommonFileDialog : IDisposable
     {
         public static bool IsPlatformSupported
         {
@@ -51,6 +55,10 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public CommonFileDialogResult ShowDialog()
         {
             throw new PlatformNotSupportedException();
+        }
+
+        public void Dispose()
+        {
         }
     }
 

@@ -129,7 +129,9 @@ namespace FTP.Shared
 			}
 			// MessageBox has no separate instruction line, so both texts are joined on two lines;
 			// a null text leaves just a trailing newline.
-			MessageBoxResult temp = MessageBox.Show( owningWindow, instructionText + Environment.NewLine + text, caption, messageBoxButton, icon: iconTemp );
+			MessageBoxResult temp = owningWindow != null
+				? MessageBox.Show( owningWindow, instructionText + Environment.NewLine + text, caption, messageBoxButton, icon: iconTemp )
+				: MessageBox.Show( instructionText + Environment.NewLine + text, caption, messageBoxButton, icon: iconTemp );
 			if ( temp == MessageBoxResult.Cancel )
 			{
 				result = TaskDialogResult.Cancel;
@@ -202,10 +204,17 @@ namespace FTP.Shared
 			dialog.Icon = icon;
 			// Show blocks until the dialog closes, so the callback runs synchronously before this
 			// method returns.
+			TaskDialogResult dialogResult;
+			try
+			{
+				dialogResult = dialog.Show();
+			}
+			finally
+			{
+				dialog.Dispose();
+			}
 			if ( onClosedCallback != null )
-				onClosedCallback( dialog.Show() );
-			else
-				dialog.Show();
+				onClosedCallback( dialogResult );
 		}
 
 		/// <summary>
@@ -263,13 +272,21 @@ namespace FTP.Shared
 				IsFolderPicker = true
 			};
 			folderBrowser2.InitialDirectory = initialDirectory;
-			var temp = folderBrowser2.ShowDialog();
+			CommonFileDialogResult temp;
 			string savingPath = string.Empty;
-			// Any result other than Cancel reads FileName, so the callback gets a path whenever
-			// the picker was not cancelled.
-			if ( temp != CommonFileDialogResult.Cancel )
+			try
 			{
-				savingPath = folderBrowser2.FileName;
+				temp = folderBrowser2.ShowDialog();
+				// Any result other than Cancel reads FileName, so the callback gets a path whenever
+				// the picker was not cancelled.
+				if ( temp != CommonFileDialogResult.Cancel )
+				{
+					savingPath = folderBrowser2.FileName;
+				}
+			}
+			finally
+			{
+				folderBrowser2.Dispose();
 			}
 			onClosedCallBack( temp, savingPath );
 		}
