@@ -125,12 +125,14 @@ namespace FTP.Shared
         /// <param name="arguments"></param>
         public static void ExecuteShellCommand(string command, string arguments)
         {
-            var process = new Process
+            using (var process = new Process
             {
                 StartInfo = { FileName = command, Arguments = arguments },
                 EnableRaisingEvents = false
-            };
-            process.Start();
+            })
+            {
+                process.Start();
+            }
         }
 
 
