@@ -21,10 +21,10 @@ namespace FTP.Shared
 		/// <returns>If string is empty, it returns collapsed, if it's not, it returns visible.</returns>
 		public object Convert( object value, Type targetType, object paramter, CultureInfo culture )
 		{
-			// A null value throws on Length here; only an empty string yields Collapsed.
+			// A null or empty string yields Collapsed.
 			// Whitespace-only text counts as non-empty and shows Visible.
 			string s = ( string ) value;
-			if ( s.Length == 0 )
+			if ( s == null || s.Length == 0 )
 				return Visibility.Collapsed;
 			return Visibility.Visible;
 		}
