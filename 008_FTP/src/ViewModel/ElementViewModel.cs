@@ -69,9 +69,7 @@ namespace FTP.ViewModel
                 else if (IsContainer || IsBucket)
                     _bitmapDecoder = new IconBitmapDecoder(new Uri("pack://application:,,/Resources/Icons/box.ico"), BitmapCreateOptions.None, BitmapCacheOption.None);
 
-                // Both subscriptions keep this instance referenced. OnDispose removes only the
-                // message subscription, while the DpiChanged handler stays attached to the main
-                // window.
+                // Both subscriptions keep this instance referenced until OnDispose removes them.
                 MessageAggregator.Default.Subscribe<LocalFormatChangedMessage>(this, OnLocalChanged);
                 (Application.Current.MainWindow as DpiAwareWindow).DpiChanged += ElementViewModel_DpiChanged;
             }
@@ -919,6 +917,9 @@ namespace FTP.ViewModel
                     model.OnDispose();
                 }
             }
+
+            if (_element != null)
+                (Application.Current.MainWindow as DpiAwareWindow).DpiChanged -= ElementViewModel_DpiChanged;
 
             // Unsubscribe runs on a worker task, so messages can still reach this instance briefly
             // after OnDispose returns.
