@@ -67,6 +67,7 @@ namespace FTP.ViewModel
         private TimeSpan _remainingTime;
         private DateTime _startedAt;
         private DateTime _lastRefreshTime;
+        private long _transferredAtStart;
 
         #endregion Private Memebers
 
@@ -485,7 +486,7 @@ namespace FTP.ViewModel
                     // Speeds are in bytes per millisecond, so a remaining byte count divided by
                     // them gives milliseconds. StartedAt is reset on resume, so the average covers
                     // only the current run.
-                    averageSpeed = this.Transferred / (currentTime.Subtract(this.StartedAt).TotalMilliseconds);
+                    averageSpeed = (this.Transferred - _transferredAtStart) / (currentTime.Subtract(this.StartedAt).TotalMilliseconds);
                     // The last two history samples are at least _UpdateSpeedDelay apart, so this
                     // is the rate over the last refresh window.
                     instantSpeed = (_transferHistory.Last().Bytes - _transferHistory[_transferHistory.Count - 2].Bytes) / msSinceLastRefresh;
@@ -511,6 +512,7 @@ namespace FTP.ViewModel
         {
             // Refresh trasfer history
             this.StartedAt = DateTime.Now;
+            _transferredAtStart = this.Transferred;
             _transferHistory.Clear();
             _lastRefreshTime = DateTime.Now;
         }
@@ -571,9 +573,9 @@ namespace FTP.ViewModel
 
         internal void TransferErrorOccured(object sender, TransmissionEventArgs e)
         {
-            this.Error = true;
-
             this.ErrorMessage = e.Error.Message;
+
+            this.Error = true;
 
             (this.MasterViewModel as DownloadManagerViewModel).TransferErrored(this);
         }
