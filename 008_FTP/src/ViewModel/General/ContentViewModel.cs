@@ -305,6 +305,10 @@ namespace FTP.ViewModel.General {
             // later.
             _currentConnectingMessageId = m3.Id;
 
+            if (_transcriptManager != null) {
+                _transcriptManager.Stop();
+            }
+
             _connection = new Connection(null, site, _transmissionManager, new CopyPasteManager());
             _transcriptManager = new TranscriptManager(_connection);
             _transcriptManager.Start();
@@ -391,8 +395,8 @@ namespace FTP.ViewModel.General {
                                                                                 s));
 
                 // The "connected" line stays visible for about 1 second and is then removed on the
-                // UI thread. If a new connect starts within that second, the field holds the newer
-                // id and that newer line is the one removed.
+                // UI thread. Its id is captured now, so a newer connect line is left in place.
+                Guid connectedMessageId = _currentConnectingMessageId;
                 Task.Factory.StartNew(() => {
                                                 Thread.Sleep(TimeSpan.FromSeconds(1));
 
@@ -400,7 +404,7 @@ namespace FTP.ViewModel.General {
 
                                                                               MessageAggregator.Default.Publish(StatusTextMessage.RemoveMessage(this,
                                                                                                                                                 StatusBar,
-                                                                                                                                                _currentConnectingMessageId));
+                                                                                                                                                connectedMessageId));
 
                                                                           });
                                             });
