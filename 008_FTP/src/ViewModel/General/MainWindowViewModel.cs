@@ -642,7 +642,8 @@ namespace FTP.ViewModel.General
 			if (e.PropertyName == "IsConnected")
 			{
 				ContentViewModel cvm = sender as ContentViewModel;
-				EnableSearch(cvm);
+				if (Tabs.IndexOf(cvm) == SelectedIndex)
+					EnableSearch(cvm);
 			}
 		}
 
