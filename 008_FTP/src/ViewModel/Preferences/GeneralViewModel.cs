@@ -154,7 +154,12 @@ namespace FTP.ViewModel.Preferences
         #region Event handlers
         private void GroupAddedToRepository(GroupAddedMessage m)
         {
+            var oldGroups = AllGroups;
             CreateGroups();
+            foreach (var group in oldGroups)
+            {
+                group.Dispose();
+            }
             OnPropertyChanged("AllGroups");
         }
 
@@ -171,6 +176,7 @@ namespace FTP.ViewModel.Preferences
             if (removedGroupVm != null)
             {
                 AllGroups.Remove(removedGroupVm);
+                removedGroupVm.Dispose();
             }
 
             // Reset to default if needed
