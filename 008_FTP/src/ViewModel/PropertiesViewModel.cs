@@ -123,8 +123,9 @@ namespace FTP.ViewModel
                     S3Connector s3Connector = _connector as S3Connector;
                     if (this.Element.IsFolder)
                     {
-                        return String.Format("{0}://{1}.{2}/{3}/", _protocol.Scheme, 
-                            s3Connector.GetBucketName(this.Element.Element), _protocol.DefaultUrl, Element.Name);
+                        // The prefix already ends with the folder's separator.
+                        return String.Format("{0}://{1}.{2}/{3}", _protocol.Scheme, 
+                            s3Connector.GetBucketName(this.Element.Element), _protocol.DefaultUrl, s3Connector.GetPrefix(this.Element.Element));
                     }
                     else
                     {
@@ -313,7 +314,7 @@ namespace FTP.ViewModel
                             es.UserFriendlyException(ex);
                             fbvm.SetCursor(System.Windows.Input.Cursors.Arrow);
                             this.Element.Rename = this.Element.Name;
-                            this.Element.Element.Right = _currentRights;
+                            this.Element.Element.Right = new FSRight(_currentRights);
                             OnPropertyChanged("Element");
                         });
                         return true;
