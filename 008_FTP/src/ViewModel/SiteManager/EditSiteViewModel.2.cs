@@ -567,7 +567,7 @@ namespace FTP.ViewModel.SiteManager
             CreateGroups();
 
             // Reselect group
-            SelectedGroup = AllGroups.ElementAt(0);
+            SelectedGroup = AllGroups.Count > 0 ? AllGroups.ElementAt(0) : null;
             OnPropertyChanged("AllGroups");
             OnPropertyChanged("CanSelectGroup");
         }
@@ -578,6 +578,14 @@ namespace FTP.ViewModel.SiteManager
         {
             // Create groups view model
             var grps = LocalRepository.Instance.GetGroups().Where(grp => grp != LocalRepository.Instance.HistoryGroup).Select(grp => new GroupViewModel(grp)).ToList();
+
+            if (AllGroups != null)
+            {
+                foreach (var oldGrp in AllGroups)
+                {
+                    oldGrp.Dispose();
+                }
+            }
 
             // A new collection is created, not refilled, so bindings need the AllGroups change
             // notice raised by the callers.
@@ -619,7 +627,7 @@ namespace FTP.ViewModel.SiteManager
                     catch(ConnectorException cex)
                     {
                         // Errors are told apart by exact message text; any other connector message
-                        // is dropped silently and no key is set.
+                        // is shown and no key is set.
                         if (cex.Message.Equals("Invalid Ssh Private Key"))
                         {
                             ds.ShowTaskDialog(Strings.siteEditor_invalidPrivateKeyTitle, Strings.messageBox_errorTitle, Strings.siteEditor_invalidPrivateKeyInformation, TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Warning, null, null);
@@ -649,6 +657,10 @@ namespace FTP.ViewModel.SiteManager
                                 // prompted each time.
                                 _site.KeepPassphrase = !al.AskEachTime;
                             }
+                        }
+                        else
+                        {
+                            ds.ShowTaskDialog(Strings.siteEditor_invalidPrivateKeyTitle, Strings.messageBox_errorTitle, cex.Message, TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Warning, null, null);
                         }
                     }
                 }
