@@ -617,6 +617,10 @@ namespace FTP.ViewModel.SiteManager
 		/// </summary>
 		private void OnGroupAddedToRepository(GroupAddedMessage m)
 		{
+			foreach (GroupViewModel groupViewModel in this.AllGroups)
+			{
+				groupViewModel.Dispose();
+			}
 			this.CreateGroups();
 			this.SelectedGroup = this.AllGroups.ElementAt(0);
 			this.OnPropertyChanged("AllGroups");
@@ -625,6 +629,10 @@ namespace FTP.ViewModel.SiteManager
 
 		private void OnGroupRemovedFromRepository(GroupRemovedMessage m)
 		{
+			foreach (GroupViewModel groupViewModel in this.AllGroups)
+			{
+				groupViewModel.Dispose();
+			}
 			this.CreateGroups();
 			this.SelectedGroup = this.AllGroups.ElementAt(0);
 			this.OnPropertyChanged("AllGroups");
@@ -685,7 +693,7 @@ namespace FTP.ViewModel.SiteManager
 					catch (ConnectorException ex)
 					{
 						// Key errors are told apart by exact message text. Any other
-						// ConnectorException leaves KeyPath unchanged.
+						// ConnectorException is shown and leaves KeyPath unchanged.
 						if (ex.Message.Equals("Invalid Ssh Private Key"))
 						{
 							ds.ShowTaskDialog(Strings.siteEditor_invalidPrivateKeyTitle, Strings.messageBox_errorTitle, Strings.siteEditor_invalidPrivateKeyInformation, TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Warning, null, null);
@@ -714,6 +722,10 @@ namespace FTP.ViewModel.SiteManager
 									// KeepPassphrase is the opposite of "ask each time".
 									_site.KeepPassphrase = !askPassphraseViewModel.AskEachTime;
 								}
+							}
+							else
+							{
+								ds.ShowTaskDialog(Strings.siteEditor_invalidPrivateKeyTitle, Strings.messageBox_errorTitle, ex.Message, TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Warning, null, null);
 							}
 						}
 					}
