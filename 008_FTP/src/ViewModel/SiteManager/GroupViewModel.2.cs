@@ -367,7 +367,7 @@ namespace FTP.ViewModel.SiteManager {
     }
 
     private void ValidateAdd() {
-      if(this.IsEditing) {
+      if(this.IsEditing && this.CanSave) {
         this.IsEditing = false;
         this.Save();
       }
@@ -447,6 +447,12 @@ namespace FTP.ViewModel.SiteManager {
     }
 
     private void CreateSites() {
+      if(this.AllSites != null) {
+        foreach(var vm in this.AllSites) {
+          vm.Dispose();
+        }
+      }
+
       var sites = LocalRepository.Instance.GetSites(this.Group)
                                                  .Select(site => new SiteViewModel(site, this.MasterViewModel))
                                                  .ToList();
