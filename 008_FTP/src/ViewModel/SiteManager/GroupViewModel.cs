@@ -373,7 +373,7 @@ namespace FTP.ViewModel.SiteManager
         {
             // The IsEditing guard means a repeated Enter or Escape saves only once per edit
             // session.
-            if (IsEditing)
+            if (IsEditing && CanSave)
             {
                 IsEditing = false;
                 Save();
