@@ -203,7 +203,7 @@ namespace FTP.ViewModel.SiteManager {
         }
 
         if(match.Groups["scheme"].Value == _protocol.SecureScheme) {
-          _site.SslMode = SslMode.Explicit;
+          _site.SslMode = SslMode.Implicit;
           if(string.IsNullOrEmpty(match.Groups["port"].Value)) {
             this.Port = 990;
           }
