@@ -257,14 +257,14 @@ namespace FTP.ViewModel.SiteManager
       if( _toConnect != null )
       {
         _isConnecting = false;
-        if( _toConnect is HistorySite )
-        {
-          return;
-        }
-
         if( _connectingSite != null )
         {
           _connectingSite.IsConnecting = false;
+        }
+
+        if( _toConnect is HistorySite )
+        {
+          return;
         }
 
         var siteToAdd = _toConnect;
@@ -316,6 +316,10 @@ namespace FTP.ViewModel.SiteManager
         {
           doIt = false;
           _isConnecting = false;
+          if( _connectingSite != null )
+          {
+            _connectingSite.IsConnecting = false;
+          }
         }
         else
         {
@@ -325,7 +329,7 @@ namespace FTP.ViewModel.SiteManager
 
       // Only SFTP sites with a key file are checked. Opening the key is tried first, and the
       // passphrase prompt appears only when that fails with an empty passphrase and none is kept.
-      if( site.Protocol.Equals( Protocol.Sftp.Identifier ) && !string.IsNullOrEmpty( site.KeyPath ) )
+      if( doIt && site.Protocol.Equals( Protocol.Sftp.Identifier ) && !string.IsNullOrEmpty( site.KeyPath ) )
       {
         try
         {
@@ -349,6 +353,10 @@ namespace FTP.ViewModel.SiteManager
             {
               doIt = false;
               _isConnecting = false;
+              if( _connectingSite != null )
+              {
+                _connectingSite.IsConnecting = false;
+              }
             }
             else
             {
