@@ -310,6 +310,7 @@ namespace FTP.ViewModel.SiteManager
                 this._site.Protocol = value;
 
                 OnPropertyChanged("Protocol");
+                OnPropertyChanged("SiteImage");
             }
         }
 
@@ -344,8 +345,8 @@ namespace FTP.ViewModel.SiteManager
             get
             {
                 // The image is looked up from the protocol string on every read, so changing
-                // Protocol also changes the image; no notification is raised for SiteImage,
-                // though.
+                // Protocol also changes the image; the Protocol setter raises the change for
+                // SiteImage.
                 return ProtocolFactory.ForName(this._site.Protocol).BigImage;
             }
         }
