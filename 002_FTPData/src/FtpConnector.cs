@@ -129,7 +129,7 @@ namespace FTP.Data
                         newElement.Group = item.Group;
                         parent.AddChild(newElement);
 
-                        if (recurse == true && newElement is FSFolder)
+                        if (recurse == true && newElement is FSFolder && !newElement.IsSymLink)
                         {
                             InternalRetrieveChilds(newElement, true);
                         }
@@ -144,6 +144,12 @@ namespace FTP.Data
         /// </summary>
         private void InternalDeleteDir(FSDirectory folder)
         {
+            // A link is removed as a file, so the folder it points to keeps its content.
+            if (folder.IsSymLink)
+            {
+                _ftpClient.RemoveFile(folder.FullPath);
+                return;
+            }
             InternalRetrieveChilds(folder, false);
 
             if (folder.Childs.Count > 0)
