@@ -13,7 +13,7 @@ namespace FTP.Controls
         /// </summary>
         public ExtraLargeIconsView()
         {
-            ((Application.Current.MainWindow as AeroWindow)).DpiChanged += ExtraLargeIconsView_DpiChanged;
+            WeakEventManager<AeroWindow, EventArgs>.AddHandler(Application.Current.MainWindow as AeroWindow, "DpiChanged", ExtraLargeIconsView_DpiChanged);
             ItemWidth = 295 / Tools.RenderScale;
             ItemHeight = 310 / Tools.RenderScale;
         }
