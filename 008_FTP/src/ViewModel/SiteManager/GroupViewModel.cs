@@ -486,7 +486,14 @@ namespace FTP.ViewModel.SiteManager
         private void CreateSites()
         {
             // The collection is replaced, not modified, so callers raise AllSites and HasSites
-            // themselves.
+            // themselves. The site view models it held are disposed first.
+            if (AllSites != null)
+            {
+                foreach (SiteViewModel site in AllSites)
+                {
+                    site.Dispose();
+                }
+            }
             var allSites = LocalRepository.Instance.GetSites(Group).Select(site => new SiteViewModel(site, MasterViewModel)).ToList();
             AllSites = new ObservableCollection<SiteViewModel>(allSites);
         }
