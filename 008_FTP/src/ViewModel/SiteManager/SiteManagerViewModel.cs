@@ -522,8 +522,8 @@ namespace FTP.ViewModel.SiteManager
                 }
             }
 
-            // Only check key when wanted
-            if (site.Protocol.Equals(Protocol.Sftp.Identifier) && !string.IsNullOrEmpty(site.KeyPath))
+            // Only check key when wanted, and not after the password prompt was cancelled
+            if (shouldBeConnecting && site.Protocol.Equals(Protocol.Sftp.Identifier) && !string.IsNullOrEmpty(site.KeyPath))
             {
                 // Try opening key.
                 try
