@@ -163,6 +163,7 @@ namespace FTP.ViewModel.SiteManager
           return;
         _site.Protocol = value;
         OnPropertyChanged("Protocol");
+        OnPropertyChanged("SiteImage");
       }
     }
 
