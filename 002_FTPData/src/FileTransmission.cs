@@ -188,12 +188,16 @@ namespace FTP.Data {
 				this.Transferring = false;
 
 				try {
-					if (sourceTransfer != null) {
-						this.SourceConnection.EndSend(sourceTransfer);
-					}
-
-					if (destinationTransfer != null) {
-						this.DestinationConnection.EndReceive(destinationTransfer);
+					// The receiving end is closed even when closing the sending end fails, so
+					// both pooled connections go back.
+					try {
+						if (sourceTransfer != null) {
+							this.SourceConnection.EndSend(sourceTransfer);
+						}
+					} finally {
+						if (destinationTransfer != null) {
+							this.DestinationConnection.EndReceive(destinationTransfer);
+						}
 					}
 				} catch (Exception e) {
 					this.Error = true;
