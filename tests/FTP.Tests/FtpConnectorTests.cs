@@ -52,9 +52,15 @@ namespace FTP.Tests
             var sub = (FSDirectory)ftp.GetWorkingDirectory().Childs.Single(c => c.Name == "sub");
             ftp.MoveFile(remote, sub);
             Assert.True(File.Exists(Path.Combine(Servers.Home, "ftp", name, "sub", "renamed.bin")));
+            // A link in the deleted folder goes; the folder it points to keeps its file.
+            string kept = Path.Combine(Servers.Home, "ftp", Servers.NewName());
+            Directory.CreateDirectory(kept);
+            File.WriteAllText(Path.Combine(kept, "keep.txt"), "keep");
+            System.Diagnostics.Process.Start("ln", "-s " + kept + " " + Path.Combine(Servers.Home, "ftp", name, "link")).WaitForExit();
             ftp.SetWorkingDirectory(ftp.GetRootDirectory());
             ftp.DeleteDir((FSDirectory)ftp.GetWorkingDirectory().Childs.Single(c => c.Name == name));
             Assert.False(Directory.Exists(Path.Combine(Servers.Home, "ftp", name)));
+            Assert.True(File.Exists(Path.Combine(kept, "keep.txt")));
         }
 
         [Fact]
