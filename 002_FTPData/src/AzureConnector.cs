@@ -347,7 +347,7 @@ namespace FTP.Data
                     if (blobItem is CloudBlockBlob)
                     {
                         CloudBlockBlob block = blobItem as CloudBlockBlob;
-                        FSElement eSon = null;
+                        FSElement child = null;
                         string type = string.Empty;
                         // Blobs typed "application/directory" count as folders only when their
                         // parent path equals this folder's path.
@@ -357,45 +357,45 @@ namespace FTP.Data
                             if (element.FolderPath == folderPath)
                             {
                                 type = "folder";
-                                eSon = new FSFolder(block.Name.Substring(prefix.Length), block.Uri.LocalPath);
+                                child = new FSFolder(block.Name.Substring(prefix.Length), block.Uri.LocalPath);
                             }
                         }
                         else if (block.Name.StartsWith(prefix))
                         {
-                            string eSonName = block.Name.Substring(prefix.Length);
-                            if (!string.IsNullOrEmpty(eSonName))
+                            string childName = block.Name.Substring(prefix.Length);
+                            if (!string.IsNullOrEmpty(childName))
                             {
-                                string[] words = eSonName.Split(new[] { '/' });
+                                string[] words = childName.Split(new[] { '/' });
                                 // A single segment after the prefix is a direct file. More
                                 // segments mean a deeper blob, which yields its first segment as a
                                 // folder, added only once per name.
                                 if (words.Count() == 1)
                                 {
-                                    eSon = new FSFile(eSonName, block.Uri.LocalPath);
-                                    (eSon as FSFile).Extension = Utils.GetExtension(eSonName);
+                                    child = new FSFile(childName, block.Uri.LocalPath);
+                                    (child as FSFile).Extension = Utils.GetExtension(childName);
                                     type = "file";
                                 }
                                 else if (words.Count() > 1 && !string.IsNullOrEmpty(words[0]) && ((element as FSFolder).ChildsFolders.FirstOrDefault(o => o.Name == words[0]) == null))
                                 {
                                     type = "folder";
-                                    eSon = new FSFolder(words[0], element.FolderPath + "/" + words[0]);
+                                    child = new FSFolder(words[0], element.FolderPath + "/" + words[0]);
                                 }
                             }
                         }
-                        if (eSon != null)
+                        if (child != null)
                         {
-                            eSon.Right = new FSRight();
-                            eSon.ModificationDate = block.Properties.LastModifiedUtc;
-                            eSon.Size = block.Properties.Length;
-                            Transcript.WriteLine(string.Format("{0,-6} {1,10} {2,20} {3}", type, eSon.Size, eSon.ModificationDate.ToString(), eSon.Name));
-                            eSon.Parent = element as FSFolder;
-                            (element as FSFolder).Childs.Add(eSon);
+                            child.Right = new FSRight();
+                            child.ModificationDate = block.Properties.LastModifiedUtc;
+                            child.Size = block.Properties.Length;
+                            Transcript.WriteLine(string.Format("{0,-6} {1,10} {2,20} {3}", type, child.Size, child.ModificationDate.ToString(), child.Name));
+                            child.Parent = element as FSFolder;
+                            (element as FSFolder).Childs.Add(child);
                         }
-                        // eSon can be a folder only if it was added as a child above, so recursion
+                        // child can be a folder only if it was added as a child above, so recursion
                         // always starts from a node already attached to this tree.
-                        if (recurse && eSon is FSDirectory)
+                        if (recurse && child is FSDirectory)
                         {
-                            InternalRetrieveChild(eSon, true);
+                            InternalRetrieveChild(child, true);
                         }
                     }
                 }

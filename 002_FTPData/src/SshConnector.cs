@@ -96,45 +96,45 @@ namespace FTP.Data
 					// itself.
 					if (file.Name != "." && file.Name != "..")
 					{
-						FSElement childotto = null;
+						FSElement child = null;
 						if (file.IsDirectory)
 						{
-							childotto = new FSFolder(file.Name, file.FullName);
+							child = new FSFolder(file.Name, file.FullName);
 						}
 						else if (file.IsSymbolicLink)
 						{
-							childotto = new FSFolder(file.Name, file.FullName);
-							childotto.LinkPath = file.FullName;
+							child = new FSFolder(file.Name, file.FullName);
+							child.LinkPath = file.FullName;
 						}
 						else
 						{
-							childotto = new FSFile(file.Name, file.FullName);
-							childotto.Extension = Utils.GetExtension(file.Name);
-							childotto.Size = file.Length;
+							child = new FSFile(file.Name, file.FullName);
+							child.Extension = Utils.GetExtension(file.Name);
+							child.Size = file.Length;
 						}
 						// Following the Unix convention, dot-prefixed names are marked hidden.
 						if (file.Name.StartsWith("."))
 						{
-							childotto.Hidden = true;
+							child.Hidden = true;
 						}
 
-						childotto.ModificationDate = file.LastWriteTime;
-						childotto.Right = new FSRight(file.OwnerCanRead, file.OwnerCanWrite, file.OwnerCanExecute,
+						child.ModificationDate = file.LastWriteTime;
+						child.Right = new FSRight(file.OwnerCanRead, file.OwnerCanWrite, file.OwnerCanExecute,
 													  file.GroupCanRead, file.GroupCanWrite, file.GroupCanExecute,
 													  file.OthersCanRead, file.OthersCanWrite, file.OthersCanExecute);
-						childotto.Parent = directory;
-						childotto.Owner = file.UserId.ToString();
-						childotto.Group = file.GroupId.ToString();
+						child.Parent = directory;
+						child.Owner = file.UserId.ToString();
+						child.Group = file.GroupId.ToString();
 
-						directory.AddChild(childotto);
+						directory.AddChild(child);
 
 						string type = GetType(file);
 						Transcript.WriteLine(string.Format("{0,-10} {1,10} {2,5} {3,10} {4,20} {5}",
-							type + childotto.Right.ToUnixString(), file.UserId, file.GroupId, file.Length, file.LastWriteTime, file.Name));
+							type + child.Right.ToUnixString(), file.UserId, file.GroupId, file.Length, file.LastWriteTime, file.Name));
 
-						if (recurse && childotto is FSFolder && !file.IsSymbolicLink)
+						if (recurse && child is FSFolder && !file.IsSymbolicLink)
 						{
-							InternalRetrieveChilds(childotto, true);
+							InternalRetrieveChilds(child, true);
 						}
 					}
 				}
