@@ -147,10 +147,10 @@ namespace Amazon.Scvmm.AddIn
             {
                 // Resolved as the concrete AddInProfile type, then refreshed with the host's
                 // current user details.
-                var m_syteRioProfile = ServiceLocator.Current.GetInstance<AddInProfile>();
+                var addInProfile = ServiceLocator.Current.GetInstance<AddInProfile>();
 
                 // Initialize it
-                m_syteRioProfile.UpdateWith(userDetails);
+                addInProfile.UpdateWith(userDetails);
             }
             catch (ActivationException ex)
             {
