@@ -263,13 +263,13 @@ namespace FTP.Controls
                 var dc = (this.DataContext as BreadCrumbViewModel);
                 string delimiter = dc.GetConnector().PathSeparator;
                 FSDirectory goTo = null;
-                bool isevenMoreSpecial = false;
+                bool isRoot = false;
 
-                bool isSpecial = (dc.GetConnector() is LocalDriveConnector);
+                bool isLocal = (dc.GetConnector() is LocalDriveConnector);
 
                 // On a non-local connector, a path of 0 or 1 characters goes to the root folder
                 // with no existence check.
-                if (p.Length > 1 || isSpecial)
+                if (p.Length > 1 || isLocal)
                 {
                     // Trailing separators are dropped first, so "/a/b/" and "/a/b" give the same
                     // steps.
@@ -279,7 +279,7 @@ namespace FTP.Controls
 
                     // Local drives: "\\" opens the network root, and a backslash-led path of one
                     // segment is a computer. Anything else is a folder named by its last segment.
-                    if (isSpecial)
+                    if (isLocal)
                     {
                         if (path.Equals(@"\\"))
                         {
@@ -323,10 +323,10 @@ namespace FTP.Controls
                 else
                 {
                     goTo = new FSFolder("", "/");
-                    isevenMoreSpecial = true;
+                    isRoot = true;
                 }
 
-                if (isevenMoreSpecial || dc.GetConnector().DirectoryExists(goTo))
+                if (isRoot || dc.GetConnector().DirectoryExists(goTo))
                 {
                     FolderSelected(null, new BreadCrumbEventArgs(goTo));
                     (this.DataContext as BreadCrumbViewModel).IsTextInputMode = false;
