@@ -88,7 +88,7 @@ namespace FTP.Data
         {
             if (element is FSDirectory)
             {
-                var parent = (FSDirectory)element as FSDirectory;
+                var parent = (FSDirectory)element;
                 string path = element.FullPath + "/";
                 // Collapses the doubled slash produced at the root, so "/" + "/" becomes "/".
                 path = path.Replace("//", "/");
