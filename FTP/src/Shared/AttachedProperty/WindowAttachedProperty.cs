@@ -33,7 +33,8 @@ namespace FTP.Shared.AttachedProperty
                     }
                     catch (System.InvalidOperationException)
                     {
-                        // The modal window on this thread is another one; this window was not shown as a dialog.
+                        // The modal window on this thread is another one; this window was not shown
+                        // as a dialog.
                         target.Close();
                     }
                 }
