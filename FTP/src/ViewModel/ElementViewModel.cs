@@ -69,9 +69,11 @@ namespace FTP.ViewModel
                 else if (IsContainer || IsBucket)
                     _bitmapDecoder = new IconBitmapDecoder(new Uri("pack://application:,,/Resources/Icons/box.ico"), BitmapCreateOptions.None, BitmapCacheOption.None);
 
-                // Both subscriptions keep this instance referenced until OnDispose removes them.
+                // The message subscription keeps this instance referenced until OnDispose removes it.
+                // The main window holds the DpiChanged handler weakly, as element view models are
+                // dropped without being disposed while browsing.
                 MessageAggregator.Default.Subscribe<LocalFormatChangedMessage>(this, OnLocalChanged);
-                (Application.Current.MainWindow as DpiAwareWindow).DpiChanged += ElementViewModel_DpiChanged;
+                WeakEventManager<DpiAwareWindow, EventArgs>.AddHandler(Application.Current.MainWindow as DpiAwareWindow, "DpiChanged", ElementViewModel_DpiChanged);
             }
         }
 
@@ -917,9 +919,6 @@ namespace FTP.ViewModel
                     model.OnDispose();
                 }
             }
-
-            if (_element != null)
-                (Application.Current.MainWindow as DpiAwareWindow).DpiChanged -= ElementViewModel_DpiChanged;
 
             // Unsubscribe runs on a worker task, so messages can still reach this instance briefly
             // after OnDispose returns.
