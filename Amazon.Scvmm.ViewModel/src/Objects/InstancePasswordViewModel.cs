@@ -69,7 +69,7 @@ namespace Amazon.Scvmm.ViewModel.Objects
                 _decryptionError = null;
                 HasPasswordDecrypted = true;
             }
-            catch (DecryptionException)
+            catch (Exception ex) when (ex is DecryptionException || ex is CryptographicException)
             {
                 Password = null;
                 HasPasswordDecrypted = false;
@@ -87,12 +87,6 @@ namespace Amazon.Scvmm.ViewModel.Objects
                 {
                     _decryptionError = Resources.InstancePasswordViewModel_PasswordNotReady;
                 }
-            }
-            catch (CryptographicException)
-            {
-                Password = null;
-                HasPasswordDecrypted = false;
-                _decryptionError = Resources.InstancePasswordViewModel_RSAError;
             }
             finally
             {
