@@ -693,6 +693,9 @@ namespace FTP.Data
                 if (CurrentPWD.Equals(RootPwd))
                 {
                     folderMoved = InternalCreateContainer(folderMoved) as FSFolder;
+                    // The new container keeps the public access of the one it replaces.
+                    _blobClient.GetContainerReference(newName).SetPermissions(_blobClient.GetContainerReference(folder.Name).GetPermissions());
+                    folderMoved.Right = folder.Right;
                 }
                 else
                 {
@@ -1016,12 +1019,12 @@ namespace FTP.Data
                     }
                     catch (InvalidOperationException ioe)
                     {
-                        // If construction fails with this exact message, pfc is still null here.
-                        // Matching on the message text means any other InvalidOperationException
-                        // is swallowed silently.
-                        if (ioe.Message != null && ioe.Message == "Server string is null or empty.")
+                        // The failed connection is never added to the list. The error is passed on
+                        // when no host has been selected yet or when no other connection can be
+                        // waited for.
+                        if (_pooledConnections.Count == 0 || (ioe.Message != null && ioe.Message == "Server string is null or empty."))
                         {
-                            pfc.IsInUse = true;
+                            throw;
                         }
                     }
                 }
@@ -1064,9 +1067,9 @@ namespace FTP.Data
             IEnumerable<PooledAzureConnection> freeConnections = null;
             lock (_lock)
             {
-                // Where is lazy, so this query is only evaluated by Count() and Take() below,
-                // outside the lock. It reads the live list, not a snapshot taken under the lock.
-                freeConnections = _pooledConnections.Where(c => !c.IsInUse);
+                // The filtered list is copied under this lock; entries taken into use since then
+                // are dropped again below before disconnecting.
+                freeConnections = _pooledConnections.Where(c => !c.IsInUse).ToList();
             }
             if (freeConnections == null || freeConnections.Count() == 0)
             {
@@ -1077,6 +1080,7 @@ namespace FTP.Data
             {
                 // Disconnecting nulls each pooled connector's blob client. Removing them from the
                 // list afterwards means they cannot be handed out again.
+                conToRelease.RemoveAll(c => c.IsInUse);
                 conToRelease.ForEach(conn => { conn.Connector.Disconnect(); });
                 for (int i = _pooledConnections.Count - 1; i >= 0; --i)
                 {

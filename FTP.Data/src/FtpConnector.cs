@@ -38,6 +38,8 @@ namespace FTP.Data
 
         public bool? HasValidateCertificate { get; set; }
 
+        private string _decidedCertificate;
+
         public event EventHandler<SslCertificateReceivedEventArgs> SslCertificateReceived;
 
         public FtpServerType ServerType
@@ -377,11 +379,11 @@ namespace FTP.Data
             connector.Site = this.Site;
             connector._ftpClient = PrepareConnection();
 
-            // Duplicates only reuse a certificate decision already cached here; with no decision
-            // yet, Ignore stays at its default.
+            // Duplicates only reuse a certificate decision already cached here, for the same
+            // certificate; otherwise Ignore stays at its default.
             connector._ftpClient.InvalidCertificate += (c, e) =>
             {
-                if (HasValidateCertificate.HasValue)
+                if (HasValidateCertificate.HasValue && e.SslCertificate.GetCertHashString() == _decidedCertificate)
                 {
                     if (HasValidateCertificate.Value)
                     {
@@ -1183,9 +1185,9 @@ namespace FTP.Data
         /// <param name="e">Information about the SSL Certificate</param>
         private void FtpClient_InvalidCertificate(FtpChannel c, InvalidCertificateInfo e)
         {
-            // Once the user has decided, the same decision is applied to every later certificate
-            // without raising the event again.
-            if (HasValidateCertificate.HasValue)
+            // Once the user has decided, the same decision is applied to the same certificate
+            // without raising the event again; a different certificate is asked about anew.
+            if (HasValidateCertificate.HasValue && e.SslCertificate.GetCertHashString() == _decidedCertificate)
             {
                 e.Ignore = HasValidateCertificate.Value;
                 return;
@@ -1214,8 +1216,9 @@ namespace FTP.Data
                     {
                         System.Threading.Thread.Sleep(200);
                     }
-                    // The answer is cached, so later certificate prompts on this connector and on
-                    // duplicates reuse it without asking again.
+                    // The answer is cached with the certificate, so later prompts for it on this
+                    // connector and on duplicates reuse it without asking again.
+                    _decidedCertificate = e.SslCertificate.GetCertHashString();
                     HasValidateCertificate = data.CanTrust;
                     e.Ignore = data.CanTrust;
                 }
@@ -1309,14 +1312,18 @@ namespace FTP.Data
                     }
                     catch (FtpCommandException)
                     {
+                        // With no other connection to wait for, the refusal goes to the caller.
+                        if (_pooledConnections.Count == 0)
+                        {
+                            throw;
+                        }
                     }
                 }
             }
 
             PooledFtpConnection pooledConnection = null;
 
-            // This polls every 100 ms until an idle connection exists, and never times out; if the
-            // pool is empty it loops forever.
+            // This polls every 100 ms until an idle connection exists, and never times out.
             while (pooledConnection == null)
             {
                 lock (_lock)
@@ -1358,9 +1365,9 @@ namespace FTP.Data
 
             lock (_lock)
             {
-                // Where is lazy, so the filter is actually evaluated outside this lock, at Count
-                // and at Take.
-                ftpConnections = _pooledConnections.Where(c => c.IsInUse == false);
+                // The filtered list is copied under this lock; entries taken into use since then
+                // are dropped again below before disconnecting.
+                ftpConnections = _pooledConnections.Where(c => c.IsInUse == false).ToList();
             }
 
             if (ftpConnections == null || ftpConnections.Count() == 0) { return; }
@@ -1368,6 +1375,7 @@ namespace FTP.Data
 
             lock (_lock)
             {
+                pooledConnections.RemoveAll(c => c.IsInUse);
                 pooledConnections.ForEach(conn =>
                 {
                     // Disconnect and removal happen under one lock, so GetPooledConnection cannot

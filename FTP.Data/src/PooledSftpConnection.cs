@@ -57,8 +57,10 @@ namespace FTP.Data
 
         private void Client_HostKeyReceived(object sender, HostKeyEventArgs e)
         {
-            _connector.Transcript.WriteLine("Accepting host key");
-            e.CanTrust = true;
+            // The duplicate's own handler has already checked the key against the fingerprint
+            // the main connection accepted.
+            if (e.CanTrust)
+                _connector.Transcript.WriteLine("Accepting host key");
         }
 
         #endregion Constructors

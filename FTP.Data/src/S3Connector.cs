@@ -1744,10 +1744,12 @@ namespace FTP.Data
                     }
                     catch (InvalidOperationException ioex)
                     {
-                        if (ioex.Message != null && ioex.Message == "Server string is null or empty.")
+                        // The failed connection is never added to the list. The error is passed on
+                        // when no host has been selected yet or when no other connection can be
+                        // waited for.
+                        if (_pooledConnections.Count == 0 || (ioex.Message != null && ioex.Message == "Server string is null or empty."))
                         {
-                            // No host has been selected yet. Check again later.
-                            ftpC.IsInUse = true; // To force to search again.
+                            throw;
                         }
                     }
                 }
@@ -1804,9 +1806,9 @@ namespace FTP.Data
             {
                 if (_pooledConnections != null)
                 {
-                    // The query is deferred, so it runs again each time it is enumerated, outside
-                    // the lock, and may see connections taken or released in the meantime.
-                    availablePooledConnections = _pooledConnections.Where(c => !c.IsInUse);
+                    // The filtered list is copied under this lock; entries taken into use since
+                    // then are dropped again below before disconnecting.
+                    availablePooledConnections = _pooledConnections.Where(c => !c.IsInUse).ToList();
                 }
             }
 
@@ -1822,6 +1824,7 @@ namespace FTP.Data
             List<PooledS3Connection> result = availablePooledConnections.Take(connectionsToReleaseCount).ToList();
             lock (_lock)
             {
+                result.RemoveAll(c => c.IsInUse);
                 result.ForEach(conn => conn.Connector.Disconnect());
                 // The loop walks backwards, so RemoveAt does not shift indexes that have not been
                 // visited yet.

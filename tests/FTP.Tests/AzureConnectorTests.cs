@@ -67,6 +67,13 @@ namespace FTP.Tests
             Assert.Equal("papers", papers.Name);
             azure.RetrieveChilds(papers, false);
             Assert.Contains("renamed.bin", papers.Childs.Select(c => c.Name));
+
+            // A renamed container keeps its blob-level access.
+            azure.SetWorkingDirectory(azure.GetRootDirectory());
+            azure.List();
+            azure.RenameDir((FSDirectory)azure.GetWorkingDirectory().Childs.Single(c => c.Name == container), container + "r");
+            azure.List();
+            Assert.True(azure.GetWorkingDirectory().Childs.Single(c => c.Name == container + "r").Right.OwnerCanRead);
         }
 
         [Fact]

@@ -80,6 +80,14 @@ namespace FTP.Tests
         {
             Assert.Throws<AuthenticationException>(() => ProtocolFactory.ForName("ftp").Connector.Connect(Site("wrong")));
             Assert.Throws<UnreachableHostException>(() => ProtocolFactory.ForName("ftp").Connector.Connect(Site(port: 2)));
+
+            // A transfer connection refused at login, with none other to wait for, is reported.
+            Site site = Site();
+            Connector ftp = ProtocolFactory.ForName("ftp").Connector;
+            ftp.Connect(site);
+            site.Password = "wrong";
+            var pooled = System.Threading.Tasks.Task.Run(() => ftp.GetPooledConnection());
+            Assert.Throws<System.AggregateException>(() => pooled.Wait(20000));
         }
     }
 }
