@@ -114,8 +114,13 @@ namespace FTP.Managers
         {
             Synchronizing = false;
             SyncNext();
-            if (Synchronized != null)
-                Synchronized(this, new EventArgs());
+            if (e.Error == null)
+            {
+                if (Synchronized != null)
+                    Synchronized(this, new EventArgs());
+            }
+            else if (SynchronizationFailed != null)
+                SynchronizationFailed(this, new EventArgs());
         }
 
         private void StartSave(object sender, DoWorkEventArgs e)
@@ -156,6 +161,8 @@ namespace FTP.Managers
         private void GetFile(object sender, DoWorkEventArgs e)
         {
             //get the repository
+            // With no online file, nothing fetched by an earlier sync may be merged.
+            repository = null;
             byte[] bookmarksData = service.GetFile();
             if (bookmarksData != null)
             {

@@ -98,6 +98,49 @@ namespace FTP.Tests
             Assert.Equal(second.LastSavedDate.Date, DateTime.UtcNow.Date);
         }
 
+        /// <summary>An online file kept in memory, for outcomes the cloud stand-in has no call for.</summary>
+        private class MemoryService : Service
+        {
+            public byte[] File;
+            public bool Refuses;
+            public override string DisplayName { get { return "Memory"; } }
+            public override string Identifier { get { return "memory"; } }
+            public override string ServiceTokenUrl { get { return null; } }
+            public override string AccessToken { get; set; }
+            public override string AccessSecret { get; set; }
+            public override void Connect(string token, string secret) { }
+            public override void RequestToken() { }
+            public override void RequestAccessToken() { }
+            public override byte[] GetFile() { return File; }
+
+            public override void SetFile(byte[] fileData)
+            {
+                if (Refuses)
+                    throw new WebException("refused");
+                File = fileData;
+            }
+        }
+
+        [Fact]
+        public void AMissingOnlineFileMergesNothingFetchedBeforeAndAFailedUploadFails()
+        {
+            var first = LocalRepositoryTests.Open(LocalRepositoryTests.NewFolder());
+            first.AddGroup(new Group("Fetched before"));
+            first.Save();
+            Synchronizer.Instance.IsInSync = false;
+            var online = new MemoryService();
+            Assert.True(Sync(online, "started", "retrieved"));
+            Assert.True(Sync(online, "started", "retrieved"));
+
+            var second = LocalRepositoryTests.Open(LocalRepositoryTests.NewFolder());
+            var empty = new MemoryService();
+            Assert.True(Sync(empty, "started", "retrieved"));
+            Assert.DoesNotContain(second.GetGroups(), g => g.Name == "Fetched before");
+            Assert.DoesNotContain("Fetched before", System.Text.Encoding.UTF8.GetString(empty.File));
+
+            Assert.False(Sync(new MemoryService { Refuses = true }, "started", "retrieved"));
+        }
+
         [Theory]
         [InlineData("onedrive")]
         [InlineData("dropbox")]
