@@ -44,6 +44,16 @@ namespace Amazon.Scvmm.Tests
         }
 
         [Fact]
+        public void AVolumeDeletedFromTheAccountLeavesTheFullList()
+        {
+            var volumes = Moto.Container.Resolve<IEC2Region>("us-east-1").EbsVolumeOperations;
+            string id = Moto.Client().CreateVolume(new CreateVolumeRequest("us-east-1a", 1)).Volume.VolumeId;
+            Assert.Contains(volumes.GetEbsVolumesAsync(CancellationToken.None).Result, v => v.VolumeId == id);
+            Moto.Client().DeleteVolume(new DeleteVolumeRequest(id));
+            Assert.DoesNotContain(volumes.GetEbsVolumesAsync(CancellationToken.None).Result, v => v.VolumeId == id);
+        }
+
+        [Fact]
         public void ActionsChangeTheStateAndStatusRefreshFollows()
         {
             string id = Moto.Launch(false);

@@ -169,6 +169,16 @@ namespace Amazon.Scvmm.Model.Implementations
                                                                             new DependencyOverride<Amazon.EC2.Model.Volume>(v));
                                 }
                             }
+
+                            // The full list drops the volumes gone from the account.
+                            if (volumeIds == null)
+                            {
+                                foreach (string goneId in _volumes.Keys.Except(response.Volumes.Select(v => v.VolumeId)).ToList())
+                                {
+                                    _volumes.Remove(goneId);
+                                    _externalList = null;
+                                }
+                            }
                         }
                     }
                     catch (AggregateException ex)
@@ -203,8 +213,8 @@ namespace Amazon.Scvmm.Model.Implementations
             {
                 if (_externalList == null)
                 {
-                    // Built lazily from the dictionary and kept until a new volume is added;
-                    // volumes gone from the account are never removed.
+                    // Built lazily from the dictionary and kept until a volume is added, or is
+                    // dropped by a full list.
                     _externalList = _volumes.Values.ToList();
                 }
 

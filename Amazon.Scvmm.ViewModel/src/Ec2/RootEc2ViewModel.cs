@@ -28,6 +28,8 @@ namespace Amazon.Scvmm.ViewModel.Ec2
         private ActionConfirmationViewModel _confirmationPromptViewModel = null;
         private AddInSettingsViewModel _addInSettingsViewModel = null;
         private IAwsRegions _awsRegions = null;
+        // Region changes and credential changes replace the region fields one at a time.
+        private readonly object _regionLock = new object();
 
         public RootEc2ViewModel(ILogger logger, AddInSettingsViewModel addInSettingsViewModel, IAwsRegions awsRegions)
         {
@@ -52,8 +54,9 @@ namespace Amazon.Scvmm.ViewModel.Ec2
                 catch (Exception ex)
                 {
                     _logger.WarnFormat(CultureInfo.InvariantCulture, "The default region specified in the add-in settings ({0}) cannot be used: {1}", this.AddinSettings.DefaultRegion, ex.Message);
-                    // fallback to us-east-1
+                    // fallback to us-east-1, which the default region view model is then built for
                     this._selectedRegionEndpoint = RegionEndpoint.USEast1;
+                    this.AddinSettings.DefaultRegion = this._selectedRegionEndpoint.SystemName;
                 }
             }
 
@@ -250,19 +253,22 @@ namespace Amazon.Scvmm.ViewModel.Ec2
             // with creating the replacement and is awaited afterwards.
             Task<IEnumerable<RegionEndpoint>> awsRegionListTask = this._awsRegions.GetAllAwsRegionsAsync();
 
-            // Create a new region view model
-            if (this._ec2RegionViewModel != null)
+            lock (_regionLock)
             {
-                // Release handles to previous Ec2RegionViewModel
-                this._ec2RegionViewModel.Dispose();
-                // The field is cleared directly rather than through SelectedRegion. This way the
-                // disposed instance is not disposed a second time when the setter runs in
-                // CreateDefaultEC2RegionViewModel.
-                this._ec2RegionViewModel= null;
-            }
+                // Create a new region view model
+                if (this._ec2RegionViewModel != null)
+                {
+                    // Release handles to previous Ec2RegionViewModel
+                    this._ec2RegionViewModel.Dispose();
+                    // The field is cleared directly rather than through SelectedRegion. This way the
+                    // disposed instance is not disposed a second time when the setter runs in
+                    // CreateDefaultEC2RegionViewModel.
+                    this._ec2RegionViewModel= null;
+                }
 
-            // Create a new region view model using the new users credentials
-            this.CreateDefaultEC2RegionViewModel();
+                // Create a new region view model using the new users credentials
+                this.CreateDefaultEC2RegionViewModel();
+            }
 
             // This is an async void handler. Exceptions thrown after this point, or thrown by
             // CreateDefaultEC2RegionViewModel, are not returned to the event raiser.
@@ -284,7 +290,7 @@ namespace Amazon.Scvmm.ViewModel.Ec2
 
                     // The first fetched region is the fallback. A region matching the settings'
                     // DefaultRegion overrides it. If the fetched list is empty, defaultRegion
-                    // stays null and the comparison below throws.
+                    // stays null and the selection is kept.
                     if (defaultRegion == null || region.SystemName == this.AddinSettings.DefaultRegion)
                     {
                         defaultRegion = region;
@@ -297,10 +303,13 @@ namespace Amazon.Scvmm.ViewModel.Ec2
             }
 
             // NOTE: Setting the internal variable to avoid recreating the Region View Model
-            if (this.SelectedRegionEndpoint.SystemName != defaultRegion.SystemName)
+            lock (_regionLock)
             {
-                this._selectedRegionEndpoint = defaultRegion;
-                this.RaisePropertyChanged("SelectedRegionEndpoint");
+                if (defaultRegion != null && this.SelectedRegionEndpoint.SystemName != defaultRegion.SystemName)
+                {
+                    this._selectedRegionEndpoint = defaultRegion;
+                    this.RaisePropertyChanged("SelectedRegionEndpoint");
+                }
             }
         }
 
@@ -360,32 +369,35 @@ namespace Amazon.Scvmm.ViewModel.Ec2
             // rather than the caller's thread.
             return Task.Run(() =>
             {
-                if (region == null)
+                lock (_regionLock)
                 {
-                    this.SelectedRegion = null;
-                    this._selectedRegionEndpoint = null;
-                    this.RaisePropertyChanged("SelectedRegionEndpoint");
-                    return;
-                }
-
-                // Regions are compared by display name here, while the SelectedRegion setter
-                // compares them by system name.
-                if (this.SelectedRegion == null || region.DisplayName != this.SelectedRegion.RegionDisplayName)
-                {
-                    // The endpoint is published before the region view model is built, so
-                    // listeners can briefly see the new endpoint paired with the previous region
-                    // view model.
-                    this._selectedRegionEndpoint = region;
-                    this.RaisePropertyChanged("SelectedRegionEndpoint");
-
-                    Ec2RegionViewModel ec2RegionVm = this.CreateEC2RegionViewModel(this.SelectedRegionEndpoint.SystemName);
-                    if (ec2RegionVm != null)
+                    if (region == null)
                     {
-                        this.SelectedRegion = ec2RegionVm;
+                        this.SelectedRegion = null;
+                        this._selectedRegionEndpoint = null;
+                        this.RaisePropertyChanged("SelectedRegionEndpoint");
+                        return;
                     }
-                    else
+
+                    // Regions are compared by display name here, while the SelectedRegion setter
+                    // compares them by system name.
+                    if (this.SelectedRegion == null || region.DisplayName != this.SelectedRegion.RegionDisplayName)
                     {
-                        _logger.ErrorFormat(CultureInfo.InvariantCulture, "OnRegionChangedAsync was unsuccessful in Ec2RegionViewModel Creation: region display name = '{0}'", SelectedRegionEndpoint.DisplayName);
+                        // The endpoint is published before the region view model is built, so
+                        // listeners can briefly see the new endpoint paired with the previous region
+                        // view model.
+                        this._selectedRegionEndpoint = region;
+                        this.RaisePropertyChanged("SelectedRegionEndpoint");
+
+                        Ec2RegionViewModel ec2RegionVm = this.CreateEC2RegionViewModel(this.SelectedRegionEndpoint.SystemName);
+                        if (ec2RegionVm != null)
+                        {
+                            this.SelectedRegion = ec2RegionVm;
+                        }
+                        else
+                        {
+                            _logger.ErrorFormat(CultureInfo.InvariantCulture, "OnRegionChangedAsync was unsuccessful in Ec2RegionViewModel Creation: region display name = '{0}'", SelectedRegionEndpoint.DisplayName);
+                        }
                     }
                 }
             });
