@@ -8,3 +8,13 @@ namespace System.Windows.Media
     {
     }
 }
+
+namespace System.Windows.Resources
+{
+    public sealed class AssemblyAssociatedContentFileAttribute : Attribute
+    {
+        public AssemblyAssociatedContentFileAttribute(string relativeContentFilePath)
+        {
+        }
+    }
+}

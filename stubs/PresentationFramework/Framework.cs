@@ -13,6 +13,21 @@ namespace System.Windows
     {
     }
 
+    public enum ResourceDictionaryLocation
+    {
+        None,
+        SourceAssembly,
+        ExternalAssembly
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ThemeInfoAttribute : Attribute
+    {
+        public ThemeInfoAttribute(ResourceDictionaryLocation themeDictionaryLocation, ResourceDictionaryLocation genericDictionaryLocation)
+        {
+        }
+    }
+
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class TemplatePartAttribute : Attribute
     {

@@ -118,5 +118,33 @@ namespace FTP.Tests
             Assert.False(form.CanPasteUrl("not an address at all"));
             Assert.Equal(new object[] { "", "", 0 }, new object[] { form.Url, form.Login, form.Port });
         }
+
+        [Fact]
+        public void AnAddedSiteResetsTheS3FormToItsDefaultAddressAndOnlyTheSiteManagerEdits()
+        {
+            var form = new ProtocolViewModel(ProtocolFactory.ForName("s3"));
+            Assert.False(form.EditSiteCommand.CanExecute(null));
+
+            form.Url = "bucket.example.org";
+            MessageAggregator.Default.Publish(new SiteAddedMessage(this, new Site()));
+            form.Dispose();
+            Assert.Equal(form.DefaultUrl, form.Url);
+        }
+
+        [Fact]
+        public void UploadHeadersAreKeptInTheSettingsAndNothingElseIsReadFromThem()
+        {
+            Settings.Default.CloudHeaders = null;
+            new TransfersViewModel().CloudHeaders.Add(new CloudHeader { Extension = ".css", Name = HttpHeader.ContentType, Value = "text/css" });
+            Assert.Equal("text/css", new TransfersViewModel().CloudHeaders.Single().Value);
+
+            using (var stream = new System.IO.MemoryStream())
+            {
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new System.Collections.Generic.List<string> { ".css" });
+                Settings.Default.CloudHeaders = Convert.ToBase64String(stream.ToArray());
+            }
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => new TransfersViewModel().CloudHeaders);
+            Settings.Default.CloudHeaders = null;
+        }
     }
 }

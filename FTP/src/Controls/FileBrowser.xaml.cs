@@ -60,14 +60,9 @@ namespace FTP.Controls
             {
                 if (_scrollDown != value)
                 {
-                    if (value) 
-                    {
-                        // Starting a downward scroll resets the accumulated vertical distance used
-                        // for the box.
-                        _verticalScrollCount = 0;
-                        _scrollOffset = 0d;
-                        StartUDTimer();
-                    }
+                    // The distance scrolled since the mouse went down is kept, so the box stays
+                    // anchored when the pointer leaves the edge again.
+                    if (value) StartUDTimer();
                     else StopUDTimer();
 
                 }
@@ -98,12 +93,7 @@ namespace FTP.Controls
             {
                 if (_scrollRight != value)
                 {
-                    if (value) 
-                    {
-                        // Starting a rightward scroll resets the accumulated horizontal distance.
-                        _horizontalScrollCount = 0;
-                        StartLRTimer();
-                    }
+                    if (value) StartLRTimer();
                     else StopLRTimer();
                 }
                 _scrollRight = value;

@@ -44,8 +44,8 @@ namespace FTP.Managers
 
         /// <summary>
         /// Local items go to the clipboard as a file drop list and remote ones as text. The
-        /// clipboard is written before _sourceItems is replaced, so when writing fails the items of
-        /// the previous copy remain.
+        /// clipboard is written before _sourceItems is replaced; when writing fails the clipboard is
+        /// cleared and nothing is left to paste.
         /// </summary>
         private void PrepareCopyOrCut(Connector sourceConnection, IList itemsToCopy, bool cut = false)
         {
@@ -72,6 +72,7 @@ namespace FTP.Managers
                 catch
                 {
                     Clipboard.Clear();
+                    _internal = false;
                     return;
                 }
 
@@ -97,6 +98,7 @@ namespace FTP.Managers
                 catch
                 {
                     Clipboard.Clear();
+                    _internal = false;
                     return;
                 }
 

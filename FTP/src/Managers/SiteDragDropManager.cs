@@ -403,8 +403,8 @@ namespace FTP.Managers
 
         /// <summary>
         /// Effects receives the value left by earlier events, and the value computed below applies
-        /// from the next DragOver. History groups accept nothing, history sites are copied and
-        /// other sites are moved.
+        /// from the next DragOver. History groups, and data that is no site, are refused; history
+        /// sites are copied and other sites are moved.
         /// </summary>
         private void ItemDragEnter(object sender, DragEventArgs e)
         {
@@ -422,7 +422,7 @@ namespace FTP.Managers
             var lTargetItem = sender as TabItem;
             var lTargetObj = lTargetItem.DataContext as GroupViewModel;
 
-            if (lTargetObj.IsHistoryGroup)
+            if (lTargetObj.IsHistoryGroup || droppedData == null)
             {
                 _currentEffect = DragDropEffects.None;
             }

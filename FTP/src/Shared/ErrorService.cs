@@ -197,8 +197,8 @@ namespace FTP.Shared
 
         private void HandleAuthenticationException(AuthenticationException ex)
         {
-            // When the message is empty, _text keeps its earlier value and the protocol hint below
-            // is appended to it.
+            // When the message is empty, the protocol hint below stands alone.
+            _text = string.Empty;
             if (!string.IsNullOrEmpty(ex.Message))
             {
                 _text = string.Format(Strings.messageBox_error, ex.Message);
@@ -276,8 +276,9 @@ namespace FTP.Shared
 
         private void HandleUnreachableHostException(UnreachableHostException ex)
         {
-            // For S3 and Azure the exception message is not shown, so _text keeps its earlier
-            // value before the shared text is appended.
+            // For S3 and Azure the exception message is not shown, so the shared text stands
+            // alone.
+            _text = string.Empty;
             if (ex.Site.Protocol.Equals(Data.Protocol.S3.Identifier))
             {
                 _instruction = Strings.messageBox_unableToReachS3Instruction;

@@ -71,9 +71,10 @@ namespace SybeTra.AppUpdater.UI
             if (e.Error != null || e.Cancelled)
                 return;
             InstallRelaunchButton.Visibility = Visibility.Visible;
+            // An update without a signature counts as one that failed verification.
+            bool dsaCheck = false;
             if (!String.IsNullOrEmpty(_lastVersion.DsaSignature))
             {
-                bool dsaCheck = false;
                 if (File.Exists(_temporaryPath))
                 {
                     if (!File.Exists(Path.GetFullPath(_temporaryPath)))
@@ -83,13 +84,12 @@ namespace SybeTra.AppUpdater.UI
                     }
                     dsaCheck = VerifyDSA();
                 }
-                if (!dsaCheck)
-                {
-                    Height = 137;
-                    SecurityMessage.Visibility = Visibility.Visible;
-                    InstallRelaunchButton.Visibility = Visibility.Hidden;
-                }
-
+            }
+            if (!dsaCheck)
+            {
+                Height = 137;
+                SecurityMessage.Visibility = Visibility.Visible;
+                InstallRelaunchButton.Visibility = Visibility.Hidden;
             }
         }
 

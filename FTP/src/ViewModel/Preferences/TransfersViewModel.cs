@@ -4,8 +4,11 @@ using FTP.Properties;
 using FTP.Resources.Local;
 using FTP.Shared;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace FTP.ViewModel.Preferences
@@ -141,7 +144,7 @@ namespace FTP.ViewModel.Preferences
                     {
                         using (MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(Settings.Default.CloudHeaders)))
                         {
-                            var binaryFormatter = new BinaryFormatter();
+                            var binaryFormatter = new BinaryFormatter { Binder = new CloudHeadersBinder() };
                             _cloudHeaders = (EventBindingList<CloudHeader>)binaryFormatter.Deserialize(memoryStream);
                         }
                     }
@@ -177,6 +180,25 @@ namespace FTP.ViewModel.Preferences
         void CloudHeaders_ListChanged(object sender, ListChangedEventArgs e)
         {
             Save();
+        }
+
+        /// <summary>
+        /// The stored headers are read back as the header list and the types it holds, and as
+        /// nothing else.
+        /// </summary>
+        private class CloudHeadersBinder : SerializationBinder
+        {
+            private static readonly Type[] Allowed = { typeof(EventBindingList<CloudHeader>), typeof(BindingList<CloudHeader>), typeof(Collection<CloudHeader>), typeof(List<CloudHeader>), typeof(CloudHeader), typeof(CloudHeader[]), typeof(CloudType), typeof(HttpHeader) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (Array.IndexOf(Allowed, type) < 0)
+                {
+                    throw new SerializationException("The stored headers hold an unexpected type: " + typeName);
+                }
+                return type;
+            }
         }
     }
 }

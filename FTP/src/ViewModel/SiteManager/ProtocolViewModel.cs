@@ -47,7 +47,8 @@ namespace FTP.ViewModel.SiteManager
                 _site.Url = DefaultUrl;
             }
             
-            EditSiteCommand = new RelayCommand(() => EditSite(), () => true);
+            // Editing needs the site manager that opens the edit screen.
+            EditSiteCommand = new RelayCommand(() => EditSite(), () => MasterViewModel is SiteManagerViewModel);
             ConnectSiteCommand = new RelayCommand(() => ConnectSite(), () => CanConnectSite());
 
             // Every SiteAddedMessage resets the draft, whichever view model sent it.
@@ -267,7 +268,7 @@ namespace FTP.ViewModel.SiteManager
             _site.Port = _protocol.DefaultPort;
             _site.Protocol = _protocol.Identifier;
             _site.RootDir = null;
-            _site.Url = null;
+            _site.Url = _protocol.Equals(Protocol.S3) ? DefaultUrl : null;
             _site.SslMode = SslMode.None;
 
             OnPropertyChanged("Url");
