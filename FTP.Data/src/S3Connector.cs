@@ -1353,9 +1353,9 @@ namespace FTP.Data
 
             RegionEndpoint endPoint = RegionEndpoint.USEast1;
 
-            // The bucket location is compared with each region's system name. Any unlisted value,
-            // including the empty location returned for US Standard buckets, falls back to
-            // USEast1.
+            // The bucket location is compared with each region's system name. The legacy "EU"
+            // location is eu-west-1, any other unlisted region is found by its system name, and
+            // the empty location returned for US Standard buckets stays USEast1.
             if (bucketLocation == RegionEndpoint.APNortheast1.SystemName)
             {
                 endPoint = RegionEndpoint.APNortheast1;
@@ -1403,6 +1403,14 @@ namespace FTP.Data
             else if (bucketLocation == RegionEndpoint.USWest2.SystemName)
             {
                 endPoint = RegionEndpoint.USWest2;
+            }
+            else if (bucketLocation == "EU")
+            {
+                endPoint = RegionEndpoint.EUWest1;
+            }
+            else if (!string.IsNullOrEmpty(bucketLocation))
+            {
+                endPoint = RegionEndpoint.GetBySystemName(bucketLocation);
             }
 
             configuration.RegionEndpoint = endPoint;

@@ -61,6 +61,19 @@ namespace FTP.Tests
             Assert.DoesNotContain(client.ListObjects(bucket).S3Objects, o => o.Key.StartsWith("docs/notes") || o.Key.StartsWith("docs/renamed"));
             s3.DeleteFile(new FSFile("empty.txt", "/" + bucket + "/empty.txt") { Parent = s3.GetRootDirectory() });
             Assert.DoesNotContain(client.ListObjects(bucket).S3Objects, o => o.Key == "empty.txt");
+
+            // Outside the tests no service address replaces the region that a bucket's location names.
+            S3Connector.ServiceUrl = null;
+            try
+            {
+                Assert.Equal(Amazon.RegionEndpoint.EUWest1, ((S3Connector)s3).GetS3Client("EU").Config.RegionEndpoint);
+                Assert.Equal(Amazon.RegionEndpoint.APSouth1, ((S3Connector)s3).GetS3Client("ap-south-1").Config.RegionEndpoint);
+                Assert.Equal(Amazon.RegionEndpoint.USEast1, ((S3Connector)s3).GetS3Client("").Config.RegionEndpoint);
+            }
+            finally
+            {
+                S3Connector.ServiceUrl = Servers.Moto;
+            }
         }
 
         [Fact]
