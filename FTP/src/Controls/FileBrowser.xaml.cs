@@ -457,10 +457,11 @@ namespace FTP.Controls
 
         private void SelectItems()
         {
-            // The box's top is shifted by the current vertical offset before it is tested against
-            // layout slots. Items without a realized container are skipped and keep their
-            // selection state.
-            var selectionBox = new Rect(Canvas.GetLeft(_selectionBox), Canvas.GetTop(_selectionBox) + _scrollViewer.VerticalOffset, _selectionBox.Width, _selectionBox.Height);
+            // In the pixel-scrolled views the box's top is shifted by the current vertical offset
+            // before it is tested against layout slots. Details scrolls by item, and its panel
+            // already places the first visible item at the top. Items without a realized container
+            // are skipped and keep their selection state.
+            var selectionBox = new Rect(Canvas.GetLeft(_selectionBox), Canvas.GetTop(_selectionBox) + (_pixelScroll ? _scrollViewer.VerticalOffset : 0d), _selectionBox.Width, _selectionBox.Height);
             foreach (ElementViewModel elem in mainList.Items)
             {
                 var lvItem = mainList.ItemContainerGenerator.ContainerFromItem(elem) as ListViewItem;
@@ -522,7 +523,7 @@ namespace FTP.Controls
                 // release.
                 _shouldClearSelection = true;
                 _mouseDown = true;
-                _mouseDownPos = e.GetPosition(element);
+                _mouseDownPos = e.GetPosition((Canvas)_selectionBox.Parent);
                 // Capture keeps move events coming after the pointer leaves the grid. Negative or
                 // oversized positions then trigger edge scrolling.
                 element.CaptureMouse();
@@ -557,7 +558,7 @@ namespace FTP.Controls
                 var element = sender as Grid;
                 element.Focus();
 
-                _lastMousePosition = e.GetPosition(element);
+                _lastMousePosition = e.GetPosition((Canvas)_selectionBox.Parent);
 
                 if (_lastMousePosition.Y < 0)
                     ScrollUp = true;
